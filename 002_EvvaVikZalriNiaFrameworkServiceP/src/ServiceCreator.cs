@@ -1,0 +1,5 @@
+namespace EvvaVik.ZalriNia.Framework.ServiceProcess
+{
+    // ServiceCreator
+    public delegate IService ServiceCreator(ServiceContext context);
+}

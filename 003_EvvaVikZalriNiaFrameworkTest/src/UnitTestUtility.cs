@@ -1,0 +1,31 @@
+using System.Collections.Specialized;
+using System.Configuration;
+using global::EvvaVik.ZalriNia.Framework.Diagnostics;
+
+namespace EvvaVik.ZalriNia.Framework.Test
+{
+    /// <summary>
+    /// Shared test settings and logger, built once per application domain when the type is first
+    /// used.
+    /// </summary>
+    public sealed class UnitTestUtility
+    {
+        /// <summary>
+        /// Null when the configuration has no "testSettings" section or it is not a name/value
+        /// section, so callers must check before reading keys.
+        /// </summary>
+        private static readonly NameValueCollection ConfigurationInstance = ConfigurationManager.GetSection("testSettings") as NameValueCollection;
+        /// <summary>
+        /// Logs under this type's namespace name.
+        /// </summary>
+        private static readonly ILogger LoggerInstance = new LoggingHelper(typeof(UnitTestUtility).Namespace);
+
+        public static NameValueCollection Configuration {
+            get { return ConfigurationInstance; }
+        }
+
+        public static ILogger Logger {
+            get { return LoggerInstance; }
+        }
+    }
+}

@@ -1,0 +1,70 @@
+#region Using Directives
+
+using System;
+using System.Configuration;
+
+#endregion
+
+namespace EvvaVik.ZalriNia.Framework.IO.Configuration
+{
+    /// <summary>
+    /// When the section is absent, Init and Reset still supply a BasicFileStateMonitor, so
+    /// FileStateMonitor always has a type to create.
+    /// </summary>
+    public class IOSection : ConfigurationSection
+    {
+        // constants
+
+        public const String SectionName = "evvavik.zalrinia/io";
+        private const String FileStateMonitorElementName = "fileStateMonitor";
+
+        ///////////////////////////////////////////////////////////////////////////////
+        // constructors and finalizer
+        ///////////////////////////////////////////////////////////////////////////////
+
+        public IOSection()
+        {
+
+        }
+
+        ///////////////////////////////////////////////////////////////////////////////
+        // properties
+        ///////////////////////////////////////////////////////////////////////////////
+
+        [ConfigurationProperty(IOSection.FileStateMonitorElementName)]
+        public FileStateMonitorElement FileStateMonitor
+        {
+            get
+            {
+                return (FileStateMonitorElement)this[IOSection.FileStateMonitorElementName];
+            }
+
+            set
+            {
+                this[IOSection.FileStateMonitorElementName] = value;
+            }
+        }
+
+        ///////////////////////////////////////////////////////////////////////////////
+        // methods: protected
+        ///////////////////////////////////////////////////////////////////////////////
+
+        protected override void Init()
+        {
+            base.Init();
+
+            // Sets the default after base.Init so the base initialisation does not overwrite it.
+            this.FileStateMonitor = new FileStateMonitorElement(typeof(BasicFileStateMonitor));
+        }
+
+        protected override void Reset(ConfigurationElement parentElement)
+        {
+            base.Reset(parentElement);
+
+            // Reset runs when inheriting from a parent section; the default is applied after the
+            // base copy, so the monitor element here always ends up as a new BasicFileStateMonitor
+            // one after a reset.
+            this.FileStateMonitor = new FileStateMonitorElement(typeof(BasicFileStateMonitor));
+        }
+    }
+}

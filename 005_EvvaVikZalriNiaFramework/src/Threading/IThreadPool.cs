@@ -1,0 +1,10 @@
+using System.Threading;
+
+namespace EvvaVik.ZalriNia.Framework.Threading {
+	/// <summary>
+	/// Queues work; returns whether it was accepted.
+	/// </summary>
+	public interface IThreadPool {
+		bool QueueUserWorkItem(WaitCallback callBack, object state);
+	}
+}

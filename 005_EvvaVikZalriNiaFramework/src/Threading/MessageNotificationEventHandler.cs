@@ -1,0 +1,6 @@
+namespace EvvaVik.ZalriNia.Framework.Threading {
+	/// <summary>
+	/// T must derive from Message.
+	/// </summary>
+	public delegate void MessageNotificationEventHandler<T>(object sender, MessageNotificationEventArgs<T> e) where T : Message;
+}
