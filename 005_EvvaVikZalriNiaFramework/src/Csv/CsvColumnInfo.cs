@@ -8,8 +8,6 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 
-using MemberInfoUtility = EvvaVik.ZalriNia.Framework.Reflection.MemberInfoUtility;
-using EnumUtility = EvvaVik.ZalriNia.Framework.EnumUtility;
 using MemberValueAccessor = EvvaVik.ZalriNia.Framework.Reflection.MemberValueAccessor;
 using ReflectionUtility = EvvaVik.ZalriNia.Framework.Reflection.ReflectionUtility;
 using Resources = EvvaVik.ZalriNia.Framework.Properties.Resources;

@@ -3,8 +3,6 @@ using System.Data;
 using System.Data.Common;
 
 using EvvaVik.ZalriNia.Framework.Configuration;
-using EvvaVik.ZalriNia.Framework.Data.Service;
-using EvvaVik.ZalriNia.Framework.Logging;
 using EvvaVik.ZalriNia.Framework.Properties;
 
 namespace EvvaVik.ZalriNia.Framework.Data

@@ -15,7 +15,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
     using System.Threading;
     using System.Web;
 
-    using EvvaVik.ZalriNia.Framework.Core;
     using EvvaVik.ZalriNia.Framework.Diagnostics;
     using EvvaVik.ZalriNia.Framework.IO;
     using EvvaVik.ZalriNia.Framework.Net;

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Collections.Generic;
 using EvvaVik.ZalriNia.Framework.Net;
-using EvvaVik.ZalriNia.Framework.Security.Permissions;
 using EvvaVik.ZalriNia.Framework.Collection;
 using EvvaVik.ZalriNia.Framework.Web.Properties;
 

@@ -9,7 +9,6 @@ using System.Web;
 using System.Web.Security;
 using EvvaVik.ZalriNia.Framework.Configuration;
 using EvvaVik.ZalriNia.Framework.Diagnostics;
-using EvvaVik.ZalriNia.Framework.Web.Actions;
 using EvvaVik.ZalriNia.Framework.Web.Handlers;
 using EvvaVik.ZalriNia.Framework.Web.Properties;
 

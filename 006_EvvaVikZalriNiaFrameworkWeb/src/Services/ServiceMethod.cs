@@ -16,7 +16,6 @@ using EvvaVik.ZalriNia.Framework.Reflection;
 using EvvaVik.ZalriNia.Framework.Validator;
 using EvvaVik.ZalriNia.Framework.Web.Handlers;
 using EvvaVik.ZalriNia.Framework.Web.Process;
-using EvvaVik.ZalriNia.Framework.Web.Timing;
 using EvvaVik.ZalriNia.Framework.Web.Properties;
 
 namespace EvvaVik.ZalriNia.Framework.Web.Services
