@@ -48,9 +48,8 @@ namespace EvvaVik.ZalriNia.Framework.ComponentModel {
                     return null;
                 }
 
-                var jsonRawValue = value as JsonRawValue;
-                if (jsonRawValue != null) {
-                    return jsonRawValue.Value;
+                if (value is JsonRawValue) {
+                    return ((JsonRawValue)value).Value;
                 }
             }
 

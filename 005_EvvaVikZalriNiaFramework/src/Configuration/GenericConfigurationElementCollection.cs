@@ -32,6 +32,26 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
 
                 return (TValue)this.BaseGet(key);
             }
+            // The element must carry the key; an existing entry under it is replaced.
+            set {
+                if (ReferenceEquals(key, null)) {
+                    throw new ArgumentNullException("key");
+                }
+
+                if (value == null) {
+                    throw new ArgumentNullException("value");
+                }
+
+                if (!key.Equals(this.GetRawElementKey(value))) {
+                    throw new ArgumentException(Framework.Properties.Resources.Argument_NotMatchKeyAndElementKey);
+                }
+
+                if (this.BaseGet(key) != null) {
+                    this.BaseRemove(key);
+                }
+
+                this.BaseAdd(value);
+            }
         }
 
         public virtual TValue GetAt(Int32 index) {

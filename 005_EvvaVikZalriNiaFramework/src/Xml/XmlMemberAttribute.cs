@@ -60,6 +60,14 @@ namespace EvvaVik.ZalriNia.Framework.Xml
       /// <param name="memberType">属性のメンバ型。</param>
       /// <param name="name">属性のメンバ名。</param>
       /// <param name="namespaceURI">属性の名前空間。</param>
+      /// <summary>
+      /// Element または Attribute のメンバを名前で指定します。名前空間は 1 引数の形と同じく、Attribute は空、Element は任意です。
+      /// </summary>
+      public XmlMemberAttribute(XmlMemberType memberType, String name)
+         : this(memberType, name, memberType == XmlMemberType.Attribute ? String.Empty : null)
+      {
+      }
+
       [SuppressMessage("Microsoft.Naming",
           "CA1709:IdentifiersShouldBeCasedCorrectly",
           Justification = "OK, Same as System.Xml.")]

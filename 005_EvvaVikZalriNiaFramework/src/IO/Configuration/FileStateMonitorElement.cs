@@ -16,7 +16,7 @@ namespace EvvaVik.ZalriNia.Framework.IO.Configuration
     /// or derive from IFileStateMonitor.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("{Type.Name}")]
-    public class FileStateMonitorElement : AnonymouseParameterConfigurationElement
+    public class FileStateMonitorElement : AnonymouseParameterGenericConfigurationElement<Type>
     {
         // constants
 
