@@ -70,13 +70,12 @@ namespace EvvaVik.ZalriNia.Framework.Bean
                 throw new ArgumentException(Utility.Format(Resources.Argument_MethodBeanInfo_InvalidTargetType, this.targetType.FullName), "targetBean");
             }
 
-            // The array has one slot per marked member and follows the order of the members. That
-            // order must equal the order of the method's parameters, or the arguments will reach
-            // the wrong parameters.
-            object[] args = new object[this.memberInfos.Count];
+            // The array has one slot per method parameter; each marked member fills the slot at
+            // the position of the parameter it is bound to.
+            object[] args = new object[this.methodInfo.GetParameters().Length];
             for (int i = 0; i < this.memberInfos.Count; i++)
             {
-                args[i] = this.memberInfos[i].GetParameterValue(targetBean);
+                args[this.memberInfos[i].ParameterInfo.Position] = this.memberInfos[i].GetParameterValue(targetBean);
             }
 
             return this.methodInfo.Invoke(obj, args);

@@ -558,7 +558,7 @@ namespace EvvaVik.ZalriNia.Framework.Collection {
 		/// <param name="index">The zero-based index in array at which copying begins.</param>
 		[SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes", Justification = "OK, Exists same member.")]
 		void ICollection.CopyTo(Array array, int index) {
-			((ICollection)dictionary).CopyTo(array, index);
+			((ICollection)CombineParent()).CopyTo(array, index);
 		}
 
 		#endregion

@@ -112,8 +112,7 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
             if (string.IsNullOrEmpty(variableString))
                 return variableString;
             string value;
-            // This overload does not pass culture or uiCulture on to the expansion.
-            VariableString.Expand(variableString, VariableResolver, out value);
+            new VariableString(variableString).Expand(VariableResolver, culture, uiCulture, out value);
             return value;
         }
 

@@ -1,10 +1,15 @@
 namespace EvvaVik.ZalriNia.Framework.Reflection {
 	/// <summary>
-	/// Last value: try non-public members first, then public only.
+	/// PublicAndNonPublicThenPublicOnly (alias Instance): the first member of a path at any
+	/// access level, the members below it public only.
 	/// </summary>
 	public enum MemberAccessLevel {
 		PublicOnly,
 		PublicAndNonPublic,
-		PublicAndNonPublicThenPublicOnly
+		PublicAndNonPublicThenPublicOnly,
+		/// <summary>
+		/// Same as <see cref="PublicAndNonPublicThenPublicOnly"/>.
+		/// </summary>
+		Instance = PublicAndNonPublicThenPublicOnly
 	}
 }

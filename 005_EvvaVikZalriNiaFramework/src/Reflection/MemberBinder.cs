@@ -172,32 +172,52 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
             if (!ResolveTarget(target, expression, baseType, memberAccessLevel, out targetObject, out targetAccessor, out targetIndex))
                 return;
 
-            // A value that is already an instance of the member type is assigned as is; null skips
+            // An indexed final step writes one element of the collection that the member holds:
+            // an array slot, else the collection's Item indexer. The value is converted to the
+            // element type and the member itself keeps its collection.
+            object collection = null;
+            PropertyInfo indexerProperty = null;
+            Type valueType = targetAccessor.Type;
+            if (targetIndex != null)
+            {
+                collection = targetAccessor.GetValue(targetObject);
+                if (collection == null)
+                    return;
+
+                if (collection is Array)
+                {
+                    valueType = collection.GetType().GetElementType();
+                }
+                else
+                {
+                    indexerProperty = collection.GetType().GetProperty("Item", CollectionPropertyBindingFlags, null, null, new Type[] { targetIndex[0].GetType() }, null);
+                    if (indexerProperty == null)
+                        throw new ArgumentException(Utility.Format(Resources.Argument_PropertyBinder_PropertyNotFound, "Item", collection.GetType().FullName), "expression");
+
+                    valueType = indexerProperty.PropertyType;
+                }
+            }
+
+            // A value that is already an instance of the target type is assigned as is; null skips
             // conversion and is assigned directly.
-            bool ready = value != null && targetAccessor.Type.IsInstanceOfType(value);
+            bool ready = value != null && valueType.IsInstanceOfType(value);
             if (ready == false && value != null)
             {
-                System.ComponentModel.TypeConverter converter = TypeExtendedDescriptor.GetConverter(targetAccessor.Type);
-                // Conversion goes through the type converter for the member type, so a string such
+                System.ComponentModel.TypeConverter converter = TypeExtendedDescriptor.GetConverter(valueType);
+                // Conversion goes through the type converter for the target type, so a string such
                 // as "42" can be assigned to an int member when its converter accepts strings.
                 if (converter == null || !converter.CanConvertFrom(value.GetType()))
-                    throw new ArgumentException(Utility.Format(Resources.Argument_PropertyBinder_CannotConvertValue, value, targetAccessor.Type), "value");
+                    throw new ArgumentException(Utility.Format(Resources.Argument_PropertyBinder_CannotConvertValue, value, valueType), "value");
 
                 value = converter.ConvertFrom(value);
             }
 
-            // An indexed final step needs a property accessor, because the index arguments are
-            // passed to PropertyInfo.SetValue.
-            if (targetIndex != null)
-            {
-                PropertyValueAccessor indexerAccessor = targetAccessor as PropertyValueAccessor;
-                if (indexerAccessor == null)
-                    throw new ArgumentException(Utility.Format(Resources.Argument_PropertyBinder_CannotConvertValue, value, targetAccessor.Type), "value");
-
-                indexerAccessor.PropertyInfo.SetValue(targetObject, value, targetIndex);
-            }
-
-            targetAccessor.SetValue(targetObject, value);
+            if (indexerProperty != null)
+                indexerProperty.SetValue(collection, value, targetIndex);
+            else if (collection != null)
+                ((Array)collection).SetValue(value, (int)targetIndex[0]);
+            else
+                targetAccessor.SetValue(targetObject, value);
         }
 
         private static bool ResolveTarget(object baseObject, string expression, Type baseType, MemberAccessLevel memberAccessLevel, out object targetObject, out MemberValueAccessor targetAccessor, out object[] targetIndex)

@@ -511,7 +511,7 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
 		/// <param name="parameterTypes">参数。</param>
 		/// <returns>属性信息。</returns>
 		[SuppressMessage("Microsoft.Naming", "CA1726:UsePreferredTerms", Justification = "OK, Valid naming.")]
-		public static PropertyInfo GetProperty(Type type, string name, BindingFlags bindingFlags, Type propertyType, Type[] parameterTypes)
+		public static PropertyInfo GetProperty(Type type, string name, BindingFlags bindingFlags, Type propertyType, params Type[] parameterTypes)
 		{
 			if(type == null)
 			{
@@ -546,7 +546,7 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
 		/// <param name="parameterTypes">参数。</param>
 		/// <returns>方法信息。</returns>
 		[SuppressMessage("Microsoft.Naming", "CA1726:UsePreferredTerms", Justification = "OK, Valid naming.")]
-		public static MethodInfo GetMethod(Type type, string name, BindingFlags bindingFlags, Type returnType, Type[] parameterTypes)
+		public static MethodInfo GetMethod(Type type, string name, BindingFlags bindingFlags, Type returnType, params Type[] parameterTypes)
 		{
 			if(type == null)
 			{
@@ -567,9 +567,9 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
 				throw new ArgumentNullException("returnType");
 			}
 
-			// A null parameter list is passed through as is; the return type is checked only after
-			// the lookup.
-			MethodInfo mi = type.GetMethod(name, bindingFlags, null, parameterTypes, null);
+			// A null parameter list means a parameterless method; the return type is checked only
+			// after the lookup.
+			MethodInfo mi = type.GetMethod(name, bindingFlags, null, parameterTypes ?? Type.EmptyTypes, null);
 			if(mi == null || mi.ReturnType != returnType)
 			{
 				return null;

@@ -92,6 +92,11 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
             // A property with neither getter nor setter would leave both null and throw here; the
             // static flag is taken from whichever accessor exists.
             bool isStatic = (getter ?? setter).IsStatic;
+            // Open-instance delegates cannot call the accessors of a struct through a boxed
+            // instance, so struct properties go through reflection instead.
+            if (!isStatic && propertyInfo.ReflectedType.IsValueType)
+                return new ReflectedPropertyValueAccessor(propertyInfo);
+
             Type type;
             Type getterDelegateType;
             Type setterDelegateType;
@@ -123,5 +128,27 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
         }
 
         #endregion
+
+        /// <summary>
+        /// Reads and writes a struct property through reflection; a write changes the boxed
+        /// instance passed in.
+        /// </summary>
+        private sealed class ReflectedPropertyValueAccessor : PropertyValueAccessor
+        {
+            internal ReflectedPropertyValueAccessor(PropertyInfo propertyInfo)
+                : base(propertyInfo)
+            {
+            }
+
+            public override object GetValue(object obj)
+            {
+                return this.PropertyInfo.GetValue(obj, null);
+            }
+
+            public override void SetValue(object obj, object value)
+            {
+                this.PropertyInfo.SetValue(obj, value, null);
+            }
+        }
     }
 }

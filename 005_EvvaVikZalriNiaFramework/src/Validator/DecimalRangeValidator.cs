@@ -85,7 +85,7 @@ namespace EvvaVik.ZalriNia.Framework.Validator
             }
             else
             {
-                string valueAsString = value.ToString();
+                string valueAsString = Convert.ToString(value, CultureInfo.InvariantCulture);
                 // An empty string form is treated as no value and passes.
                 if (valueAsString.Length == 0)
                 {

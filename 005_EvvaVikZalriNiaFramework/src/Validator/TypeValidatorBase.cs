@@ -57,9 +57,9 @@ namespace EvvaVik.ZalriNia.Framework.Validator
                 return;
             }
 
-            // Other values are checked through their text. For example, the long 70000 becomes
-            // "70000", which Int16 parsing rejects as overflow.
-            string valueAsString = value.ToString();
+            // Other values are checked through their invariant-culture text. For example, the long
+            // 70000 becomes "70000", which Int16 parsing rejects as overflow.
+            string valueAsString = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             if (valueAsString.Length == 0)
             {
                 return;

@@ -108,10 +108,9 @@ namespace EvvaVik.ZalriNia.Framework.Validator
 
             try
             {
-                // Peek throws InvalidOperationException on an empty stack, and the catch below
-                // does not handle it. At least one member must be pushed before this call. The
-                // stack made by the public ValidateAll starts empty.
-                validator.Validate(value, validationStack.Peek());
+                // The innermost member is passed; the stack made by the public ValidateAll starts
+                // empty, and then no member is passed.
+                validator.Validate(value, validationStack.Count > 0 ? validationStack.Peek() : null);
             }
             catch (ValidationException ex)
             {

@@ -473,7 +473,7 @@ namespace EvvaVik.ZalriNia.Framework.Xml
             // The resolver the settings would have used, or a plain XmlUrlResolver when there is
             // none, is wrapped so the listed entries are served first.
             XmlResolver resolver = new XmlEntryResolver(
-                MethodInvoker.Invoke<XmlResolver>(xmlSettings, "GetXmlResolver", false) ?? new XmlUrlResolver(), entries);
+                xmlSettings.XmlResolver, entries);
             xmlSettings.XmlResolver = resolver;
             // The schema set gets the same resolver, so imports and includes inside schemas also
             // resolve to the registered entries.

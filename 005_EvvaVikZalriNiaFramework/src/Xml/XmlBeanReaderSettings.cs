@@ -42,6 +42,11 @@ namespace EvvaVik.ZalriNia.Framework.Xml
         private readonly XmlReaderSettings settings;
 
         /// <summary>
+        /// The resolver last set, kept here because the wrapped settings do not expose it.
+        /// </summary>
+        private XmlResolver xmlResolver;
+
+        /// <summary>
         /// XmlBeanReaderSettings の新しいインスタンスを初期化します。
         /// 
         /// </summary>
@@ -111,14 +116,12 @@ namespace EvvaVik.ZalriNia.Framework.Xml
         {
             get
             {
-                // This calls GetXmlResolver on the wrapped settings and never returns null. When
-                // none is set, a new XmlUrlResolver is created on every read, so two reads may
-                // return different instances.
-                return MethodInvoker.Invoke<XmlResolver>(this.settings, "GetXmlResolver", false)
-                    ?? new XmlUrlResolver();
+                // This never returns null. When none is set, a new XmlUrlResolver is created on
+                // every read, so two reads may return different instances.
+                return this.xmlResolver ?? new XmlUrlResolver();
             }
             // Setting null is accepted. The getter still returns a resolver afterwards.
-            set { this.settings.XmlResolver = value; }
+            set { this.settings.XmlResolver = this.xmlResolver = value; }
         }
 
         /// <summary>
@@ -267,7 +270,7 @@ namespace EvvaVik.ZalriNia.Framework.Xml
         {
             // The wrapped settings are copied, so changes to the clone, such as added handlers or
             // schemas, leave the original untouched.
-            return new XmlBeanReaderSettings(this.settings.Clone());
+            return new XmlBeanReaderSettings(this.settings.Clone()) { xmlResolver = this.xmlResolver };
         }
     }
 }

@@ -42,7 +42,7 @@ namespace EvvaVik.ZalriNia.Framework.Xml
       /// このメソッドは <see cref="IXmlLineInfo"/> を <see cref="XmlReader"/> から抽出します。
       /// </summary>
       /// <param name="reader">読み込み元の XML データを <see cref="XmlReader"/> にポイントさせます。</param>
-      internal void Load(XmlReader reader)
+      public override void Load(XmlReader reader)
       {
          // This must be set before base.Load, which calls CreateElement for each element it reads.
          // A reader without IXmlLineInfo gives null, and its elements carry no position.

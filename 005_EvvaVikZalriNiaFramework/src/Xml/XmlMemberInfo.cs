@@ -378,7 +378,7 @@ namespace EvvaVik.ZalriNia.Framework.Xml {
                 DateTime dateTime = (DateTime)value;
                 // A DateTime of kind Unspecified uses the format without a time zone; Utc and
                 // Local use the one with a time zone.
-                return dateTime.ToString((dateTime.Kind == DateTimeKind.Unspecified ? settings.DateTimeFormatWithoutTimeZone : settings.DateTimeFormatWithTimeZone), CultureInfo.CurrentCulture);
+                return dateTime.ToString((dateTime.Kind == DateTimeKind.Unspecified ? settings.DateTimeFormatWithoutTimeZone : settings.DateTimeFormatWithTimeZone), CultureInfo.InvariantCulture);
             }
 
             if (this.typeConverter.CanConvertTo(typeof(String))) {
