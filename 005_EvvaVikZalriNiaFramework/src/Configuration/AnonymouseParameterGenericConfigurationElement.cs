@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
+using System.Reflection;
 
 namespace EvvaVik.ZalriNia.Framework.Configuration {
     /// <summary>
@@ -75,10 +76,18 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
             }
         }
 
+        /// <summary>
+        /// A property added before Init (by a constructor that sets it) is not added again.
+        /// </summary>
         protected void AddFixedProperty(ConfigurationProperty property) {
             lock (this.syncLock) {
+                if (this.fixedProperties.ContainsKey(property.Name)) {
+                    return;
+                }
+
                 this.Properties.Add(property);
                 this.fixedProperties[property.Name] = property;
+                this.RegisterPropertyInformation(property);
             }
         }
 
@@ -203,9 +212,32 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
         protected override bool OnDeserializeUnrecognizedAttribute(String name, String value) {
             var property = new ConfigurationProperty(name, typeof(String), value);
             this.Properties.Add(property);
+            this.RegisterPropertyInformation(property);
             this[property] = value;
             this.AdditionalParameters[name] = value;
             return true;
+        }
+
+        /// <summary>
+        /// Mono's ConfigurationElement reads and writes every value through the property
+        /// information that ElementInformation took from Properties when first read, so a property
+        /// added later must be entered there too. The .NET Framework keeps values apart from that
+        /// information and has no such entry point, so nothing is done there.
+        /// </summary>
+        private void RegisterPropertyInformation(ConfigurationProperty property) {
+            MethodInfo add = typeof(PropertyInformationCollection).GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(PropertyInformation) }, null);
+            if (add == null) {
+                return;
+            }
+
+            PropertyInformationCollection propertyInformations = this.ElementInformation.Properties;
+            if (propertyInformations[property.Name] != null) {
+                return;
+            }
+
+            add.Invoke(propertyInformations, new[] {
+                Activator.CreateInstance(typeof(PropertyInformation), BindingFlags.Instance | BindingFlags.NonPublic, null, new Object[] { this, property }, null)
+            });
         }
 
         private ConfigurationPropertyCollection CloneProperties() {
@@ -233,6 +265,7 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
             if ((property = propertyCollection[name]) == null) {
                 property = new ConfigurationProperty(name, typeof(String), null);
                 propertyCollection.Add(property);
+                this.RegisterPropertyInformation(property);
             }
 
             this[property] = value;

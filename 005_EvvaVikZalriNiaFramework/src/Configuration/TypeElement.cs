@@ -27,6 +27,9 @@ namespace EvvaVik.ZalriNia.Framework.Configuration
 
 		public TypeElement(Type type)
 		{
+			// The property is added before it is set; Init adds it only for elements that the
+			// configuration system creates.
+			AddFixedProperty(TypeProperty);
 			Type = type;
 		}
 
