@@ -97,9 +97,9 @@ namespace EvvaVik.ZalriNia.Framework.Build {
             // Sources and Outputs are paired by index, so the counts must match; a null array
             // counts as zero, so two null arrays pass here and reach the empty check below.
             if (ClosureCompiler.GetItemCount(this.sources) != ClosureCompiler.GetItemCount(this.outputs)) {
-                // The arguments go in the order outputs count, sources count, then the two names,
-                // so they fill the resource placeholders in that order.
-                Log.LogError(Properties.Resources.Log_ClosureCompiler_InvalidSourcesAndOutputs, ClosureCompiler.GetItemCount(this.outputs), ClosureCompiler.GetItemCount(this.sources), "Outputs", "Sources");
+                // The arguments go in the order name, count, name, count, so each name fills the
+                // resource placeholder beside its own count.
+                Log.LogError(Properties.Resources.Log_ClosureCompiler_InvalidSourcesAndOutputs, "Outputs", ClosureCompiler.GetItemCount(this.outputs), "Sources", ClosureCompiler.GetItemCount(this.sources));
                 return false;
             }
             else if (ClosureCompiler.GetItemCount(this.sources) == 0) {

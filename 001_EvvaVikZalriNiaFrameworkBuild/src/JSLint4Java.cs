@@ -109,7 +109,7 @@ namespace EvvaVik.ZalriNia.Framework.Build {
 
             // When Outputs is given, it must pair one to one with Sources by index.
             if (outputCount > 0 && JSLint4Java.GetItemCount(this.sources) != outputCount) {
-                Log.LogError(Properties.Resources.Log_JSLint4Java_InvalidSourcesAndOutputs, outputCount, JSLint4Java.GetItemCount(this.sources), "Outputs", "Sources");
+                Log.LogError(Properties.Resources.Log_JSLint4Java_InvalidSourcesAndOutputs, "Outputs", outputCount, "Sources", JSLint4Java.GetItemCount(this.sources));
                 return false;
             }
             else if (JSLint4Java.GetItemCount(this.sources) == 0) {

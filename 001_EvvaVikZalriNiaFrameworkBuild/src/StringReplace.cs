@@ -91,7 +91,7 @@ namespace EvvaVik.ZalriNia.Framework.Build {
             // OldValues and NewValues are paired by index. Two null lists count as equal, both
             // zero.
             if (StringReplace.GetItemCount(this.oldValues) != StringReplace.GetItemCount(this.newValues)) {
-                Log.LogError(Properties.Resources.Log_StringReplace_InvalidOldAndNewValues, StringReplace.GetItemCount(this.oldValues), StringReplace.GetItemCount(this.newValues), "OldValues", "NewValues");
+                Log.LogError(Properties.Resources.Log_StringReplace_InvalidOldAndNewValues, "OldValues", StringReplace.GetItemCount(this.oldValues), "NewValues", StringReplace.GetItemCount(this.newValues));
                 return false;
             }
 
