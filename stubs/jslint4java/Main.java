@@ -33,12 +33,12 @@ public final class Main {
         Charset encoding = StandardCharsets.UTF_8;
         for (int i = 0; i < args.length; i++) {
             String arg = args[i];
-            if (!arg.startsWith("--")) {
+            if (!arg.startsWith("-")) {
                 files.add(arg);
                 continue;
             }
             String name = arg.substring(2);
-            if (name.equals("help") || name.isEmpty()) {
+            if (!arg.startsWith("--") || name.equals("help") || name.isEmpty()) {
                 usage();
             }
             if (!VALUE_OPTIONS.contains(name)) {
