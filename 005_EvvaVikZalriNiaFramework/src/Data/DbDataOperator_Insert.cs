@@ -322,7 +322,7 @@ namespace EvvaVik.ZalriNia.Framework.Data {
           object val;
           if (!variables.TryGetValue(name, out val)) {
             // An unknown name is an error; a name mapped to null becomes an empty string.
-            throw new VariableNotFoundException(name, null);
+            throw new VariableNotFoundException(name, (string)null);
           }
           if (val == null) {
             return string.Empty;

@@ -236,9 +236,9 @@ namespace EvvaVik.ZalriNia.Framework.Data {
         /// <param name="includeVariablePart">如果为 <c>true</c> 则将变量成员作为包含处理，否则不处理。</param>
         /// <returns>该成员是否需要参数。</returns>
         protected internal override bool NeedParameter(SqlStatementBuilder builder, bool includeVariablePart) {
-            // The builder is asked only when variable parts are to be included. It receives the
-            // full Variable text, not just the name.
-            return includeVariablePart && builder.NeedParameter(variable);
+            // The builder is asked only when variable parts are to be included, with the name of
+            // the block that this part expands.
+            return includeVariablePart && builder.NeedParameter(name);
         }
         #endregion
     }

@@ -66,7 +66,7 @@ namespace EvvaVik.ZalriNia.Framework.Data {
                     }
                     part.Print ( builder, this );
                 }
-                return Mark ? SqlStatementAppendResult.Success : SqlStatementAppendResult.EmptyStatement;
+                return Mark ? SqlStatementAppendResult.Success : SqlStatementAppendResult.Empty;
             } finally {
                 EndMark ();
             }

@@ -210,13 +210,19 @@ namespace EvvaVik.ZalriNia.Framework.Data
             builder.Append('=');
 
             // For example, const string Name = "O'Brien" in type T with prefix "p_" is written as
-            // p_T.Name='O''Brien'. A null constant is written as NULL.
+            // p_T.Name='O''Brien'; a char is quoted the same way. A null constant is written as
+            // NULL.
             object value = fieldInfo.GetRawConstantValue();
             if (value == null)
             {
                 builder.Append("NULL");
             }
-            else if (fieldInfo.FieldType.IsPrimitive)
+            else if (value is bool)
+            {
+                // Booleans are written as 1 and 0, as the parameter literals are.
+                builder.Append((bool)value ? '1' : '0');
+            }
+            else if (fieldInfo.FieldType.IsPrimitive && !(value is char))
             {
                 // The invariant culture keeps the decimal point fixed, so 1.5 is written as 1.5 in
                 // every locale.

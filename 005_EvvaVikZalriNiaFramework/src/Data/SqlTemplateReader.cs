@@ -412,7 +412,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
                             int endComment = IndexOf(line, GlobalPairCommentClose, index);
                             if (endComment != -1)
                             {
-                                index += GlobalPairCommentClose.Length;
+                                index = endComment + GlobalPairCommentClose.Length;
                                 state = CursorState.None;
                                 continue;
                             }
@@ -503,7 +503,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
 
         private static bool StartsWith(string target, string search, int startIndex)
         {
-            return IndexOf(target, search, startIndex) != -1;
+            return IndexOf(target, search, startIndex) == startIndex;
         }
 
         /// <summary>
@@ -518,13 +518,13 @@ namespace EvvaVik.ZalriNia.Framework.Data
         /// <exception cref="ArgumentOutOfRangeException">startIndex が範囲外の値で存在している場合</exception>
         private static int IndexOf(string target, string search, int startIndex)
         {
-            // Prevents an out-of-range count near the end of the line; too few characters left
+            // Prevents an out-of-range start near the end of the line; too few characters left
             // means no match.
             if (target.Length < startIndex + search.Length)
             {
                 return -1;
             }
-            return target.IndexOf(search, startIndex, search.Length, StringComparison.Ordinal);
+            return target.IndexOf(search, startIndex, StringComparison.Ordinal);
         }
 
         private static void AppendSql(

@@ -340,7 +340,17 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
 
 					return result;
 				},
-				"ExecuteScalar" );
+				"ExecuteReader" );
+		}
+
+		public virtual int ExecuteNonQuery()
+		{
+			return this.ExecuteCommandVerbose<int>( () => this.command.ExecuteNonQuery(), "ExecuteNonQuery" );
+		}
+
+		public virtual object ExecuteScalar()
+		{
+			return this.ExecuteCommandVerbose<object>( () => this.command.ExecuteScalar(), "ExecuteScalar" );
 		}
 
 		public virtual void Prepare()

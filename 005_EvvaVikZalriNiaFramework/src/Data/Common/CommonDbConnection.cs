@@ -528,7 +528,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
             {
                 this.connection.Open();
             }
-            catch (System.Data.SqlClient.SqlException err)
+            catch (DbException err)
             {
                 // In diagnostic mode the log also carries the configured connection string, with
                 // password keys removed first; otherwise only the setting name and message are

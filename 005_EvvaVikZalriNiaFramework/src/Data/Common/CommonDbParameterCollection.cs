@@ -219,6 +219,16 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
                 // events are returned, not the native parameters.
                 return this.list[index];
             }
+            set
+            {
+                // Both lists are replaced at the same index; the old parameter is reported removed
+                // and the new one added, so the change handlers move with them.
+                TParameter item = this.list[index];
+                ((IList)this.collection)[index] = value.NativeDbDataParameter;
+                this.list[index] = value;
+                this.OnParameterChanged(new CommandParameterEventArgs(CommandParameterEventType.ParameterRemoved, item));
+                this.OnParameterChanged(new CommandParameterEventArgs(CommandParameterEventType.ParameterAdded, value));
+            }
         }
 
         /// <summary>
@@ -263,9 +273,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
 
                 if (index != -1)
                 {
-                    // This assigns through the integer indexer, which in the shown code has only a
-                    // getter on the class type, so replacement depends on what that member
-                    // resolves to.
+                    // Replaces the parameter of that name in place.
                     this[index] = value;
                     return;
                 }

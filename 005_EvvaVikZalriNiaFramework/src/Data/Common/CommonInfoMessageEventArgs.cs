@@ -98,8 +98,9 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
         {
             get
             {
-                // The provider's error code is reported as the message number.
-                return NativeInfoMessageEventArgs.ErrorCode;
+                // The provider's error code, an object holding a number or an SQLiteErrorCode, is
+                // reported as the message number.
+                return Convert.ToInt32(NativeInfoMessageEventArgs.ErrorCode, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 

@@ -1,8 +1,6 @@
 namespace EvvaVik.ZalriNia.Framework.Data.Configuration {
     using System.Diagnostics;
     using EvvaVik.ZalriNia.Framework.Configuration;
-    using EvvaVik.ZalriNia.Framework.Data.OleDb;
-    using EvvaVik.ZalriNia.Framework.Data.Oracle;
     using EvvaVik.ZalriNia.Framework.Data.Sql;
 
     /// <summary>
@@ -33,13 +31,10 @@ namespace EvvaVik.ZalriNia.Framework.Data.Configuration {
         /// Initializes a new instance of the <see cref="T:System.Configuration.ConfigurationElementCollection" /> class.
         /// </summary>
         protected override void Init() {
-            // These three built-in providers are added after base initialization. Configured
-            // entries are merged on top of them, so the built-ins exist even when the section
-            // lists none.
+            // The built-in provider is added after base initialization. Configured entries are
+            // merged on top of it, so the built-in exists even when the section lists none.
             base.Init();
-            Add(new CommonDbProviderElement("System.Data.OleDb", typeof(OleDbProvider)));
             Add(new CommonDbProviderElement("System.Data.SqlClient", typeof(SqlProvider)));
-            Add(new CommonDbProviderElement("System.Data.OracleClient", typeof(OracleProvider)));
         }
     }
 }

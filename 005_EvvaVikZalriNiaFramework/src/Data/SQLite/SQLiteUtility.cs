@@ -4,6 +4,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
     using System.Collections.Generic;
     using System.Data;
     using System.Diagnostics.CodeAnalysis;
+    using System.Globalization;
     using System.Text;
     using System.Text.RegularExpressions;
     using System.Web;
@@ -47,6 +48,11 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
         /// </summary>
         private const string CurrentSequenceValueAfterInsert = "SELECT last_insert_rowid();";
 
+        /// <summary>
+        /// 保存 AUTOINCREMENT 序號的系統資料表名稱。
+        /// </summary>
+        private const string SequenceTableName = "sqlite_sequence";
+
 
         /// <summary>
         /// 初始化 SQLiteUtility 類別的新執行個體。
@@ -83,9 +89,10 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
             if (str.Length == 0)
                 return value;
 
-            // "[" must be replaced first; otherwise the brackets added for % and _ would be
-            // escaped again. Example: "a_%" becomes "a[_][%]".
-            return str.Replace("[", "[[]").Replace("%", "[%]").Replace("_", "[_]");
+            // SQLite's LIKE knows no brackets, so the wild cards are escaped with a backslash and
+            // the statement must say ESCAPE '\'. "\" must be replaced first; otherwise the
+            // backslashes added for % and _ would be escaped again. Example: "a_%" becomes "a\_\%".
+            return str.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
         }
 
         /// <summary>
@@ -162,7 +169,10 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
         /// <returns>傳回重置 SQLite 序列之後目前序號值的 SQL 陳述式。</returns>
         public override string GetResetSequenceValue(string sequenceName, string schemaName)
         {
-            throw new NotSupportedException();
+            // An AUTOINCREMENT table keeps its last value in sqlite_sequence under the table name;
+            // without that row the next value is one more than the largest key left in the table.
+            return "DELETE FROM " + EscapeTableName(SequenceTableName, schemaName)
+                + " WHERE name = " + ConvertToSqlStringLiteral(sequenceName) + ";";
         }
 
         /// <summary>
@@ -174,7 +184,19 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
         /// <returns>傳回重置 SQLite 序列之後目前序號值的 SQL 陳述式。</returns>
         public override string GetResetSequenceValue(string sequenceName, object nextValue, string schemaName)
         {
-            throw new NotSupportedException();
+            // Values of 1 or less fall back to the plain reset, as for SQL Server.
+            long value = Convert.ToInt64(nextValue, CultureInfo.InvariantCulture);
+            if (value <= 1)
+            {
+                return GetResetSequenceValue(sequenceName, schemaName);
+            }
+
+            // SQLite takes the larger of the stored value and the largest key in the table, so the
+            // next row gets nextValue unless the table already holds a larger key.
+            return GetResetSequenceValue(sequenceName, schemaName)
+                + " INSERT INTO " + EscapeTableName(SequenceTableName, schemaName)
+                + " (name, seq) VALUES (" + ConvertToSqlStringLiteral(sequenceName) + ", "
+                + (value - 1).ToString(CultureInfo.InvariantCulture) + ");";
         }
 
 
@@ -251,6 +273,16 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
             return parameters;
         }
 
+
+        /// <summary>
+        /// 將字串轉換成 SQL 字串字面值。
+        /// </summary>
+        /// <param name="value">字串。</param>
+        /// <returns>以單引號括住的字面值。</returns>
+        private static string ConvertToSqlStringLiteral(string value)
+        {
+            return "'" + value.Replace("'", "''") + "'";
+        }
 
         /// <summary>
         /// 將參數轉換成 SQL 字串。
