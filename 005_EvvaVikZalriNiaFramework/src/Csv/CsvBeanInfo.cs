@@ -5,6 +5,7 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 	using System.Diagnostics;
 	using System.Diagnostics.CodeAnalysis;
 	using System.Globalization;
+	using System.Linq;
 	using System.Reflection;
 	using EvvaVik.ZalriNia.Framework.ComponentModel;
 	using EvvaVik.ZalriNia.Framework.Properties;
@@ -295,7 +296,8 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 			
 			// index counts column positions only; null gaps and unknown member kinds advance it
 			// while special members do not, so the return value is the number of columns used.
-			foreach (var columnInfo in baseColumnInfos ?? fixedColumnInfos) {
+			// Without given infos the special members come first, then the fixed layout.
+			foreach (var columnInfo in baseColumnInfos ?? specifiedColumnInfos.Concat(fixedColumnInfos)) {
 				if (columnInfo == null) {
 					index++;
 					continue;

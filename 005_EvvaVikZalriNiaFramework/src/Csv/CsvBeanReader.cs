@@ -136,6 +136,11 @@ namespace EvvaVik.ZalriNia.Framework.Csv
                 }
                 indices[i + subtract] = columnInfo != null ? columnInfo.Index : -1;
             }
+            // The array was sized before the later mapped columns were counted.
+            if (indices != null)
+            {
+                Array.Resize(ref indices, this.columnInfos.Count + subtract);
+            }
             // True only when at least one slot was unmapped or multi-column.
             exists = indices != null;
             return true;

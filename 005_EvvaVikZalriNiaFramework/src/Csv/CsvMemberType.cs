@@ -6,6 +6,11 @@ namespace EvvaVik.ZalriNia.Framework.Csv
     public enum CsvMemberType
     {
         /// <summary>
+        /// カラムに対応しないことを表します。
+        /// </summary>
+        None = -1,
+
+        /// <summary>
         /// カラムの値を表します。
         /// </summary>
         Value = 0,

@@ -519,15 +519,25 @@ namespace EvvaVik.ZalriNia.Framework.Csv
             do
             {
                 addingColumn = false;
+                var fieldStart = true;
 
                 while (true)
                 {
-                    // A quote opens a quoted field only at the start of a field.
+                    // A quote opens a quoted field only at the start of a field; elsewhere it is
+                    // kept as text.
                     if (!isSub && line[index] == '"')
                     {
-                        isSub = true;
+                        if (fieldStart)
+                        {
+                            isSub = true;
+                        }
+                        else
+                        {
+                            sb.Append('"');
+                        }
                         index++;
                     }
+                    fieldStart = false;
                     var match = (isSub ? InnerDoubleQuotationRegex : OuterDoubleQuotationRegex).Match(line, index);
                     if (!match.Success)
                     {

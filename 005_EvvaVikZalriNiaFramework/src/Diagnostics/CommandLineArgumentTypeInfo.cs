@@ -204,8 +204,9 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
             {
                 string argumentLongName = member.ArgumentLongName;
 
-                // Hidden members are left out of the usage text but can still be parsed.
-                if (argumentLongName == null || member.MemberAttribute.Hide)
+                // Hidden members, and the unnamed member without a name label, are left out of
+                // the usage text but can still be parsed.
+                if ((argumentLongName.Length == 0 && String.IsNullOrEmpty(member.NameLabel)) || member.MemberAttribute.Hide)
                 {
                     continue;
                 }

@@ -251,10 +251,10 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
                     // A console target is created only when at least one of the four levels is not
                     // None. When all four are None, console stays null and the console checks
                     // below are skipped.
-                    if (loggingHelperElement.ConsoleLogError != ConsoleLevel.None
-                        || loggingHelperElement.ConsoleLogWarning != ConsoleLevel.None
-                        || loggingHelperElement.ConsoleLogInformation != ConsoleLevel.None
-                        || loggingHelperElement.ConsoleLogVerbose != ConsoleLevel.None)
+                    if (loggingHelperElement.ConsoleLogError != ConsoleStreamTarget.None
+                        || loggingHelperElement.ConsoleLogWarning != ConsoleStreamTarget.None
+                        || loggingHelperElement.ConsoleLogInformation != ConsoleStreamTarget.None
+                        || loggingHelperElement.ConsoleLogVerbose != ConsoleStreamTarget.None)
                     {
                         // Argument order is verbose, information, warning, error. This is the
                         // reverse of the order in the condition above.

@@ -12,6 +12,15 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics {
 		EventLog = 2,
 		Console = 4,
 		LogSystem = 3,
-		All = 7
+		All = 7,
+
+		// Other names used by callers in other parts: file and text logs are the trace
+		// listeners, the system logs are trace and event log.
+		File = Trace,
+		Textual = Trace,
+		Web = Trace,
+		System = LogSystem,
+		Default = All,
+		Framework = All
 	}
 }

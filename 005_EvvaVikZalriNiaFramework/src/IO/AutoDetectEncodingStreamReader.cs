@@ -349,9 +349,9 @@ namespace EvvaVik.ZalriNia.Framework.IO
         {
             charBufferLength = 0;
             charBufferPosition = 0;
-            // The decoder is reset to the default encoding, not the detected one, and the detected
-            // encoding is kept in use.
-            decoder = defaultEncoding.GetDecoder();
+            // The decoder starts again in the detected encoding, or the default one before any
+            // detection.
+            decoder = (encoding ?? defaultEncoding).GetDecoder();
             isBlocked = false;
         }
 

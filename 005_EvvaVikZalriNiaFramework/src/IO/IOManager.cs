@@ -46,15 +46,17 @@ namespace EvvaVik.ZalriNia.Framework.IO
 
         private static IOSection InitializeConfiguration()
         {
-            return ConfigurationLoader.GetSection<IOSection>(IOSection.SectionName);
+            // Without the section an empty one stands in.
+            return ConfigurationLoader.GetSection<IOSection>(IOSection.SectionName, false) ?? new IOSection();
         }
 
         private static IFileStateMonitor InitializeFileStateMonitor()
         {
             // The type comes from configuration, defaulting to BasicFileStateMonitor; any
             // exception here surfaces as a type initialisation failure of IOManager on first
-            // access.
-            return InstanceCreator.Invoke<IFileStateMonitor>(IOManager.ConfigurationInstance.FileStateMonitor.Type);
+            // access. A section created here, or read by Mono (which runs no Init), has no type
+            // until the element is given, so the default is applied here too.
+            return InstanceCreator.Invoke<IFileStateMonitor>(IOManager.ConfigurationInstance.FileStateMonitor.Type ?? typeof(BasicFileStateMonitor));
         }
     }
 }

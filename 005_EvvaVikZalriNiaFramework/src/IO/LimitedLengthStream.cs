@@ -121,7 +121,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
         {
             get
             {
-                return Math.Max(position, readLimitLength);
+                return Math.Max(position, position + readLimitLength);
             }
         }
 

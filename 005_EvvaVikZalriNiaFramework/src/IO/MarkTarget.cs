@@ -4,6 +4,11 @@ namespace EvvaVik.ZalriNia.Framework.IO {
 	/// </summary>
 	public enum MarkTarget {
 		Read,
-		Write
+		Write,
+
+		/// <summary>
+		/// Another name of Read: pushing back bytes already read.
+		/// </summary>
+		PushBack = Read
 	}
 }

@@ -7,6 +7,12 @@ namespace EvvaVik.ZalriNia.Framework.IO {
 		Unregistered,
 		FileCreated,
 		FileDeleted,
-		FileChanged
+		FileChanged,
+
+		// Other names used by callers in other parts; none is a change of the file itself.
+		Unchanged = Registered,
+		Exist = Registered,
+		Changed = Registered,
+		Unknown = Unregistered
 	}
 }

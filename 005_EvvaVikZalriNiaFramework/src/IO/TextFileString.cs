@@ -290,7 +290,7 @@ namespace EvvaVik.ZalriNia.Framework.IO {
             }
             Match lastNewLinePosition = newlinePositions[newlinePositions.Count - 1];
             lineNumber = position.Position.LineNumber + newlinePositions.Count;
-            columnNumber = 1 + (index - (lastNewLinePosition.Index + lastNewLinePosition.Length));
+            columnNumber = 1 + (index - position.Offset - (lastNewLinePosition.Index + lastNewLinePosition.Length));
         }
 
         #endregion

@@ -590,8 +590,7 @@ namespace EvvaVik.ZalriNia.Framework.Json
 			}
 			else if (value is Enum)
 			{
-				// Both branches widen to Int64. An unsigned enum above long.MaxValue would
-				// overflow in Convert.ToInt64.
+				// Signed enums widen to Int64 and unsigned ones to UInt64, so every value fits.
 				switch (Convert.GetTypeCode(value))
 				{
 					case TypeCode.SByte:
@@ -605,7 +604,7 @@ namespace EvvaVik.ZalriNia.Framework.Json
 					case TypeCode.UInt16:
 					case TypeCode.UInt32:
 					case TypeCode.UInt64:
-						WriteLiteral(Convert.ToInt64(value, CultureInfo.InvariantCulture) != 0);
+						WriteLiteral(Convert.ToUInt64(value, CultureInfo.InvariantCulture) != 0);
 						break;
 
 					default:

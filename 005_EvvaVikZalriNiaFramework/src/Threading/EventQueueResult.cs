@@ -6,6 +6,11 @@ namespace EvvaVik.ZalriNia.Framework.Threading {
 		Success,
 		NotExists,
 		Timeout,
-		Disposed
+		Disposed,
+
+		/// <summary>
+		/// Another name of Success, used by the service commands.
+		/// </summary>
+		Completed = Success
 	}
 }

@@ -8,8 +8,8 @@ using System.Configuration;
 namespace EvvaVik.ZalriNia.Framework.IO.Configuration
 {
     /// <summary>
-    /// When the section is absent, Init and Reset still supply a BasicFileStateMonitor, so
-    /// FileStateMonitor always has a type to create.
+    /// Init and Reset supply a BasicFileStateMonitor when the element is left out. A new section
+    /// and Mono's configuration run neither, so IOManager applies the same default.
     /// </summary>
     public class IOSection : ConfigurationSection
     {
