@@ -163,8 +163,8 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
 			try
 			{
 				// Reading BufferWidth throws when no console is attached or output is redirected,
-				// which is what this probe detects.
-				return Console.BufferWidth >= 0;
+				// which is what this probe detects; Mono returns 0 there instead.
+				return Console.BufferWidth > 0;
 			}
 			catch (Exception)
 			{
