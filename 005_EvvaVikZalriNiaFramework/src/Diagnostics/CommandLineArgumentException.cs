@@ -11,15 +11,15 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
     public class CommandLineArgumentException : Exception
     {
         /// <summary>
-        /// The message is <paramref name="format"/> with the argument in place of {0}.
+        /// The message is <paramref name="message"/> followed by the argument it is about.
         /// </summary>
-        public CommandLineArgumentException(string format, string argument)
-            : base(Utility.Format(format, argument))
+        public CommandLineArgumentException(string message, string argument)
+            : base(Utility.Format(Properties.Resources.CommandLineArgumentException_MessageFormat, message, argument))
         {
         }
 
-        public CommandLineArgumentException(string format, string argument, Exception innerException)
-            : base(Utility.Format(format, argument), innerException)
+        public CommandLineArgumentException(string message, string argument, Exception innerException)
+            : base(Utility.Format(Properties.Resources.CommandLineArgumentException_MessageFormat, message, argument), innerException)
         {
         }
 
