@@ -588,7 +588,7 @@ namespace EvvaVik.ZalriNia.Framework.Collection {
 
 			// The copy keeps the local comparer, so parent keys are matched by the local equality
 			// rules when checking for shadowing.
-			var newCollection = new Dictionary<TKey, TValue>(dictionary);
+			var newCollection = new Dictionary<TKey, TValue>(dictionary, dictionary.Comparer);
 
 			// Parent keys that the local comparer treats as equal to an already-added key are
 			// skipped instead of throwing.
