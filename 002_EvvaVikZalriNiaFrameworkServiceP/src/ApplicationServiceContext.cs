@@ -267,7 +267,8 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                 if (dialog != null)
                 {
                     // Disposing here can race with pool workers still running; their Invoke calls
-                    // then throw ObjectDisposedException, which the status helpers swallow.
+                    // then throw ObjectDisposedException (InvalidOperationException on Mono), which
+                    // the status helpers swallow.
                     dialog.Dispose();
                 }
             }
@@ -279,8 +280,13 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
         internal override void Stop()
         {
             // This calls OnStop directly on the caller's thread, without going through the dialog
-            // or changing its status.
-            targetService.OnStop();
+            // or changing its status. The field is cleared once the service has stopped.
+            IService target = targetService;
+            if (target == null)
+            {
+                throw new InvalidOperationException(Resources.InvalidOperation_ServiceContext_ServiceIsNotRunning);
+            }
+            target.OnStop();
         }
 
         /// <summary>
@@ -304,7 +310,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                 // worker until it completes.
                 dialog.Invoke(new MethodInvoker(() => dialog.ServiceControlStatus = status));
             }
-            catch (ObjectDisposedException)
+            catch (InvalidOperationException)
             {
             }
         }
@@ -320,7 +326,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                 // RestoreStatus runs on the UI thread, like every other status change.
                 dialog.Invoke(new MethodInvoker(dialog.RestoreStatus));
             }
-            catch (ObjectDisposedException)
+            catch (InvalidOperationException)
             {
             }
         }

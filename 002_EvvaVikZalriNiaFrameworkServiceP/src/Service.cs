@@ -568,8 +568,8 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     var startCommand = new ServiceCommand(ServiceCommandType.StartRequest, true);
                     this.PostServiceCommand(startCommand);
                     st.Start(args);
-                    // The start is treated as failed when Wait gives no response.
-                    if (this.Wait(startCommand) == null)
+                    // The start is treated as failed when the worker did not complete it.
+                    if (this.Wait(startCommand).ServiceCommandResponseType != ServiceCommandResponseType.Completed)
                     {
                         throw new CannotStartException();
                     }

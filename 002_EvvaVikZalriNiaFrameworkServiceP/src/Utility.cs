@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Configuration.Install;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.ServiceProcess;
 using EvvaVik.ZalriNia.Framework.ServiceProcess.Properties;
 using System.Windows.Forms;
@@ -70,7 +71,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 								StartType = settings.StartMode ?? defaultStartMode
 							});
 
-							ti.Context = new InstallContext(settings.LogPath, null);
+							ti.Context = new InstallContext(settings.LogPath, new string[0]);
 							// The installer registers this executable as the service binary.
 							ti.Context.Parameters["assemblypath"] = GetAssemblyPath();
 							// The transacted installer rolls back every installer if one of them
@@ -101,7 +102,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 								ServiceName = settings.ServiceName ?? serviceContextName,
 							});
 
-							ti.Context = new InstallContext(settings.LogPath, null);
+							ti.Context = new InstallContext(settings.LogPath, new string[0]);
 							ti.Context.Parameters["assemblypath"] = GetAssemblyPath();
 							// No saved state is kept from install, so null is passed.
 							ti.Uninstall(null);
@@ -146,7 +147,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 			// default layout is used.
 			var consoleBufferWidth = ConsoleBufferWidth;
 			var message = String.Format(CultureInfo.CurrentCulture, Resources.Message_InstallerUsage,
-				   Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName),
+				   Path.GetFileName(Assembly.GetEntryAssembly().Location),
 				   commandType.ToString().ToLowerInvariant(),
 				   consoleBufferWidth != null
 					   ? CommandLineArgumentParser.CreateUsage(type, consoleBufferWidth.Value)
@@ -169,7 +170,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 			// A dialog appears only when there is no console and a user can see it; services and
 			// redirected runs write to the console.
 			if (ConsoleBufferWidth == null && Environment.UserInteractive) {
-				MessageBox.Show(message, title, MessageBoxButtons.OK, (MessageBoxIcon)messageType);
+				MessageBox.Show(message, title, System.Windows.Forms.MessageBoxButtons.OK, (System.Windows.Forms.MessageBoxIcon)messageType);
 			}
 			else {
 				Console.Write(message);
@@ -177,7 +178,8 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 		}
 
 		static string GetAssemblyPath() {
-			return Process.GetCurrentProcess().MainModule.FileName;
+			// Under Mono the process's main module is the mono binary, not this program.
+			return Assembly.GetEntryAssembly().Location;
 		}
 
 		/// <summary>

@@ -132,7 +132,17 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
             var status = default(NativeMethods.ServiceStatusProcess);
             int statusSize = Marshal.SizeOf((object)status);
             int processId = Process.GetCurrentProcess().Id;
-            foreach (ServiceController controller in ServiceController.GetServices())
+            ServiceController[] controllers;
+            try
+            {
+                controllers = ServiceController.GetServices();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no service list, so the configured ServiceName is used.
+                return ServiceName;
+            }
+            foreach (ServiceController controller in controllers)
             {
                 // Only start-pending services are considered, because this runs from inside
                 // OnStart.

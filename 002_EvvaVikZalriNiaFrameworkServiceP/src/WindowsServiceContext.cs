@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.ServiceProcess;
+using System.Threading;
 using EvvaVik.ZalriNia.Framework.Diagnostics;
 using EvvaVik.ZalriNia.Framework.ServiceProcess.Properties;
 
@@ -92,7 +93,21 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
         {
             // The hosted service is created with this context before ServiceBase.Run, which blocks
             // until the service stops.
-            this.windowsService.SetService(serviceCreator(this));
+            IService service = serviceCreator(this);
+            Service target = service as Service;
+            if (target != null)
+            {
+                // A worker that ends by itself stops the host as well. The stop runs on a pool
+                // thread because the worker thread raises Stopped and the stop joins that thread.
+                target.Stopped += (sender, e) =>
+                {
+                    if (!this.StopRequested)
+                    {
+                        ThreadPool.QueueUserWorkItem(state => this.windowsService.Stop());
+                    }
+                };
+            }
+            this.windowsService.SetService(service);
             ServiceBase.Run(this.windowsService);
         }
 
