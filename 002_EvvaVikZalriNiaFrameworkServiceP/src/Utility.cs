@@ -26,7 +26,9 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 		internal static int? ConsoleBufferWidth {
 			get {
 				try {
-					return Console.BufferWidth;
+					// Mono reports a width of 0 instead of throwing when there is no console buffer.
+					var width = Console.BufferWidth;
+					return width > 0 ? width : (int?)null;
 				}
 				catch (IOException) {
 					return null;
