@@ -43,9 +43,16 @@ namespace EvvaVik.ZalriNia.Framework
             return prefix + path;
         }
 
+        /// <summary>
+        /// Parses text typed in the current culture, or the invariant-culture text that the type
+        /// validators make of non-string values.
+        /// </summary>
         internal static DateTime ParseDateTime(string value)
         {
-            return DateTime.Parse(value, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces);
+            DateTime result;
+            if (DateTime.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out result))
+                return result;
+            return DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
         }
     }
 }

@@ -42,6 +42,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         {
             Assert.DoesNotThrow(() => new DecimalRangeValidator(1m, 2m).Validate(1.5));
             Assert.DoesNotThrow(() => new SingleValidator().Validate(3.3e38));
+            Assert.DoesNotThrow(() => new DateTimeValidator().Validate(new DateTimeOffset(2020, 12, 31, 0, 0, 0, TimeSpan.Zero)));
         }
 
         public class Form
