@@ -361,7 +361,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
 
         public String HostName
         {
-            get { return this.server.Settings.HostName ?? this.localEndPoint.Address.ToString(); }
+            get { return this.server.Settings.HostName ?? Web.WebUtility.Format(this.localEndPoint.Address); }
         }
 
         public IPEndPoint LocalEndPoint
@@ -645,7 +645,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
         private static IDictionary<HttpStatusCode, VariableString> InitializeErrorPages()
         {
             IDictionary<HttpStatusCode, VariableString> dictionary = new Dictionary<HttpStatusCode, VariableString>();
-            foreach (var statusCode in new[] { HttpStatusCode.NotFound, HttpStatusCode.InternalServerError })
+            foreach (var statusCode in new[] { HttpStatusCode.BadRequest, HttpStatusCode.NotFound, HttpStatusCode.InternalServerError })
             {
                 using (var stream = typeof(ServerWorkerConnection).Assembly.GetManifestResourceStream(
                     String.Format(CultureInfo.InvariantCulture, ErrorPageFormat, statusCode)))
@@ -708,29 +708,29 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             variables.Add("StatusCode", statusCode.ToString("D"));
             // Every value that comes from the request or the exception is HTML-encoded before it
             // goes into the page.
-            variables.Add("StatusDescription", WebUtility.HtmlEncode(statusDescription, true, true, true));
+            variables.Add("StatusDescription", Web.WebUtility.HtmlEncode(statusDescription, true, true, true));
             variables.Add("Encoding", ErrorPageEncoding.WebName);
 
             if (this.requestInfo != null)
             {
                 if (this.requestInfo.TargetUri.IsAbsoluteUri)
                 {
-                    variables.Add("HostName", WebUtility.HtmlEncode(this.requestInfo.TargetUri.Host, true, true, true));
+                    variables.Add("HostName", Web.WebUtility.HtmlEncode(this.requestInfo.TargetUri.Host, true, true, true));
                     // A port of 0 is shown as 80.
                     variables.Add("Port", this.requestInfo.TargetUri.Port != 0 ?
                         this.requestInfo.TargetUri.Port.ToString("0") : "80");
                 }
-                variables.Add("Path", WebUtility.HtmlEncode(this.requestInfo.RawUrl, true, true, true));
+                variables.Add("Path", Web.WebUtility.HtmlEncode(this.requestInfo.RawUrl, true, true, true));
             }
 
             if (this.exception != null)
             {
-                variables.Add("Error.Message", WebUtility.HtmlEncode(this.exception.Message, true, true, true));
-                variables.Add("Error.StackTrace", WebUtility.HtmlEncode(this.exception.StackTrace, true, true, true));
+                variables.Add("Error.Message", Web.WebUtility.HtmlEncode(this.exception.Message, true, true, true));
+                variables.Add("Error.StackTrace", Web.WebUtility.HtmlEncode(this.exception.StackTrace, true, true, true));
             }
 
-            // Only the 404 and 500 pages are loaded. Any other status, such as 400, would fail
-            // this lookup unless its resource exists.
+            // Only the 400, 404 and 500 pages are loaded. Any other status would fail this
+            // lookup unless its resource exists.
             var text = ErrorPages[statusCode].Expand((variable, culture, uiCulture) =>
             {
                 String variableValue;
