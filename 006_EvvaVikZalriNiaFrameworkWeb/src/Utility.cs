@@ -84,8 +84,8 @@ namespace EvvaVik.ZalriNia.Framework.Web
 
         internal static void ResolveResponseStatus(HttpContext context, Exception exception, out System.Net.HttpStatusCode httpStatusCode, out ServiceErrorStatus serviceErrorStatus, out string serviceErrorMessage)
         {
-            // When the private HttpException lookup is unavailable every exception maps to 500.
-            httpStatusCode = (System.Net.HttpStatusCode)(GetHttpCodeForException == null ? 500 : GetHttpCodeForException(exception));
+            // Mono lacks the private lookup: an HttpException then gives its own code.
+            httpStatusCode = (System.Net.HttpStatusCode)(GetHttpCodeForException == null ? (exception is HttpException ? ((HttpException)exception).GetHttpCode() : 500) : GetHttpCodeForException(exception));
             // A pending-authorization flag in the request items overrides whatever status the
             // exception produced, so the message always reports Unauthorized.
             if ((bool?)context.Items[NeedAuthorizationKey] == true)
@@ -384,12 +384,11 @@ namespace EvvaVik.ZalriNia.Framework.Web
 
         private static CultureInfo CultureFromUserLanguages(HttpContext context, bool specific)
         {
-            // Only the first, highest-listed browser language is used.
-            if (context == null || context.Request == null || context.Request.UserLanguages == null || context.Request.UserLanguages[0] == null)
-                return null;
-
             try
             {
+                // Only the first, highest-listed browser language is used.
+                if (context == null || context.Request == null || context.Request.UserLanguages == null || context.Request.UserLanguages[0] == null)
+                    return null;
                 string userLanguage = context.Request.UserLanguages[0];
                 int semicolonIndex = userLanguage.IndexOf(';');
                 // Quality suffixes such as "en-US;q=0.8" are stripped before the culture lookup,
@@ -413,13 +412,15 @@ namespace EvvaVik.ZalriNia.Framework.Web
         private static CultureInfoResolver InitializeCreateReadOnlySpecificCultureInfo()
         {
             MethodInfo methodInfo = typeof(HttpServerUtility).GetMethod("CreateReadOnlySpecificCultureInfo", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(string) }, null);
-            return methodInfo == null ? null : (CultureInfoResolver)Delegate.CreateDelegate(typeof(CultureInfoResolver), methodInfo);
+            // Mono lacks the method: the specific culture is looked up read-only directly.
+            return methodInfo == null ? (name => CultureInfo.GetCultureInfo(CultureInfo.CreateSpecificCulture(name).Name)) : (CultureInfoResolver)Delegate.CreateDelegate(typeof(CultureInfoResolver), methodInfo);
         }
 
         private static CultureInfoResolver InitializeCreateReadOnlyCultureInfo()
         {
             MethodInfo methodInfo = typeof(HttpServerUtility).GetMethod("CreateReadOnlyCultureInfo", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(string) }, null);
-            return methodInfo == null ? null : (CultureInfoResolver)Delegate.CreateDelegate(typeof(CultureInfoResolver), methodInfo);
+            // Mono lacks the method: CultureInfo.GetCultureInfo gives the same read-only culture.
+            return methodInfo == null ? new CultureInfoResolver(CultureInfo.GetCultureInfo) : (CultureInfoResolver)Delegate.CreateDelegate(typeof(CultureInfoResolver), methodInfo);
         }
     }
 }

@@ -117,7 +117,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Handlers {
             }
 
             // For example app path "/site" and path "/site/js/all.js" give "~/js/all.js".
-            virtualPath = "~" + pathInfo.Substring(appPath.Length);
+            virtualPath = "~" + pathInfo.Substring(appPath.TrimEnd('/').Length);
 
             return true;
         }
@@ -210,8 +210,10 @@ namespace EvvaVik.ZalriNia.Framework.Web.Handlers {
                 // 取得元素长度
                 long resourceLength = resourceElement.GetContentLength();
 
-                // 累计文件长度
-                contentLength += resourceLength;
+                // 累计文件长度 (only resources whose condition holds are sent)
+                if(resourceElement.ValidateCondition()) {
+                    contentLength += resourceLength;
+                }
 
                 // 以文件长度构成内容
                 contentBuilder.AppendLine(resourceLength.ToString(CultureInfo.InvariantCulture));
@@ -276,8 +278,8 @@ namespace EvvaVik.ZalriNia.Framework.Web.Handlers {
             response.BufferOutput = bufferOutput;
 
             foreach(ResourceElement resourceElement in compoundStaticFileElement.Resources) {
-                // Resources whose condition fails are skipped but still count toward the length
-                // and ETag computed earlier.
+                // Resources whose condition fails are skipped; they count toward the ETag computed
+                // earlier but not toward the length.
                 if(resourceElement.ValidateCondition()) {
                     try {
                         switch(resourceElement.ResourceType) {

@@ -24,13 +24,15 @@ namespace EvvaVik.ZalriNia.Framework.Web.Handlers {
         private delegate bool GetHeadersWrittenDelegate(HttpResponse response);
 
         /// <summary>
-        /// HeadersWritten is not public on HttpResponse, so its getter is bound by reflection once
-        /// per process. If it cannot be found or bound, headers are always reported as written.
+        /// HeadersWritten (public since .NET 4.5.2; Mono's internal HeadersSent) is bound by
+        /// reflection once per process. If it cannot be found or bound, headers are always
+        /// reported as written.
         /// </summary>
         private static readonly GetHeadersWrittenDelegate GetHeadersWritten = InitializeGetHeadersWritten() ?? new GetHeadersWrittenDelegate(GetTrueValue);
 
         private static GetHeadersWrittenDelegate InitializeGetHeadersWritten() {
-            PropertyInfo property = typeof(System.Web.HttpResponse).GetProperty("HeadersWritten", BindingFlags.NonPublic | BindingFlags.Instance, null, typeof(bool), Type.EmptyTypes, null);
+            PropertyInfo property = typeof(System.Web.HttpResponse).GetProperty("HeadersWritten", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, typeof(bool), Type.EmptyTypes, null)
+                ?? typeof(System.Web.HttpResponse).GetProperty("HeadersSent", BindingFlags.NonPublic | BindingFlags.Instance, null, typeof(bool), Type.EmptyTypes, null);
             if (property == null) {
                 return null;
             }

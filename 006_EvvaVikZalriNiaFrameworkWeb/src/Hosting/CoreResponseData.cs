@@ -14,6 +14,19 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
     internal class CoreResponseData
     {
         /// <summary>
+        /// Stands in for System.Net.CoreResponseData where the runtime lacks it.
+        /// </summary>
+        private sealed class ResponseData
+        {
+            internal Stream m_ConnectStream;
+            internal long m_ContentLength;
+            internal bool m_IsVersionHttp11;
+            internal WebHeaderCollection m_ResponseHeaders;
+            internal HttpStatusCode m_StatusCode;
+            internal string m_StatusDescription;
+        }
+
+        /// <summary>
         /// Always created in the constructor and never replaced, so every accessor reads and writes
         /// this one instance.
         /// </summary>
@@ -125,10 +138,10 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
         }
 
         /// <summary>
-        /// Passing true makes the lookup fail at type initialization when the type is absent,
-        /// rather than later on first use.
+        /// Mono has no such type: its values are then kept in a ResponseData, whose fields have
+        /// the same names.
         /// </summary>
-        private static readonly Type CoreResponseDataType = TypeFinder.GetType(typeof(HttpWebResponse).Assembly, "System.Net.CoreResponseData", true);
+        private static readonly Type CoreResponseDataType = TypeFinder.GetType(typeof(HttpWebResponse).Assembly, "System.Net.CoreResponseData", false) ?? typeof(ResponseData);
 
         private static readonly ConstructorInfo ConstructorAccessor = FindConstructor();
 

@@ -205,6 +205,23 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             responseHeadersSent = true;
             // Shorthand for CoreResponseData.ConnectionStream.Seek(0, SeekOrigin.Begin)
             coreResponseData.ConnectionStream.Position = 0;
+            if (MonoHttpWebResponseConstructor != null)
+            {
+                // Mono: the response takes URI, method, status and headers, and its body,
+                // description and length go into its fields.
+                response = (HttpWebResponse)MonoHttpWebResponseConstructor.Invoke(new object[]
+                    {
+                        new Uri("http://" + GetServerName() + ":" + GetLocalPort() + GetRawUrl()),
+                        request.Method,
+                        coreResponseData.StatusCode,
+                        coreResponseData.ResponseHeaders
+                    });
+                typeof(HttpWebResponse).GetField("stream", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(response, coreResponseData.ConnectionStream);
+                typeof(HttpWebResponse).GetField("contentLength", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(response, coreResponseData.ContentLength);
+                if (coreResponseData.StatusDescription != null)
+                    typeof(HttpWebResponse).GetField("statusDescription", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(response, coreResponseData.StatusDescription);
+                return;
+            }
             // Arguments are in the order of the constructor signature in
             // FindHttpWebResponseConstructor. The URI is rebuilt from the server name, the local
             // port 65534 and the raw URL. A verb outside the supported set throws
@@ -246,7 +263,13 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             return request.RawHeaders;
         }
 
-        private static readonly ConstructorInfo HttpWebResponseConstructor = FindHttpWebResponseConstructor();
+        /// <summary>
+        /// Mono's internal HttpWebResponse(Uri, string, HttpStatusCode, WebHeaderCollection); null
+        /// on .NET, where the constructor below is used instead.
+        /// </summary>
+        private static readonly ConstructorInfo MonoHttpWebResponseConstructor = typeof(HttpWebResponse).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Uri), typeof(string), typeof(HttpStatusCode), typeof(WebHeaderCollection) }, null);
+
+        private static readonly ConstructorInfo HttpWebResponseConstructor = MonoHttpWebResponseConstructor == null ? FindHttpWebResponseConstructor() : null;
 
         private static ConstructorInfo FindHttpWebResponseConstructor()
         {

@@ -161,9 +161,22 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
 
         internal IWebApplication FindWebLocation(IWebWorkerConnection connection)
         {
-            // Matches by case-insensitive path prefix. A virtual path "/app" also matches
+            // Matches by case-insensitive path prefix, and the longest prefix wins, so a "/"
+            // application does not shadow "/app". A virtual path "/app" also matches
             // "/application/page".
-            return this.webApplications.Find(item => connection.TargetUri.AbsolutePath.StartsWith(item.VirtualPath, StringComparison.InvariantCultureIgnoreCase));
+            IWebApplication found = null;
+            String foundPath = null;
+            this.webApplications.Find(item =>
+            {
+                String virtualPath = item.VirtualPath;
+                if (connection.TargetUri.AbsolutePath.StartsWith(virtualPath, StringComparison.InvariantCultureIgnoreCase) && (foundPath == null || virtualPath.Length > foundPath.Length))
+                {
+                    found = item;
+                    foundPath = virtualPath;
+                }
+                return false;
+            });
+            return found;
         }
 
         private static void CollectException(MultilineTraceStringBuilder builder, Exception exception)

@@ -118,9 +118,18 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             return unknownHeaders.ToArray();
         }
 
+        /// <summary>
+        /// Maps against the application's physical path, because HostingEnvironment.MapPath comes
+        /// back here on Mono. A path outside the application gives null.
+        /// </summary>
         public override string MapPath(string path)
         {
-            return HostingEnvironment.MapPath(path);
+            string appPath = webApplication.VirtualPath;
+            if (!path.StartsWith(appPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return null;
+            }
+            return Path.Combine(webApplication.PhysicalPath, path.Substring(appPath.Length).TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
         }
 
         protected abstract WebHeaderCollection GetRequestHeaders();

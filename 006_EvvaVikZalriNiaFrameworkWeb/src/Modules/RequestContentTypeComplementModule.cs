@@ -12,10 +12,11 @@ namespace EvvaVik.ZalriNia.Framework.Web.Modules
     {
         #region 字段
         /// <summary>
-        /// Private field of HttpRequest that caches the parsed form; it is null if the running
-        /// framework has no such field.
+        /// Private field of HttpRequest that caches the parsed form (Mono names it "form"); it is
+        /// null if the running framework has no such field.
         /// </summary>
-        private static readonly FieldInfo HttpRequestFormFieldInfo = typeof(HttpRequest).GetField("_form", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly FieldInfo HttpRequestFormFieldInfo = typeof(HttpRequest).GetField("_form", BindingFlags.Instance | BindingFlags.NonPublic)
+            ?? typeof(HttpRequest).GetField("form", BindingFlags.Instance | BindingFlags.NonPublic);
         #endregion
 
         #region 构造方法

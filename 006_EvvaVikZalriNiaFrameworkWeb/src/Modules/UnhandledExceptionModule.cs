@@ -31,7 +31,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Modules
         #region 字段
         /// <summary>
         /// Null when the non-public framework method is missing; the logger then falls back to
-        /// status 500.
+        /// the HttpException's own code, or 500.
         /// </summary>
         private static readonly MethodInfo HttpExceptionGetHttpCodeForExceptionMethod = InitializeHttpExceptionGetHttpCodeForExceptionMethod();
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -321,7 +321,8 @@ namespace EvvaVik.ZalriNia.Framework.Web.Modules
             // their place and they are passed on as null.
             GetRequestAndResponse(builder, context, out request, out response);
 
-            HttpStatusCode httpStatusCode = HttpExceptionGetHttpCodeForExceptionMethod == null ? HttpStatusCode.InternalServerError
+            // Mono lacks the private lookup: an HttpException then gives its own code.
+            HttpStatusCode httpStatusCode = HttpExceptionGetHttpCodeForExceptionMethod == null ? (HttpStatusCode)(httpException != null ? httpException.GetHttpCode() : 500)
                 : (HttpStatusCode)HttpExceptionGetHttpCodeForExceptionMethod.Invoke(null, new object[] { exception });
             if (request != null)
             {
