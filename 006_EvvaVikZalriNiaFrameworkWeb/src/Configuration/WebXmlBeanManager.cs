@@ -145,9 +145,9 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         }
 
         private void FileStateChangeHandler(string path, MonitoredFileState state) {
-            // Only the file states (created, changed, deleted) trigger a reload; registration
-            // events leave the cached element in place.
-            if (state == MonitoredFileState.Registered || state == MonitoredFileState.Unregistered) {
+            // Only states other than Unknown, Exist and Changed trigger a reload; these three
+            // leave the cached element in place.
+            if (state == MonitoredFileState.Unknown || state == MonitoredFileState.Exist || state == MonitoredFileState.Changed) {
                 return;
             }
 
