@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Web;
 using Microsoft.Win32.SafeHandles;
@@ -40,7 +41,19 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             // Header collection and body stream are created here because the header and write
             // methods assume both are present.
             coreResponseData.ResponseHeaders = new WebHeaderCollection();
-            coreResponseData.ConnectionStream = new MemoryStream();
+            coreResponseData.ConnectionStream = new ResponseStream();
+        }
+
+        /// <summary>
+        /// The response is read from the caller's domain through a proxy. Mono's MemoryStream.Read
+        /// lacks [In, Out] on its buffer, so the bytes read would not come back to the caller.
+        /// </summary>
+        private sealed class ResponseStream : MemoryStream
+        {
+            public override int Read([In, Out] byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, count);
+            }
         }
 
         internal HttpWebResponse Response

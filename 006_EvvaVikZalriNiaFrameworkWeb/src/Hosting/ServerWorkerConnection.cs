@@ -10,6 +10,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
     using System.IO;
     using System.Net;
     using System.Net.Sockets;
+    using System.Runtime.InteropServices;
     using System.Security;
     using System.Text;
     using System.Threading;
@@ -137,8 +138,9 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
                             rawUrlForHost = "/";
                         }
                         // An absolute-form request target is used as it stands, and the Host
-                        // header is not consulted.
-                        if (this.targetUri.IsAbsoluteUri)
+                        // header is not consulted. (Mono parses a rooted path such as "/a?b" as an
+                        // absolute file URI, so a target starting with '/' is never absolute.)
+                        if (this.targetUri.IsAbsoluteUri && !rawUrlForHost.StartsWith("/", StringComparison.Ordinal))
                         {
                             return this.targetUri;
                         }
@@ -439,7 +441,9 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             get { return this.requestCounter; }
         }
 
-        public Int32 ReadRequestBody(Byte[] buffer, Int32 offset, Int32 size)
+        // [In, Out] here as on the interface: Mono's remoting takes it from this method, and
+        // without it the bytes read never reach a caller in the application's domain.
+        public Int32 ReadRequestBody([In, Out] Byte[] buffer, Int32 offset, Int32 size)
         {
             // Requests without a body stream read as empty.
             if (this.requestInfo.RequestStream == null)
