@@ -20,6 +20,9 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
         public WebApplicationHost()
         {
             HostingEnvironment.RegisterObject(this);
+            // Mono registers objects only for hosts made by its ApplicationManager, so the unload
+            // of the domain raises Stop as well.
+            AppDomain.CurrentDomain.DomainUnload += OnDomainUnload;
         }
 
         public event WebApplicationStopEventHandler Stop;
@@ -117,8 +120,14 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
                 if (immediate)
                 {
                     HostingEnvironment.UnregisterObject(this);
+                    AppDomain.CurrentDomain.DomainUnload -= OnDomainUnload;
                 }
             }
+        }
+
+        private void OnDomainUnload(object sender, EventArgs e)
+        {
+            ((IRegisteredObject)this).Stop(true);
         }
 
         private void SetAppDomainData(IDictionary<string, object> appDomainData)
