@@ -292,10 +292,21 @@ namespace EvvaVik.ZalriNia.Framework.Web
             /// of 0 could not be told apart from a missing one.
             /// </summary>
             private static readonly int IsWebControlDisabledConstantValue = InitializeIsWebControlDisabledConstantValue();
+            private static readonly MethodInfo FindControlFromPageIfNecessaryMethodInfo = typeof(System.Web.UI.Control).GetMethod("FindControlFromPageIfNecessary", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(string) }, null);
 
             internal static bool IsValid
             {
                 get { return FlagsFieldInfo != null && IsWebControlDisabledConstantValue != 0; }
+            }
+
+            /// <summary>
+            /// Looks the id up from the control and then from the page. Returns null when the
+            /// method is missing.
+            /// </summary>
+            internal static System.Web.UI.Control FindControlFromPageIfNecessary(System.Web.UI.Control control, string id)
+            {
+                if (FindControlFromPageIfNecessaryMethodInfo == null) return null;
+                return (System.Web.UI.Control)FindControlFromPageIfNecessaryMethodInfo.Invoke(control, new object[] { id });
             }
 
             internal static int IsWebControlDisabledValue
@@ -606,6 +617,92 @@ namespace EvvaVik.ZalriNia.Framework.Web
             {
                 if (GetControlToRepeatDelegate == null) return null;
                 return GetControlToRepeatDelegate(radioButtonList);
+            }
+        }
+
+        /// <summary>
+        /// Reads the page's private focus state and script manager. Each getter returns false,
+        /// null or nothing when its member is missing.
+        /// </summary>
+        internal static class Page
+        {
+            private static readonly PropertyInfo ClientSupportsJavaScriptPropertyInfo = GetProperty("ClientSupportsJavaScript", typeof(bool));
+            private static readonly PropertyInfo ClientSupportsFocusPropertyInfo = GetProperty("ClientSupportsFocus", typeof(bool));
+            private static readonly PropertyInfo FocusedControlIDPropertyInfo = GetProperty("FocusedControlID", typeof(string));
+            private static readonly PropertyInfo FocusedControlPropertyInfo = GetProperty("FocusedControl", typeof(System.Web.UI.Control));
+            private static readonly PropertyInfo ValidatorInvalidControlPropertyInfo = GetProperty("ValidatorInvalidControl", typeof(string));
+            private static readonly PropertyInfo LastFocusedControlPropertyInfo = GetProperty("LastFocusedControl", typeof(string));
+            private static readonly PropertyInfo ScriptManagerPropertyInfo = typeof(System.Web.UI.Page).GetProperty("ScriptManager", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            internal static bool GetClientSupportsJavaScript(System.Web.UI.Page page)
+            {
+                return (bool)(GetValue(ClientSupportsJavaScriptPropertyInfo, page) ?? false);
+            }
+
+            internal static bool GetClientSupportsFocus(System.Web.UI.Page page)
+            {
+                return (bool)(GetValue(ClientSupportsFocusPropertyInfo, page) ?? false);
+            }
+
+            internal static string GetFocusedControlID(System.Web.UI.Page page)
+            {
+                return (string)GetValue(FocusedControlIDPropertyInfo, page);
+            }
+
+            internal static System.Web.UI.Control GetFocusedControl(System.Web.UI.Page page)
+            {
+                return (System.Web.UI.Control)GetValue(FocusedControlPropertyInfo, page);
+            }
+
+            internal static string GetValidatorInvalidControl(System.Web.UI.Page page)
+            {
+                return (string)GetValue(ValidatorInvalidControlPropertyInfo, page);
+            }
+
+            internal static string GetLastFocusedControl(System.Web.UI.Page page)
+            {
+                return (string)GetValue(LastFocusedControlPropertyInfo, page);
+            }
+
+            /// <summary>
+            /// The result is typed object because the script manager interface is internal.
+            /// </summary>
+            internal static object GetScriptManager(System.Web.UI.Page page)
+            {
+                return GetValue(ScriptManagerPropertyInfo, page);
+            }
+
+            private static PropertyInfo GetProperty(string name, Type type)
+            {
+                return typeof(System.Web.UI.Page).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic, null, type, Type.EmptyTypes, null);
+            }
+
+            private static object GetValue(PropertyInfo propertyInfo, System.Web.UI.Page page)
+            {
+                if (propertyInfo == null) return null;
+                return propertyInfo.GetValue(page, null);
+            }
+        }
+
+        /// <summary>
+        /// Calls the internal script manager interface that the page's ScriptManager property
+        /// returns. Does nothing when the interface or its method is missing.
+        /// </summary>
+        internal static class InternalScriptManager
+        {
+            private static readonly MethodInfo SetFocusInternalMethodInfo = InitializeSetFocusInternalMethodInfo();
+
+            internal static void SetFocusInternal(object scriptManager, string clientId)
+            {
+                if (SetFocusInternalMethodInfo == null) return;
+                SetFocusInternalMethodInfo.Invoke(scriptManager, new object[] { clientId });
+            }
+
+            private static MethodInfo InitializeSetFocusInternalMethodInfo()
+            {
+                var realType = typeof(System.Web.UI.Page).Assembly.GetType("System.Web.UI.IScriptManager", false);
+                if (realType == null) return null;
+                return realType.GetMethod("SetFocusInternal", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(string) }, null);
             }
         }
     }

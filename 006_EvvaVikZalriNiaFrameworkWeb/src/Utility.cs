@@ -333,7 +333,9 @@ namespace EvvaVik.ZalriNia.Framework.Web
 
         private static WebResourceUrlResolver InitializeDefaultWebResourceUrlResolver()
         {
-            MethodInfo methodInfo = typeof(System.Web.Handlers.AssemblyResourceLoader).GetMethod("GetWebResourceUrl", BindingFlags.Static | BindingFlags.NonPublic, null, new Type[] { typeof(Type), typeof(string) }, null);
+            MethodInfo methodInfo = typeof(System.Web.Handlers.AssemblyResourceLoader).GetMethod("GetWebResourceUrl", BindingFlags.Static | BindingFlags.NonPublic, null, new Type[] { typeof(Type), typeof(string) }, null)
+                // Mono names the same method GetResourceUrl.
+                ?? typeof(System.Web.Handlers.AssemblyResourceLoader).GetMethod("GetResourceUrl", BindingFlags.Static | BindingFlags.NonPublic, null, new Type[] { typeof(Type), typeof(string) }, null);
             return methodInfo == null ? null : (WebResourceUrlResolver)Delegate.CreateDelegate(typeof(WebResourceUrlResolver), methodInfo);
         }
 

@@ -11,6 +11,10 @@ using EvvaVik.ZalriNia.Framework.Web.Configuration;
 using EvvaVik.ZalriNia.Framework.Web.Handlers;
 using EvvaVik.ZalriNia.Framework.Web.Properties;
 
+[assembly: WebResource(EvvaVik.ZalriNia.Framework.Web.UI.ClientScriptUtility.SpineditResourceName, "text/javascript")]
+[assembly: WebResource(EvvaVik.ZalriNia.Framework.Web.UI.ClientScriptUtility.InlineFrameDialogResourceName, "text/javascript")]
+[assembly: WebResource(EvvaVik.ZalriNia.Framework.Web.UI.ClientScriptUtility.ConfirmResourceName, "text/javascript")]
+
 namespace EvvaVik.ZalriNia.Framework.Web.UI
 {
     /// <summary>
@@ -22,11 +26,11 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// Reflection handle to a non-public Page method, resolved once per AppDomain; if the
         /// lookup yields null, RegisterWebFormsScript fails on Invoke rather than being skipped.
         /// </summary>
-        static readonly MethodInfo RegisterWebFormsScriptMethodInfo = MemberFinder.GetMethod(typeof(Page), "RegisterWebFormsScript", BindingFlags.Instance | BindingFlags.NonPublic, typeof(void));
+        static readonly MethodInfo RegisterWebFormsScriptMethodInfo = MemberFinder.GetMethod(typeof(System.Web.UI.Page), "RegisterWebFormsScript", BindingFlags.Instance | BindingFlags.NonPublic, typeof(void));
 
-        static readonly MethodInfo RegisterPostBackScriptMethodInfo = MemberFinder.GetMethod(typeof(Page), "RegisterPostBackScript", BindingFlags.Instance | BindingFlags.NonPublic, typeof(void));
+        static readonly MethodInfo RegisterPostBackScriptMethodInfo = MemberFinder.GetMethod(typeof(System.Web.UI.Page), "RegisterPostBackScript", BindingFlags.Instance | BindingFlags.NonPublic, typeof(void));
 
-        static readonly MethodInfo RegisterFocusScriptMethodInfo = MemberFinder.GetMethod(typeof(Page), "RegisterFocusScript", BindingFlags.Instance | BindingFlags.NonPublic, typeof(void));
+        static readonly MethodInfo RegisterFocusScriptMethodInfo = MemberFinder.GetMethod(typeof(System.Web.UI.Page), "RegisterFocusScript", BindingFlags.Instance | BindingFlags.NonPublic, typeof(void));
 
         /// <summary>
         /// May be null when the private field is not found; RemoveExpandoAttribute checks for that
@@ -36,13 +40,14 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
 
         /// <summary>
         /// Keys carry the full namespace so they do not collide with scripts that pages register
-        /// under short keys.
+        /// under short keys. The configured URLs are read when an entry is registered, so the
+        /// configuration is not touched by the other helpers of this class.
         /// </summary>
-        static readonly IScriptEntry JQueryEntry = new ScriptIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQuery", WebManager.Configuration.ExternalResource.JQueryScriptUrl);
+        static readonly IScriptEntry JQueryEntry = new ScriptIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQuery", () => WebManager.Configuration.ExternalResource.JQueryScriptUrl);
 
-        static readonly IScriptEntry JQueryUIEntry = new ScriptIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQueryUI", WebManager.Configuration.ExternalResource.JQueryUIScriptUrl);
+        static readonly IScriptEntry JQueryUIEntry = new ScriptIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQueryUI", () => WebManager.Configuration.ExternalResource.JQueryUIScriptUrl);
 
-        static readonly IScriptEntry JQueryBgiframeEntry = new ScriptIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQueryBgiframe", WebManager.Configuration.ExternalResource.JQueryBgiframeScriptUrl);
+        static readonly IScriptEntry JQueryBgiframeEntry = new ScriptIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQueryBgiframe", () => WebManager.Configuration.ExternalResource.JQueryBgiframeScriptUrl);
 
         static readonly IScriptEntry JQuerySpineditEntry = new ScriptResourceEntry("EvvaVik.ZalriNia.Framework.Web.Resources.Script.UISpinedit.js");
 
@@ -58,7 +63,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
 
         private const string FireEventFunctionName = "__EvvaVik_ZalriNia_Framework_Web_UI_ClientScriptUtility_FireEvent";
 
-        static readonly IScriptEntry TinyMCEEntry = new ScriptIncludeEntry("TinyMCE", WebManager.Configuration.ExternalResource.TinyMCEScriptUrl);
+        static readonly IScriptEntry TinyMCEEntry = new ScriptIncludeEntry("TinyMCE", () => WebManager.Configuration.ExternalResource.TinyMCEScriptUrl);
 
         /// <summary>
         /// Registered as a script block keyed on this type, so repeat calls within one request emit
@@ -88,12 +93,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
     (new Function('event', f))(e);
 }
 ");
-
-        /// <summary>
-        /// Worked out once, from the first configured TinyMCE URL that has a non-empty query
-        /// string; null when none has one.
-        /// </summary>
-        static readonly string TinyMCEScriptUrlSuffix = GetUrlSuffix(WebManager.Configuration.ExternalResource.TinyMCEScriptUrl);
 
         /// <summary>
         /// Both '?' and '#' end the lookup key, so "a.js?v=1" and "a.js#x" resolve to the "a.js"
@@ -343,17 +342,17 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             return JavaScriptPrefix + script;
         }
 
-        internal static void RegisterWebFormsScript(Page page)
+        internal static void RegisterWebFormsScript(System.Web.UI.Page page)
         {
             RegisterWebFormsScriptMethodInfo.Invoke(page, EmptyArray<object>.Instance);
         }
 
-        internal static void RegisterPostBackScript(Page page)
+        internal static void RegisterPostBackScript(System.Web.UI.Page page)
         {
             RegisterPostBackScriptMethodInfo.Invoke(page, EmptyArray<object>.Instance);
         }
 
-        internal static void RegisterFocusScript(Page page)
+        internal static void RegisterFocusScript(System.Web.UI.Page page)
         {
             RegisterFocusScriptMethodInfo.Invoke(page, EmptyArray<object>.Instance);
         }
@@ -399,9 +398,13 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
 ", clientId);
         }
 
+        /// <summary>
+        /// Worked out from the first configured TinyMCE URL that has a non-empty query string;
+        /// null when none has one.
+        /// </summary>
         internal static string GetTinyMCESuffix()
         {
-            return TinyMCEScriptUrlSuffix;
+            return GetUrlSuffix(WebManager.Configuration.ExternalResource.TinyMCEScriptUrl);
         }
 
         static void RegisterClientScriptInclude(params IScriptEntry[] entries)
@@ -460,7 +463,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             /// 将脚本引用注册到客户端。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            void Register(Page page);
+            void Register(System.Web.UI.Page page);
         }
 
         /// <summary>
@@ -470,20 +473,21 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         {
             readonly string key;
 
-            readonly UrlElementCollection urlElements;
+            readonly Func<UrlElementCollection> getUrlElements;
 
-            internal ScriptIncludeEntry(string key, UrlElementCollection urlElements)
+            internal ScriptIncludeEntry(string key, Func<UrlElementCollection> getUrlElements)
             {
                 this.key = key;
-                this.urlElements = urlElements;
+                this.getUrlElements = getUrlElements;
             }
 
             /// <summary>
             /// 将脚本引用注册到客户端。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            public void Register(Page page)
+            public void Register(System.Web.UI.Page page)
             {
+                UrlElementCollection urlElements = getUrlElements();
                 foreach (UrlElement urlElement in urlElements)
                 {
                     // Each configured URL gets its own key, so one entry can register several
@@ -523,7 +527,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             /// 应用客户端脚本块。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            public void Register(Page page)
+            public void Register(System.Web.UI.Page page)
             {
                 page.ClientScript.RegisterClientScriptBlock(typeof(ClientScriptUtility), this.key, this.block, true);
             }
@@ -548,7 +552,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             /// 应用客户端脚本资源。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            public void Register(Page page)
+            public void Register(System.Web.UI.Page page)
             {
                 // The resource has to be embedded in this type's assembly and exposed as a web
                 // resource for the URL to resolve.

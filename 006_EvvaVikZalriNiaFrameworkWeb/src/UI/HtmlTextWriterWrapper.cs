@@ -364,9 +364,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI {
 			if (!condition) {
 				return;
 			}
-			// Unlike the other bool overloads this one does not lowercase, so it writes "True" or
-			// "False".
-			writer.AddAttribute(key, value.ToString());
+			writer.AddAttribute(key, value.ToString().ToLowerInvariant());
 		}
 		/// <summary>
 		/// 向 <paramref name="clientId"/> 对应的页面元素增加一个属性。

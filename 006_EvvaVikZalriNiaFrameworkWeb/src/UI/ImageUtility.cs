@@ -3,6 +3,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using EvvaVik.ZalriNia.Framework.Reflection;
 
+[assembly: WebResource(EvvaVik.ZalriNia.Framework.Web.UI.ImageUtility.ConfirmIconResourceName, "image/gif")]
+
 namespace EvvaVik.ZalriNia.Framework.Web.UI
 {
 	internal static class ImageUtility

@@ -11,6 +11,9 @@ using EvvaVik.ZalriNia.Framework.Web.Configuration;
 using EvvaVik.ZalriNia.Framework.Web.Handlers;
 using EvvaVik.ZalriNia.Framework.Web.Properties;
 
+[assembly: WebResource(EvvaVik.ZalriNia.Framework.Web.UI.StyleUtility.SpineditResourceName, "text/css")]
+[assembly: WebResource(EvvaVik.ZalriNia.Framework.Web.UI.StyleUtility.ConfirmResourceName, "text/css")]
+
 namespace EvvaVik.ZalriNia.Framework.Web.UI
 {
     /// <summary>
@@ -24,7 +27,11 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// </summary>
         private static readonly object StyleRegisterKey = new object();
 
-        static readonly IStyleEntry JQueryUIEntry = new StyleIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQueryUI", WebManager.Configuration.ExternalResource.JQueryUIStyleUrl);
+        /// <summary>
+        /// The configured URLs are read when the entry is registered, not when the class is
+        /// initialized.
+        /// </summary>
+        static readonly IStyleEntry JQueryUIEntry = new StyleIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQueryUI", () => WebManager.Configuration.ExternalResource.JQueryUIStyleUrl);
 
         static readonly IStyleEntry JQuerySpineditEntry = new StyleResourceEntry("EvvaVik.ZalriNia.Framework.Web.Resources.Style.UISpinedit.css");
 
@@ -73,7 +80,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// <param name="page">当前请求的页面。</param>
         /// <param name="type">资源所属的类型。</param>
         /// <param name="name">资源名称。</param>
-        public static void RegisterClientStyleResource(Page page, Type type, string name)
+        public static void RegisterClientStyleResource(System.Web.UI.Page page, Type type, string name)
         {
             RegisterClientStyleResource(page, type, name, true);
         }
@@ -85,7 +92,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// <param name="type">资源所属的类型。</param>
         /// <param name="name">资源名称。</param>
         /// <param name="priority">指示样式是否优先输出。</param>
-        public static void RegisterClientStyleResource(Page page, Type type, string name, bool priority)
+        public static void RegisterClientStyleResource(System.Web.UI.Page page, Type type, string name, bool priority)
         {
             RegisterClientStyleUrl(page, type, name, Utility.GetWebResourceUrl(type, name), priority);
         }
@@ -98,7 +105,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// <param name="key">键值，用于区分同一类型中的不同样式文件。</param>
         /// <param name="url">样式文件的统一资源定位器（URL）。</param>
         /// <param name="priority">指示样式是否优先输出。</param>
-        public static void RegisterClientStyleUrl(Page page, Type type, string key, string url, bool priority)
+        public static void RegisterClientStyleUrl(System.Web.UI.Page page, Type type, string key, string url, bool priority)
         {
             HtmlLink link = new HtmlLink(priority);
             link.Attributes["href"] = page.ResolveClientUrl(url);
@@ -115,7 +122,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// <param name="page">当前请求的页面。</param>
         /// <param name="type">样式块所属的类型。</param>
         /// <param name="block">样式块。</param>
-        public static void RegisterClientStyleBlock(Page page, Type type, string block)
+        public static void RegisterClientStyleBlock(System.Web.UI.Page page, Type type, string block)
         {
             RegisterClientStyleBlock(page, type, block, true);
         }
@@ -127,7 +134,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// <param name="type">样式块所属的类型。</param>
         /// <param name="block">样式块。</param>
         /// <param name="priority">指示样式是否优先输出。</param>
-        public static void RegisterClientStyleBlock(Page page, Type type, string block, bool priority)
+        public static void RegisterClientStyleBlock(System.Web.UI.Page page, Type type, string block, bool priority)
         {
             HtmlStyle style = new HtmlStyle(priority) { Content = block };
             // The block text itself is the key, so identical blocks from the same type are added
@@ -142,7 +149,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// <param name="baseUrl">路径的基准网址。</param>
         /// <param name="path">复合静态文件的虚拟路径；或是指向该文件的网址。</param>
         /// <param name="priority">指示样式是否优先输出。</param>
-        public static void RegisterCompoundStaticFile(Page page, string baseUrl, string path, bool priority)
+        public static void RegisterCompoundStaticFile(System.Web.UI.Page page, string baseUrl, string path, bool priority)
         {
             if (path == null)
             {
@@ -200,7 +207,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         {
             // Unlike the script side, this reads HttpContext.Current directly, so it throws when
             // there is no HTTP context.
-            Page page = HttpContext.Current.CurrentHandler as Page;
+            System.Web.UI.Page page = HttpContext.Current.CurrentHandler as System.Web.UI.Page;
             if (page == null)
             {
                 Logging.Page.Warning(LoggingTargets.File, 5204, Resources.Log_CurrentContextIsNotPage);
@@ -213,7 +220,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             }
         }
 
-        static void RegisterClientStyle(Page page, string key, Control control, bool priority)
+        static void RegisterClientStyle(System.Web.UI.Page page, string key, Control control, bool priority)
         {
             List<string> registeredStyles;
             // Deduplication is per request, since Page.Items lives only as long as the page.
@@ -322,7 +329,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             /// 将样式引用注册到客户端。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            void Register(Page page);
+            void Register(System.Web.UI.Page page);
         }
 
         /// <summary>
@@ -332,20 +339,21 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         {
             readonly string key;
 
-            readonly UrlElementCollection urlElements;
+            readonly Func<UrlElementCollection> getUrlElements;
 
-            internal StyleIncludeEntry(string key, UrlElementCollection urlElements)
+            internal StyleIncludeEntry(string key, Func<UrlElementCollection> getUrlElements)
             {
                 this.key = key;
-                this.urlElements = urlElements;
+                this.getUrlElements = getUrlElements;
             }
 
             /// <summary>
             /// 将样式引用注册到客户端。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            public void Register(Page page)
+            public void Register(System.Web.UI.Page page)
             {
+                UrlElementCollection urlElements = getUrlElements();
                 foreach (UrlElement urlElement in urlElements)
                 {
                     // The key uses ':' where scripts use '.', and the URL is resolved here and
@@ -374,7 +382,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             /// 应用客户端样式资源。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            public void Register(Page page)
+            public void Register(System.Web.UI.Page page)
             {
                 RegisterClientStyleUrl(page, typeof(StyleUtility), name, Utility.GetWebResourceUrl(typeof(StyleUtility), name), true);
             }
@@ -411,7 +419,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             /// 应用客户端样式块。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            public virtual void Register(Page page)
+            public virtual void Register(System.Web.UI.Page page)
             {
                 RegisterClientStyleBlock(page, typeof(StyleUtility), this.block, true);
             }
@@ -437,7 +445,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
             /// 应用客户端样式块。
             /// </summary>
             /// <param name="page">当前请求的页面。</param>
-            public override void Register(Page page)
+            public override void Register(System.Web.UI.Page page)
             {
                 // Formatted with the invariant culture; the image is looked up as a resource of
                 // ImageUtility's assembly, not StyleUtility's.

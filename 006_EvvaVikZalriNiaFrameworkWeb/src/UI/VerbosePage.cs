@@ -9,7 +9,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI {
 	/// <summary>
 	/// 表示一个启用了跟踪的 <see cref="Page"/> 类型。
 	/// </summary>
-    public class VerbosePage : Page
+    public class VerbosePage : System.Web.UI.Page
     {
         #region <<私有字段>>
 
@@ -73,7 +73,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI {
 				var callerFrame = new StackFrame(1, false);
 				var callerMethod = callerFrame.GetMethod();
 				// 判断当前是否是在具体的处理请求方法：System.Web.UI.Page.ProcessRequestEndTrace 被调用。
-				if (callerMethod.DeclaringType == typeof(Page) //
+				if (callerMethod.DeclaringType == typeof(System.Web.UI.Page) //
 					&& callerMethod.Name == "ProcessRequestEndTrace") {
 					// Only the writer created for the trace output is wrapped, so normal page
 					// rendering is untouched.

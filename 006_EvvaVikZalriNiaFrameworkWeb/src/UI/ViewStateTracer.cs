@@ -51,7 +51,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI {
 		/// <param name="page"></param>
 		/// <param name="state"></param>
 		/// <exception cref="ArgumentNullException"><paramref name="page"/> 为空引用。</exception>
-		public static void CollectViewState(Page page, Object state) {
+		public static void CollectViewState(System.Web.UI.Page page, Object state) {
 			if (page == null) {
 				throw new ArgumentNullException("page");
 			}
@@ -167,7 +167,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI {
 			private readonly Stack<string> stateIdStack = new Stack<string>();
 			private readonly ILogger logger;
 
-			internal CollectContext(Page page, DataTable dataTable) {
+			internal CollectContext(System.Web.UI.Page page, DataTable dataTable) {
 				this.dataTable = dataTable;
 				logger = WebUtility.GetPageLogger();
 

@@ -68,8 +68,8 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
             }
             set
             {
-                // Unlike KeepSpace, this setter does not raise OnFieldChanged.
                 ViewState[KeepBreakKey] = value;
+                OnFieldChanged();
             }
         }
 

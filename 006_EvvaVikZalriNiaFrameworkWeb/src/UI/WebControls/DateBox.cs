@@ -49,6 +49,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 
         public DateBox()
         {
+            ControlInitializer.ApplyProperties(this);
         }
 
         #endregion Constructors

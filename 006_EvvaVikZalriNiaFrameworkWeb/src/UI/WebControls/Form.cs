@@ -83,7 +83,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
                 return;
             }
 
-            Page page = Page;
+            System.Web.UI.Page page = Page;
 
             // Each following check returns early when some other source already decides focus: an
             // explicit focus request, a failed validator, the last focused control, or
@@ -124,7 +124,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
             // script is not replaced by a second one.
             if (!Page.ClientScript.IsClientScriptBlockRegistered(typeof(HtmlForm), "Focus"))
             {
-                Reflections.Page.RegisterWebFormsScript(page);
+                ClientScriptUtility.RegisterWebFormsScript(page);
                 Page.ClientScript.RegisterStartupScript(typeof(HtmlForm), "Focus", "WebForm_AutoFocus(" + ClientScriptUtility.CreateStringLiteral(defaultButtonClientID) + ");", true);
             }
 

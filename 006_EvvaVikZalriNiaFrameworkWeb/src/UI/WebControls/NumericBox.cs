@@ -31,6 +31,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
         public NumericBox()
             : base()
         {
+            ControlInitializer.ApplyProperties(this);
         }
 
         #endregion Constructors

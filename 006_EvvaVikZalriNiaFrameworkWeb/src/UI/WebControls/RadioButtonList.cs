@@ -43,7 +43,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 				return;
 			}
 			
-			Page page = this.Page;
+			System.Web.UI.Page page = this.Page;
 			if (page == null)
 			{
 				return;
@@ -89,7 +89,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 		
 		private bool IsRegisteredAsyncPostBackControl()
 		{
-			Page page = this.Page;
+			System.Web.UI.Page page = this.Page;
 			if (page == null)
 			{
 				return false;

@@ -69,7 +69,18 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 				// footer templates either.
 				return null;
 			}
-			return data;
+			// The rest of a forward-only source is read through the same enumerator, with the
+			// first element put back in front.
+			return Resume(enumerator);
+		}
+
+		private static IEnumerable Resume(IEnumerator enumerator)
+		{
+			do
+			{
+				yield return enumerator.Current;
+			}
+			while (enumerator.MoveNext());
 		}
 	}
 }

@@ -271,7 +271,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 			{
 				return;
 			}
-			Page page = Page;
+			System.Web.UI.Page page = Page;
 			if (page == null)
 			{
 				return;

@@ -30,6 +30,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
         /// Initializes a new instance of the <see cref="TimeBox"/> class.
         /// </summary>
         public TimeBox() {
+            ControlInitializer.ApplyProperties(this);
         }
 
         /// <summary>
@@ -338,9 +339,8 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
             }
 
             int? time = MinimumValue;
-            // Only 1..1440 is written for min; 0 is left out, as midnight is already the lowest
-            // time.
-            if (time != null && 0 < time.Value && time.Value <= 1440) {
+            // Only 0..1439 is written for min, since a larger value would format past "23:59".
+            if (time != null && 0 <= time.Value && time.Value < 1440) {
                 writer.AddAttribute("min", FormatTime(time.Value));
             }
 

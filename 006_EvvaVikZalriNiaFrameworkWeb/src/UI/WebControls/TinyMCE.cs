@@ -136,7 +136,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
             get { return (int) (ViewState[RowsKey] ?? 0); }
             set {
                 if (value < 0) {
-                    throw new ArgumentOutOfRangeException("value", Resources.ArgumentOutOfRange_InvalidColumns);
+                    throw new ArgumentOutOfRangeException("value", Resources.ArgumentOutOfRange_NeedNonNegNum);
                 }
 
                 ViewState[RowsKey] = value;
@@ -342,7 +342,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
         /// <param name="e">An <see cref="EventArgs"/> object that contains the event data.</param>
         protected override void OnPreRender(EventArgs e) {
             base.OnPreRender(e);
-            Page page = Page;
+            System.Web.UI.Page page = Page;
             if (page == null) {
                 return;
             }
@@ -370,7 +370,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
         /// A <see cref="HtmlTextWriter"/> that represents the output stream to render HTML content on the client.
         /// </param>
         protected override void AddAttributesToRender(HtmlTextWriter writer) {
-            Page page = Page;
+            System.Web.UI.Page page = Page;
             if (page != null) {
                 // Throws unless the control sits inside a server form, since LoadPostData relies
                 // on the posted field.
@@ -427,7 +427,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
             RenderEndTag(writer);
 
             // register a script block
-            Page page = Page;
+            System.Web.UI.Page page = Page;
             if (page == null) {
                 return;
             }
