@@ -558,7 +558,7 @@ namespace EvvaVik.ZalriNia.Framework.Collection {
 		/// <param name="index">The zero-based index in array at which copying begins.</param>
 		[SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes", Justification = "OK, Exists same member.")]
 		void ICollection.CopyTo(Array array, int index) {
-			((ICollection)dictionary).CopyTo(array, index);
+			((ICollection)CombineParent()).CopyTo(array, index);
 		}
 
 		#endregion
@@ -588,7 +588,7 @@ namespace EvvaVik.ZalriNia.Framework.Collection {
 
 			// The copy keeps the local comparer, so parent keys are matched by the local equality
 			// rules when checking for shadowing.
-			var newCollection = new Dictionary<TKey, TValue>(dictionary);
+			var newCollection = new Dictionary<TKey, TValue>(dictionary, dictionary.Comparer);
 
 			// Parent keys that the local comparer treats as equal to an already-added key are
 			// skipped instead of throwing.
