@@ -67,7 +67,13 @@ namespace EvvaVik.ZalriNia.Framework.Web {
             } catch (HttpException) {
                 return null;
             }
-            return HttpContext.GetLocalResourceObject(location, resourceKey, uiCulture);
+            // Mono takes only a rooted path here, so "~/" is made absolute as in GetLocalResource;
+            // and it throws for a page without local resources, where a missing resource is null.
+            try {
+                return HttpContext.GetLocalResourceObject(VirtualPathUtility.ToAbsolute(location), resourceKey, uiCulture);
+            } catch (MissingManifestResourceException) {
+                return null;
+            }
         }
 
         internal static T GetLocalResource<T>(TemplateControl template, string resourceKey) {

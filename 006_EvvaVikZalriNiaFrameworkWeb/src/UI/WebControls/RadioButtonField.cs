@@ -489,6 +489,11 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 		/// <exception cref="System.Web.HttpException">数据源的类型与目标的类型不兼容。</exception>
 		protected override void OnDataBindField(object sender, EventArgs e)
 		{
+			// Mono's BoundField binds the cell as well; the button binds through its own event.
+			if (sender is DataControlFieldCell)
+			{
+				return;
+			}
 			Control control = (Control)sender;
 			if (!(control is iWebRadioButton))
 			{
