@@ -1,0 +1,29 @@
+namespace EvvaVik.ZalriNia.Framework.Tests.Data
+{
+    using System.IO;
+    using System.Text;
+    using EvvaVik.ZalriNia.Framework.Data;
+    using NUnit.Framework;
+
+    /// <summary>
+    /// Template files that the data tests write for themselves.
+    /// </summary>
+    internal static class Db
+    {
+        /// <summary>Returns the path of a file in the tests' own data folder.</summary>
+        internal static string File(string name)
+        {
+            string folder = Path.Combine(TestContext.CurrentContext.WorkDirectory, "data");
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name);
+        }
+
+        /// <summary>Writes a template file and returns it through the template manager.</summary>
+        internal static SqlTemplate Template(string name, string text)
+        {
+            string path = File(name + ".sql");
+            System.IO.File.WriteAllText(path, text, new UTF8Encoding(false));
+            return SqlTemplateManager.GetSqlTemplate(path);
+        }
+    }
+}
