@@ -1,0 +1,75 @@
+namespace EvvaVik.ZalriNia.Framework.Tests.Data
+{
+    using System.IO;
+    using System.Text;
+    using System.Threading;
+    using EvvaVik.ZalriNia.Framework.Data;
+    using NUnit.Framework;
+
+    [TestFixture]
+    public class SqlTemplateTest
+    {
+        [Test]
+        public void FileTemplateSyntax()
+        {
+            string path = Db.File("syntax.sql");
+            File.WriteAllText(path,
+                "@encoding ISO-8859-1\n" +
+                "# comment\n" +
+                "-- comment\n" +
+                "/** a comment\n" +
+                "    over lines **/\n" +
+                "@include constants:EvvaVik.ZalriNia.Framework.Tests/EvvaVik.ZalriNia.Framework.Tests.Data.Constants\n" +
+                "A =\n" +
+                "    SELECT 1 /* note */\n" +
+                "    -- dropped\n" +
+                "        + 1, '\u00e9'\n" +
+                "B:lite = SELECT 'lite'\n" +
+                "B = SELECT 'plain' || ${Lit.Separator}\n", Encoding.GetEncoding("ISO-8859-1"));
+            SqlTemplate template = SqlTemplateManager.GetSqlTemplate(path);
+
+            // A pair comment inside SQL closes on its line and the statements after it are kept.
+            Assert.That(template.GetSqlStatementBlock("A").Statement.Value, Is.EqualTo("SELECT 1 /* note */ + 1, '\u00e9'"));
+            Assert.That(template.GetSqlStatementBlock("B", "lite").Statement.Value, Is.EqualTo("SELECT 'lite'"));
+            Assert.That(template.GetSqlStatementBlock("B").Statement.Value, Is.EqualTo("SELECT 'plain' || ${Lit.Separator}"));
+            Assert.That(template.GetSqlStatementBlock("C"), Is.Null);
+            Assert.That(SqlTemplateManager.GetSqlTemplate(path), Is.SameAs(template));
+
+            using (ICommonDbConnection connection = DataManager.CreateConnection("sqlite", template))
+            {
+                Assert.That(connection.CreateCommand("B").ExecuteScalar(), Is.EqualTo("plain,"));
+            }
+        }
+
+        [Test]
+        public void FileTemplateReloadsWhenChanged()
+        {
+            SqlTemplate template = Db.Template("reload", "A =\n    SELECT 1\n");
+            using (var changed = new ManualResetEvent(false))
+            {
+                template.SqlTemplateChanged += (sender, e) => changed.Set();
+                File.WriteAllText(Db.File("reload.sql"), "A =\n    SELECT 2\n");
+                Assert.That(changed.WaitOne(10000), Is.True);
+            }
+            Assert.That(template.GetSqlStatementBlock("A").Statement.Value, Is.EqualTo("SELECT 2"));
+        }
+
+        [Test]
+        public void ResourceAndConstantsTemplates()
+        {
+            SqlTemplate resource = SqlTemplateManager.GetSqlTemplate("resource:EvvaVik.ZalriNia.Framework/EvvaVik.ZalriNia.Framework.Resources.Data.DbDataOperator.st");
+            Assert.That(resource.GetSqlStatementBlock("Clear").Statement.Value, Is.EqualTo("DELETE FROM ${Clear_TableName}"));
+
+            // Strings and chars are quoted SQL literals, booleans 1 and 0, numbers bare.
+            SqlTemplate constants = SqlTemplateManager.GetSqlTemplate("constants:EvvaVik.ZalriNia.Framework.Tests/EvvaVik.ZalriNia.Framework.Tests.Data.Constants/p_");
+            Assert.That(constants.GetSqlStatementBlock("p_Lit.Name").Statement.Value, Is.EqualTo("'O''Brien'"));
+            Assert.That(constants.GetSqlStatementBlock("p_Lit.Separator").Statement.Value, Is.EqualTo("','"));
+            Assert.That(constants.GetSqlStatementBlock("p_Lit.Yes").Statement.Value, Is.EqualTo("1"));
+            Assert.That(constants.GetSqlStatementBlock("p_Lit.Max").Statement.Value, Is.EqualTo("3"));
+
+            // A missing resource throws, unless the caller asks for no errors.
+            Assert.Throws<FileNotFoundException>(() => SqlTemplateManager.GetSqlTemplate("resource:EvvaVik.ZalriNia.Framework/NoSuch.st"));
+            Assert.That(SqlTemplateManager.GetSqlTemplate("resource:EvvaVik.ZalriNia.Framework/NoSuch.st", false).GetSqlStatementBlock("Clear"), Is.Null);
+        }
+    }
+}
