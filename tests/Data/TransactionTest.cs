@@ -1,0 +1,152 @@
+namespace EvvaVik.ZalriNia.Framework.Tests.Data
+{
+    using System.Collections.Generic;
+    using System.Data;
+    using EvvaVik.ZalriNia.Framework.Data;
+    using NUnit.Framework;
+
+    [TestFixture]
+    public class TransactionTest
+    {
+        private const string Text =
+            "Create =\n    CREATE TABLE t (n INTEGER PRIMARY KEY, s TEXT)\n" +
+            "Insert =\n    INSERT INTO t (s) VALUES (@s)\n" +
+            "Select =\n    SELECT n, s FROM t\n" +
+            "Count = SELECT COUNT(*) FROM t\n";
+
+        [Test]
+        public void TransactionBindsCommandsAndAdapters()
+        {
+            using (ICommonDbConnection connection = Open("transaction"))
+            {
+                using (ICommonDbTransaction transaction = connection.BeginTransaction(IsolationLevel.Serializable))
+                {
+                    transaction.Tags["who"] = "test";
+                    Assert.That(transaction.Tags["who"], Is.EqualTo("test"));
+                    Assert.That(transaction.IsolationLevel, Is.EqualTo(IsolationLevel.Serializable));
+
+                    ICommonDbCommand insert = transaction.CreateCommand("Insert");
+                    Assert.That(insert.Transaction, Is.SameAs(transaction));
+                    insert.Parameters.Add("s", "a");
+                    insert.ExecuteNonQuery();
+                    ICommonDbDataAdapter adapter = transaction.CreateAdapter("Select");
+                    Assert.That(adapter.SelectCommand.Transaction, Is.SameAs(transaction));
+                    var table = new DataTable();
+                    Assert.That(adapter.Fill(table), Is.EqualTo(1));
+
+                    Assert.That(transaction.IsAvailable, Is.True);
+                    transaction.Commit();
+                    Assert.That(transaction.IsAvailable, Is.False);
+                }
+                Assert.That(connection.CreateCommand("Count").ExecuteScalar(), Is.EqualTo(1L));
+            }
+        }
+
+        [Test]
+        public void RollbackLeavesNoRow()
+        {
+            using (ICommonDbConnection connection = Open("rollback"))
+            {
+                using (ICommonDbTransaction transaction = connection.BeginTransaction())
+                {
+                    ICommonDbCommand insert = transaction.CreateCommand("Insert");
+                    insert.Parameters.Add("s", "a");
+                    insert.ExecuteNonQuery();
+                    transaction.Rollback();
+                    Assert.That(transaction.IsAvailable, Is.False);
+                }
+                Assert.That(connection.CreateCommand("Count").ExecuteScalar(), Is.EqualTo(0L));
+            }
+        }
+
+        [Test]
+        public void NestedScopesCommitOnlyWhenAllAgree()
+        {
+            using (ICommonDbConnection connection = Open("unit-of-work"))
+            {
+                var shop = new Shop(connection);
+                var part = new Shop(shop);
+                var notified = new List<string>();
+                shop.Notify += (sender, e) => notified.Add(e.Message);
+
+                // The last scope to close commits.
+                using (TransactionScope outer = shop.Begin())
+                {
+                    Assert.That(outer.Origin, Is.SameAs(shop));
+                    part.Add("a", true);
+                    Assert.That(part.LastOwner, Is.SameAs(part));
+                    shop.Add("b", true);
+                    outer.MarkToCommit();
+                }
+                Assert.That(Count(connection), Is.EqualTo(2L));
+                Assert.That(notified, Is.EqualTo(new[] { "b" }));
+
+                // One scope without a mark undoes the whole unit, and the log names the manager.
+                DataLog.Take();
+                using (TransactionScope outer = shop.Begin())
+                {
+                    part.Add("c", false);
+                    outer.MarkToCommit();
+                }
+                Assert.That(Count(connection), Is.EqualTo(2L));
+                StringAssert.Contains("Shop ended without a commit.", DataLog.Take());
+
+                using (TransactionScope outer = shop.Begin())
+                {
+                    part.Add("d", true);
+                    outer.MarkToCommit();
+                    outer.IgnoreCommitMark();
+                }
+                Assert.That(Count(connection), Is.EqualTo(2L));
+            }
+        }
+
+        private static ICommonDbConnection Open(string name)
+        {
+            ICommonDbConnection connection = DataManager.CreateConnection("sqlite", Db.Template(name, Text));
+            connection.CreateCommand("Create").ExecuteNonQuery();
+            return connection;
+        }
+
+        private static object Count(ICommonDbConnection connection)
+        {
+            return connection.CreateCommand("Count").ExecuteScalar();
+        }
+
+        private sealed class Shop : DataModelManager
+        {
+            internal Shop(ICommonDbConnection connection)
+                : base(connection)
+            {
+            }
+
+            internal Shop(Shop shop)
+                : base(shop)
+            {
+            }
+
+            internal object LastOwner { get; private set; }
+
+            internal TransactionScope Begin()
+            {
+                return EnsureTransaction();
+            }
+
+            internal void Add(string name, bool commit)
+            {
+                using (TransactionScope scope = EnsureTransaction())
+                {
+                    LastOwner = scope.Owner;
+                    ICommonDbCommand insert = scope.Transaction.CreateCommand("Insert");
+                    insert.Parameters.Add("s", name);
+                    insert.ExecuteNonQuery();
+                    OnNotify(new DataModelEventArgs(1, name));
+                    if (commit)
+                    {
+                        scope.MarkToCommit();
+                    }
+                }
+            }
+        }
+    }
+}
