@@ -1,5 +1,6 @@
 namespace EvvaVik.ZalriNia.Framework.Tests.Data
 {
+    using System.Diagnostics;
     using System.IO;
     using System.Text;
     using System.Threading;
@@ -45,13 +46,18 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         public void FileTemplateReloadsWhenChanged()
         {
             SqlTemplate template = Db.Template("reload", "A =\n    SELECT 1\n");
-            using (var changed = new ManualResetEvent(false))
+            int changes = 0;
+            template.SqlTemplateChanged += (sender, e) => Interlocked.Increment(ref changes);
+            File.WriteAllText(Db.File("reload.sql"), "A =\n    SELECT 2\n");
+
+            // The file monitor reloads on its own thread.
+            Stopwatch watch = Stopwatch.StartNew();
+            while (Text(template, "A") != "SELECT 2" && watch.ElapsedMilliseconds < 10000)
             {
-                template.SqlTemplateChanged += (sender, e) => changed.Set();
-                File.WriteAllText(Db.File("reload.sql"), "A =\n    SELECT 2\n");
-                Assert.That(changed.WaitOne(10000), Is.True);
+                Thread.Sleep(50);
             }
-            Assert.That(template.GetSqlStatementBlock("A").Statement.Value, Is.EqualTo("SELECT 2"));
+            Assert.That(Text(template, "A"), Is.EqualTo("SELECT 2"));
+            Assert.That(changes, Is.GreaterThan(0));
         }
 
         [Test]
@@ -70,6 +76,12 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             // A missing resource throws, unless the caller asks for no errors.
             Assert.Throws<FileNotFoundException>(() => SqlTemplateManager.GetSqlTemplate("resource:EvvaVik.ZalriNia.Framework/NoSuch.st"));
             Assert.That(SqlTemplateManager.GetSqlTemplate("resource:EvvaVik.ZalriNia.Framework/NoSuch.st", false).GetSqlStatementBlock("Clear"), Is.Null);
+        }
+
+        private static string Text(SqlTemplate template, string name)
+        {
+            SqlStatementBlock block = template.GetSqlStatementBlock(name);
+            return block != null ? block.Statement.Value : null;
         }
     }
 }
