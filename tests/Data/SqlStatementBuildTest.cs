@@ -12,15 +12,16 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             SqlTemplate template = Db.Template("build",
                 "x = 1\ny = 2\nz = 3\nonce = 4\ncond = @p + 1\n" +
                 "Q =\n    SELECT $x + ${y} + $(z) AS a, ${once=1}${once=1} AS b, ${none:-7} AS c, '${x:+8}${none:+9}$$' AS d," +
-                " $(cond:@p:0) AS e, COALESCE(0${@list|@p*|, |, |}) AS f\n");
+                " $(cond:@p:0) AS e, COALESCE(0${@list|@p*|, |, |}) AS f, $(x:@p2:0)$(x:@+p2:0) AS g, $(x:@!p,p2:0) AS h\n");
             using (ICommonDbConnection connection = DataManager.CreateConnection("sqlite", template))
             using (ICommonDbCommand command = connection.CreateCommand("Q"))
             {
-                Assert.That(command.CommandText, Is.EqualTo("SELECT 1 + 2 + 3 AS a, 4 AS b, 7 AS c, '8$' AS d, 0 AS e, COALESCE(0) AS f"));
+                Assert.That(command.CommandText, Is.EqualTo("SELECT 1 + 2 + 3 AS a, 4 AS b, 7 AS c, '8$' AS d, 0 AS e, COALESCE(0) AS f, 00 AS g, 1 AS h"));
 
+                // A null value counts as set only with '+'; '!' writes the block when none is set.
                 command.Parameters.Add("p2", null);
                 command.Parameters.Add("p", 5);
-                Assert.That(command.CommandText, Is.EqualTo("SELECT 1 + 2 + 3 AS a, 4 AS b, 7 AS c, '8$' AS d, @p + 1 AS e, COALESCE(0, @p2, @p) AS f"));
+                Assert.That(command.CommandText, Is.EqualTo("SELECT 1 + 2 + 3 AS a, 4 AS b, 7 AS c, '8$' AS d, @p + 1 AS e, COALESCE(0, @p2, @p) AS f, 01 AS g, 0 AS h"));
                 using (ICommonDbDataReader reader = command.ExecuteReader())
                 {
                     Assert.That(reader.Read(), Is.True);
