@@ -148,6 +148,9 @@ namespace EvvaVik.ZalriNia.Framework.Web.Security
             if (String.IsNullOrEmpty(name))
                 name = this.GetType().Name;
 
+            if (config == null)
+                config = new NameValueCollection();
+
             // Must run before InitializeFields. It sets this.Name, which the error messages built
             // during field parsing use.
             base.Initialize(name, config);
@@ -946,9 +949,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Security
             // When the attribute is absent, the enum name "Hashed" is parsed back, which always
             // succeeds.
             this.passwordFormat = this.ConvertToPasswordFormatEnum(config["passwordFormat"] ?? MembershipPasswordFormat.Hashed.ToString());
-            // The value is read from the attribute named minRequiredAlphaNumericCharacters, so
-            // configuration must use that exact name to change it from 1.
-            this.minRequiredNonAlphanumericCharacters = Convert.ToInt32(config["minRequiredAlphaNumericCharacters"] ?? "1", CultureInfo.InvariantCulture);
+            this.minRequiredNonAlphanumericCharacters = Convert.ToInt32(config["minRequiredNonalphanumericCharacters"] ?? "1", CultureInfo.InvariantCulture);
             // With the default of 7, ResetPassword still generates 8-character passwords because
             // of its minimum of 8.
             this.minRequiredPasswordLength = Convert.ToInt32(config["minRequiredPasswordLength"] ?? "7", CultureInfo.InvariantCulture);
