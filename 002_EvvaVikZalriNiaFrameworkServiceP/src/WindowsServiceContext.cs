@@ -126,7 +126,14 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
         /// </summary>
         internal override void RequestAdditionalTime(int milliseconds)
         {
-            this.windowsService.RequestAdditionalTime(milliseconds);
+            try
+            {
+                this.windowsService.RequestAdditionalTime(milliseconds);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono's ServiceBase cannot ask for more time; mono-service sets no timeout.
+            }
         }
         #endregion
         #region CallbackMethod
