@@ -69,10 +69,12 @@ namespace EvvaVik.ZalriNia.Framework.Tests.ServiceProcess
                 form => Click(form, "Pause"),
                 form => Click(form, "Continue"),
                 form => program.Service.Commands.Count == 3 && Find(form, "Pause").Enabled && Click(form, "Custom command"),
-                form => program.Service.Commands.Count == 4 && Find(form, "Pause").Enabled && Click(form, "Stop"));
+                form => program.Service.Commands.Count == 4 && Find(form, "Pause").Enabled && Click(form, "Session change"),
+                form => program.Service.Commands.Count == 5 && Find(form, "Pause").Enabled && Click(form, "Power event"),
+                form => program.Service.Commands.Count == 6 && Find(form, "Pause").Enabled && Click(form, "Stop"));
             Assert.That(result, Is.EqualTo(ServiceProgramResult.Success));
             Assert.That(program.Service.Arguments, Is.EqualTo(new[] { "one", "two" }));
-            Assert.That(program.Service.Commands, Is.EqualTo(new[] { "StartRequest", "PauseRequest", "ContinueRequest", "CustomCommandRequest:128", "StopRequest" }));
+            Assert.That(program.Service.Commands, Is.EqualTo(new[] { "StartRequest", "PauseRequest", "ContinueRequest", "CustomCommandRequest:128", "SessionChangeRequest", "PowerEventRequest", "StopRequest" }));
         }
 
         [Test]

@@ -24,6 +24,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.ServiceProcess
             context.CanPauseAndContinue = true;
             context.CanShutdown = true;
             context.CanProcessCustomCommand = true;
+            context.CanHandleSessionChangeEvent = true;
             context.CanHandlePowerEvent = true;
         }
 
