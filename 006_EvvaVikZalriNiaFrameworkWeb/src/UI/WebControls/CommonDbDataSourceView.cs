@@ -580,7 +580,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
         return view;
       }
 
-      arguments.StartRowIndex=Math.Max(arguments.StartRowIndex-arguments.MaximumRows,0);
+      arguments.StartRowIndex=arguments.MaximumRows>0? Math.Max(arguments.StartRowIndex-arguments.MaximumRows,0): 0;
 
       if(startParameter!=null) {
         command.Parameters.Remove(startParameter);
