@@ -167,6 +167,15 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI {
             bool aborted = false;
             try {
                 base.ProcessRequest(context);
+            } catch (HttpUnhandledException exception) {
+                // Mono answers with the status of this wrapper alone (500), so an HttpException
+                // of the page itself, such as the 400 and 403 below, is thrown on as it is.
+                HttpException httpException = exception.InnerException as HttpException;
+                if (httpException == null || httpException is HttpUnhandledException) {
+                    throw;
+                }
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(httpException).Throw();
+                throw;
             } catch (ThreadAbortException exception) {
                 WebDebugging.LogAborted(this.logger, this.firstThreadAbortException ?? exception, processStopwatch == null ? (TimeSpan?) null : processStopwatch.Elapsed);
                 aborted = true;
