@@ -7,12 +7,13 @@ namespace EvvaVik.ZalriNia.Framework.Security
     using System.Text;
     using System.Web.Configuration;
     using System.Web.Security;
+    using EvvaVik.ZalriNia.Framework.Text;
     using EvvaVik.ZalriNia.Framework.Web.Properties;
 
     #endregion
 
     /// <summary>
-    /// Hashing helpers of the web library.
+    /// Hashing and password encoding helpers of the web library.
     /// </summary>
     public static class SecurityUtility
     {
@@ -37,6 +38,23 @@ namespace EvvaVik.ZalriNia.Framework.Security
         #endregion
 
         #region Public Methods
+
+        /// <summary>
+        /// Returns the SHA-1 hash of the UTF-8 bytes of the text as hexadecimal digits, so equal
+        /// texts always give equal values.
+        /// </summary>
+        public static String HashData(String data)
+        {
+            if (data == null)
+            {
+                throw new ArgumentNullException("data");
+            }
+
+            using (SHA1 algorithm = SHA1.Create())
+            {
+                return TextUtility.ConvertToHexString(algorithm.ComputeHash(Encoding.UTF8.GetBytes(data)));
+            }
+        }
 
         /// <summary>
         /// Encodes a password in the given format: a clear password is returned as it is, a hashed
@@ -152,3 +170,4 @@ namespace EvvaVik.ZalriNia.Framework.Security
         #endregion
     }
 }
+
