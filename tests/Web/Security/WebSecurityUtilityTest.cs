@@ -1,0 +1,103 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Web.Security;
+using EvvaVik.ZalriNia.Framework.Web.Hosting;
+using NUnit.Framework;
+
+namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
+{
+    // The test site (Resources/Web/Security/Web.config): forms authentication and a fixed machine
+    // key; security.axd (SecurityHandler) runs the cookie helpers and reads the profile.
+    [TestFixture]
+    public class WebSecurityUtilityTest
+    {
+        private WebApplicationHost host;
+
+        [OneTimeSetUp]
+        public void StartSite()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string root = Path.Combine(bin, "SecuritySite");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            Directory.CreateDirectory(Path.Combine(root, "App_Data"));
+            Directory.CreateDirectory(Path.Combine(root, "Bin"));
+            foreach (string file in Directory.GetFiles(bin, "*.dll*"))
+                File.Copy(file, Path.Combine(root, "Bin", Path.GetFileName(file)));
+            using (Stream webConfig = typeof(WebSecurityUtilityTest).Assembly.GetManifestResourceStream("EvvaVik.ZalriNia.Framework.Tests.Resources.Web.Security.Web.config"))
+            using (Stream file = File.Create(Path.Combine(root, "Web.config")))
+                webConfig.CopyTo(file);
+            host = WebApplicationHost.CreateWebApplicationHost("/", root, null);
+            host.AppDomain.DoCallBack(SecurityDatabase.Create);
+        }
+
+        [OneTimeTearDown]
+        public void StopSite()
+        {
+            AppDomain.Unload(host.AppDomain);
+        }
+
+        [Test]
+        public void CookieIsWrittenRenewedWhenOldAndRemoved()
+        {
+            string setCookie;
+            Request("action=rewrite&age=0", null, out setCookie);
+            StringAssert.StartsWith("auth=", setCookie);
+            StringAssert.Contains("path=/", setCookie);
+            StringAssert.Contains("HttpOnly", setCookie);
+            StringAssert.Contains("expires=" + DateTime.UtcNow.AddMonths(3).ToString("ddd, dd MMM yyyy", CultureInfo.InvariantCulture), setCookie);
+            string cookie = setCookie.Split(';')[0];
+
+            // FormsAuthentication reads the ticket; a fresh one is not renewed.
+            Assert.That(Request("action=renew", cookie, out setCookie), Does.StartWith("ann|"));
+            Assert.That(setCookie, Is.Null);
+
+            // A ticket past half its 30 minutes is.
+            Request("action=rewrite&age=20", null, out setCookie);
+            string oldCookie = setCookie.Split(';')[0];
+            Assert.That(Request("action=renew", oldCookie, out setCookie), Does.StartWith("ann|"));
+            StringAssert.StartsWith("auth=", setCookie);
+            Assert.That(setCookie.Split(';')[0], Is.Not.EqualTo(oldCookie));
+
+            Request("action=remove", cookie, out setCookie);
+            StringAssert.Contains("expires=Tue, 12 Oct 1999", setCookie);
+        }
+
+        [Test]
+        public void ProfilePropertiesAreSavedAndReadBackInRequests()
+        {
+            string setCookie;
+            Request("action=rewrite&age=0", null, out setCookie);
+            string cookie = setCookie.Split(';')[0];
+            Assert.That(Request(String.Empty, cookie, out setCookie), Is.EqualTo("ann|none"));
+            Assert.That(Request("color=green", cookie, out setCookie), Is.EqualTo("ann|green"));
+            Assert.That(Request(String.Empty, cookie, out setCookie), Is.EqualTo("ann|green"));
+        }
+
+        [Test]
+        public void EncryptedPasswordsUseTheSiteMachineKey()
+        {
+            host.AppDomain.DoCallBack(CreateValidateAndChangeEncryptedPassword);
+        }
+
+        private static void CreateValidateAndChangeEncryptedPassword()
+        {
+            CommonDbMembershipProviderTest.CreateValidateAndChangePassword((SQLiteMembershipProvider)Membership.Provider);
+        }
+
+        private string Request(string query, string cookie, out string setCookie)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://localhost/security.axd?" + query);
+            if (cookie != null)
+                request.Headers[HttpRequestHeader.Cookie] = cookie;
+            using (HttpWebResponse response = host.ProcessRequest(request))
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+            {
+                setCookie = response.Headers[HttpResponseHeader.SetCookie];
+                return reader.ReadToEnd();
+            }
+        }
+    }
+}
