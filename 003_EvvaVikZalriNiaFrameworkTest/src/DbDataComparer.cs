@@ -245,7 +245,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                 if (!variables.TryGetValue(key, out variable))
                 {
                     // 変数無し
-                    throw new VariableNotFoundException(key, null);
+                    throw new VariableNotFoundException(key, (string)null);
                 }
 
                 // A null variable value is substituted as an empty string.
@@ -344,7 +344,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                     {
                         this.reader = this.command.ExecuteReader();
                     }
-                    catch (DbException ex)
+                    catch (System.Data.Common.DbException ex)
                     {
                         throw new DbException(query != null
                             ? string.Format(CultureInfo.CurrentCulture, Resources.Db_DbDataComparer_QueryExecuteError, this.tableLineNumber, this.query, ex.Message)
@@ -559,7 +559,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
             private string BuildLine()
             {
                 var item = 0;
-                var values = new object[this.fieldTypeConverters.Length];
+                var values = new object[Math.Max(this.fieldTypeConverters.Length, this.reader.FieldCount)];
                 var line = new StringBuilder();
                 this.reader.GetValues(values);
                 for (var i = 0; i < fieldNames.Length; i++)
@@ -575,8 +575,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                         continue;
                     }
 
-                    // values is indexed by output position, not by fieldMap.
-                    line.Append(this.fieldTypeConverters[item].ConvertTo(values[item], typeof(string)));
+                    line.Append(this.fieldTypeConverters[item].ConvertTo(values[this.fieldMap[item]], typeof(string)));
                     item++;
                 }
 

@@ -119,16 +119,17 @@ namespace EvvaVik.ZalriNia.Framework.Test
         {
             this.Start();
 
-            // Polls Trace.axd under the base URI; any successful response counts as started.
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(this.BaseUri + PingPath);
-            request.Method = "GET";
-            request.ProtocolVersion = HttpVersion.Version11;
-            request.Timeout = StartCheckTimeout;
-            
             // Counts down from the retry count to zero inclusive, so a setting of 0 still makes
             // one attempt.
             for (int i = StartCheckRetryCount; i >= 0; i--)
             {
+                // Polls Trace.axd under the base URI; any successful response counts as started.
+                // A request can be sent only once, so each attempt makes its own.
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(this.BaseUri + PingPath);
+                request.Method = "GET";
+                request.ProtocolVersion = HttpVersion.Version11;
+                request.Timeout = StartCheckTimeout;
+
                 try
                 {
                     // The response is disposed at once; only its arrival matters.
@@ -142,8 +143,12 @@ namespace EvvaVik.ZalriNia.Framework.Test
                     switch (we.Status)
                     {
                         // A refused connection means the server is not listening yet, so it waits
-                        // and retries; on the last pass the loop simply ends without throwing.
+                        // and retries; on the last pass the exception is rethrown.
                         case WebExceptionStatus.ConnectFailure:
+                            if (i == 0)
+                            {
+                                break;
+                            }
                             Thread.Sleep(StartCheckRetryInterval);
                             continue;
                         // A protocol error means the server answered with an error status; the
@@ -156,8 +161,8 @@ namespace EvvaVik.ZalriNia.Framework.Test
                             break;
                     }
 
-                    // Every status other than a connection failure ends the wait with the original
-                    // exception.
+                    // Every status other than a connection failure, and a connection failure on the
+                    // last pass, ends the wait with the original exception.
                     throw;
                 }
             }

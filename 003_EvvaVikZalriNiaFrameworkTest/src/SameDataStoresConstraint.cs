@@ -19,7 +19,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
     /// <seealso cref="ICommonDbTransaction"/>,
     /// contains same table and same data with the specified source.
     /// </summary>
-    public class SameDataStoresConstraint : Constraint
+    public class SameDataStoresConstraint : NUnit.Framework.Constraints.Constraint
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly Assembly assembly;

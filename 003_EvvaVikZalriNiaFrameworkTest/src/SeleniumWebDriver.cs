@@ -82,6 +82,16 @@ namespace EvvaVik.ZalriNia.Framework.Test
         /// </summary>
         internal Stack<string> DialogStack => dialogStack ?? (dialogStack = new Stack<string>(3));
 
+        /// <summary>
+        /// Prepares the wrapper for an action against the specified base address: sets BaseUri and
+        /// drops the dialogs left from an earlier action. The browser is not navigated.
+        /// </summary>
+        internal void Initialize(Uri baseUri)
+        {
+            this.baseUri = baseUri;
+            this.dialogStack = null;
+        }
+
         public void Close() => baseWebDriver.Close();
 
         public void Quit() => baseWebDriver.Quit();

@@ -89,9 +89,9 @@ namespace EvvaVik.ZalriNia.Framework.Test
             {typeof(InternetExplorerDriver), WebBrowserType.InternetExplorer},
             {typeof(FirefoxDriver), WebBrowserType.Firefox},
             {typeof(ChromeDriver), WebBrowserType.Chrome},
-            {typeof(ChromiumDriver), WebBrowserType.Chromium},
             {typeof(SafariDriver), WebBrowserType.Safari},
-            {typeof(EdgeDriver), WebBrowserType.Edge}
+            {typeof(EdgeDriver), WebBrowserType.Edge},
+            {typeof(ChromiumDriver), WebBrowserType.Chromium}
         };
 
         /// <summary>
@@ -468,10 +468,8 @@ namespace EvvaVik.ZalriNia.Framework.Test
                         Resources.ConfigurationErrors_Selenium_CannotSetProperty, driverOptionsType.FullName, driverOptionsProperty.Key, driverOptionsProperty.Value), exception);
                 }
             }
-            // The presence of AddAdditionalCapability only gates the loop; values are actually
-            // added through AddAdditionalOption. When the options type lacks that method, every
-            // Capabilities.* setting is silently ignored for local drivers.
-            var addAdditionalCapabilityMethod = driverOptions.GetType().GetMethod("AddAdditionalCapability",
+            // The presence of AddAdditionalOption gates the loop; values are added through it.
+            var addAdditionalCapabilityMethod = driverOptions.GetType().GetMethod("AddAdditionalOption",
                 BindingFlags.Instance | BindingFlags.Public, null, new[] {typeof(string), typeof(object)}, null);
             if (addAdditionalCapabilityMethod != null)
             {
@@ -545,18 +543,17 @@ namespace EvvaVik.ZalriNia.Framework.Test
         {
             foreach (DictionaryEntry pair in WebDriveTypes)
             {
-                // The check runs from the configured type toward the table entry, so a configured
-                // base type such as ChromiumDriver also matches a derived ChromeDriver entry.
-                // Entries are tried in insertion order, and Chrome sits before Chromium, so a
-                // configured ChromiumDriver resolves to Chrome.
-                if (webDriverType.IsAssignableFrom((Type)pair.Key))
+                // The configured type matches an entry that is the same type or a base of it.
+                // Entries are tried in insertion order, and ChromiumDriver, the base of ChromeDriver
+                // and EdgeDriver, sits last, so only other Chromium drivers resolve to Chromium.
+                if (((Type)pair.Key).IsAssignableFrom(webDriverType))
                 {
                     return (WebBrowserType)pair.Value;
                 }
             }
             // Reached for RemoteWebDriver or an unlisted driver type; the browser type then comes
             // from the browserName capability, matched against the name patterns in order.
-            var browserName = capabilities[CapabilityType.BrowserName] as string;
+            var browserName = capabilities.GetCapability(CapabilityType.BrowserName) as string;
             if (!string.IsNullOrEmpty(browserName))
             {
                 foreach (DictionaryEntry pair in WebBrowserNameRegexes)
@@ -732,7 +729,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                     try
                     {
                         var screenshot = webDriver.GetScreenshot();
-                        screenshot.SaveAsFile(Utility.GetTestOutputFilePath(ScreenshotPathValue, "{0}.png"), ScreenshotImageFormat.Png);
+                        screenshot.SaveAsFile(Utility.GetTestOutputFilePath(ScreenshotPathValue, "{0}.png"));
                     }
                     catch (Exception exception)
                     {

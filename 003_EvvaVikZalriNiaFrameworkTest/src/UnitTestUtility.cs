@@ -11,10 +11,11 @@ namespace EvvaVik.ZalriNia.Framework.Test
     public sealed class UnitTestUtility
     {
         /// <summary>
-        /// Null when the configuration has no "testSettings" section or it is not a name/value
-        /// section, so callers must check before reading keys.
+        /// Empty when the configuration has no "testSettings" section or it is not a name/value
+        /// section, so lookups give null instead of failing on the section itself.
         /// </summary>
-        private static readonly NameValueCollection ConfigurationInstance = ConfigurationManager.GetSection("testSettings") as NameValueCollection;
+        private static readonly NameValueCollection ConfigurationInstance = ConfigurationManager.GetSection("testSettings") as NameValueCollection
+            ?? new NameValueCollection();
         /// <summary>
         /// Logs under this type's namespace name.
         /// </summary>

@@ -37,8 +37,8 @@ namespace EvvaVik.ZalriNia.Framework.Test
             // loaded from rather than a shadow-copy location.
             ModuleDirectoryPath = Path.GetDirectoryName(new Uri(typeof(WebServer).Module.Assembly.CodeBase).LocalPath);
             // Captures everything before the first folder whose name ends in "Test"; for
-            // "C:\src\Web.Test\bin" the path group is "C:\src".
-            BasePathRegex = new Regex(@"^(?<path>.*)\\[^\\]+Test(?:\\|$)", RegexOptions.Compiled);
+            // "C:\src\Web.Test\bin" the path group is "C:\src", for "/src/Web.Test/bin" it is "/src".
+            BasePathRegex = new Regex(@"^(?<path>.*)[\\/][^\\/]+Test(?:[\\/]|$)", RegexOptions.Compiled);
         }
 
         public virtual Uri BaseUri
