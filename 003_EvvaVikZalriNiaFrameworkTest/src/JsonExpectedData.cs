@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using System.Web.Script.Serialization;
 
 namespace EvvaVik.ZalriNia.Framework.Test
 {

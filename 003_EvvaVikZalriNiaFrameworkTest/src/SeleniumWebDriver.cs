@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Interactions;
 using OpenQA.Selenium.Internal;
@@ -151,5 +152,11 @@ namespace EvvaVik.ZalriNia.Framework.Test
         /// not be reused afterwards.
         /// </summary>
         public void Dispose() => baseWebDriver.Dispose();
+
+        /// <summary>
+        /// Called through IAsyncDisposable: the driver's own method is bound to a newer
+        /// System.Threading.Tasks.Extensions than the one the package references bring.
+        /// </summary>
+        public ValueTask DisposeAsync() => ((IAsyncDisposable)baseWebDriver).DisposeAsync();
     }
 }
