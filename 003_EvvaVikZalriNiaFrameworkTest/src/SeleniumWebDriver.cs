@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Interactions;
 using OpenQA.Selenium.Internal;
@@ -82,6 +83,16 @@ namespace EvvaVik.ZalriNia.Framework.Test
         /// </summary>
         internal Stack<string> DialogStack => dialogStack ?? (dialogStack = new Stack<string>(3));
 
+        /// <summary>
+        /// Prepares the wrapper for an action against the specified base address: sets BaseUri and
+        /// drops the dialogs left from an earlier action. The browser is not navigated.
+        /// </summary>
+        internal void Initialize(Uri baseUri)
+        {
+            this.baseUri = baseUri;
+            this.dialogStack = null;
+        }
+
         public void Close() => baseWebDriver.Close();
 
         public void Quit() => baseWebDriver.Quit();
@@ -141,5 +152,11 @@ namespace EvvaVik.ZalriNia.Framework.Test
         /// not be reused afterwards.
         /// </summary>
         public void Dispose() => baseWebDriver.Dispose();
+
+        /// <summary>
+        /// Called through IAsyncDisposable: the driver's own method is bound to a newer
+        /// System.Threading.Tasks.Extensions than the one the package references bring.
+        /// </summary>
+        public ValueTask DisposeAsync() => ((IAsyncDisposable)baseWebDriver).DisposeAsync();
     }
 }
