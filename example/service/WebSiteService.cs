@@ -32,7 +32,7 @@ namespace EvvaVik.ZalriNia.Framework.Example
                     {
                         case ServiceCommandType.StartRequest:
                             var settings = ConfigurationLoader.AppSettings;
-                            var sitePath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, settings["site.path"]));
+                            var sitePath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(WebSiteService).Assembly.Location), settings["site.path"]));
                             host = WebApplicationHost.CreateWebApplicationHost("/", sitePath, null);
                             server = new WebApplicationServer(IPAddress.Parse(settings["server.address"]), int.Parse(settings["server.port"]));
                             server.WebApplications.Add(host);
