@@ -13,7 +13,7 @@ namespace EvvaVik.ZalriNia.Framework.Security
     #endregion
 
     /// <summary>
-    /// Hashing helpers of the web library.
+    /// Hashing and password encoding helpers of the web library.
     /// </summary>
     public static class SecurityUtility
     {
@@ -170,3 +170,4 @@ namespace EvvaVik.ZalriNia.Framework.Security
         #endregion
     }
 }
+

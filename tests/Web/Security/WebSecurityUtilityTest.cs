@@ -2,11 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Reflection;
 using System.Web.Security;
-using EvvaVik.ZalriNia.Framework.Data;
-using EvvaVik.ZalriNia.Framework.Test;
-using EvvaVik.ZalriNia.Framework.Web.Security;
+using EvvaVik.ZalriNia.Framework.Web.Hosting;
 using NUnit.Framework;
 
 namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
@@ -16,30 +13,30 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
     [TestFixture]
     public class WebSecurityUtilityTest
     {
-        private InMemoryWebServer server;
+        private WebApplicationHost host;
 
         [OneTimeSetUp]
         public void StartSite()
         {
-            Assembly tests = typeof(WebSecurityUtilityTest).Assembly;
-            string bin = Path.GetDirectoryName(tests.Location);
-            WebApplicationEnvironment environment = WebApplicationEnvironment.Create(Path.Combine(bin, "SecuritySite"),
-                new WebApplicationEntry("Web.config", tests, "EvvaVik.ZalriNia.Framework.Tests.Resources.Web.Security.Web.config"),
-                new WebApplicationEntry("App_Data"),
-                new WebApplicationEntry(tests),
-                new WebApplicationEntry(typeof(DataManager).Assembly),
-                new WebApplicationEntry(typeof(WebSecurityUtility).Assembly),
-                new WebApplicationEntry(typeof(System.Data.SQLite.SQLiteConnection).Assembly),
-                new WebApplicationEntry(Path.Combine("Bin", "System.Data.SQLite.dll.config"), () => File.OpenRead(Path.Combine(bin, "System.Data.SQLite.dll.config"))),
-                new WebApplicationEntry(typeof(Assert).Assembly));
-            server = new InMemoryWebServer("/", environment);
-            server.WebApplicationHost.AppDomain.DoCallBack(SecurityDatabase.Create);
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string root = Path.Combine(bin, "SecuritySite");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            Directory.CreateDirectory(Path.Combine(root, "App_Data"));
+            Directory.CreateDirectory(Path.Combine(root, "Bin"));
+            foreach (string file in Directory.GetFiles(bin, "*.dll*"))
+                File.Copy(file, Path.Combine(root, "Bin", Path.GetFileName(file)));
+            using (Stream webConfig = typeof(WebSecurityUtilityTest).Assembly.GetManifestResourceStream("EvvaVik.ZalriNia.Framework.Tests.Resources.Web.Security.Web.config"))
+            using (Stream file = File.Create(Path.Combine(root, "Web.config")))
+                webConfig.CopyTo(file);
+            host = WebApplicationHost.CreateWebApplicationHost("/", root, null);
+            host.AppDomain.DoCallBack(SecurityDatabase.Create);
         }
 
         [OneTimeTearDown]
         public void StopSite()
         {
-            server.Dispose();
+            AppDomain.Unload(host.AppDomain);
         }
 
         [Test]
@@ -82,7 +79,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
         [Test]
         public void EncryptedPasswordsUseTheSiteMachineKey()
         {
-            server.WebApplicationHost.AppDomain.DoCallBack(CreateValidateAndChangeEncryptedPassword);
+            host.AppDomain.DoCallBack(CreateValidateAndChangeEncryptedPassword);
         }
 
         private static void CreateValidateAndChangeEncryptedPassword()
@@ -92,10 +89,10 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
 
         private string Request(string query, string cookie, out string setCookie)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(server.BaseUri, "security.axd?" + query));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://localhost/security.axd?" + query);
             if (cookie != null)
                 request.Headers[HttpRequestHeader.Cookie] = cookie;
-            using (HttpWebResponse response = server.Request(request))
+            using (HttpWebResponse response = host.ProcessRequest(request))
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
                 setCookie = response.Headers[HttpResponseHeader.SetCookie];
