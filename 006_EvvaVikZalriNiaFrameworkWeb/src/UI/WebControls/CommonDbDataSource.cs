@@ -159,9 +159,9 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
     /// not update them; a changed value makes the bound controls select again.
     /// </summary>
     void LoadCompleteEventHandler(object sender,EventArgs e) {
-      CommonDbDataSourceView view=GetView();
-      view.SelectStatementBlocks.UpdateValues(Context,this);
-      view.SelectParameters.UpdateValues(Context,this);
+      CommonDbDataSourceView dataSourceView=GetView();
+      dataSourceView.SelectStatementBlocks.UpdateValues(Context,this);
+      dataSourceView.SelectParameters.UpdateValues(Context,this);
     }
   }
 }
