@@ -23,5 +23,20 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
             Assert.That(UISite.Get("Page.aspx?n=1&m=x").Status, Is.EqualTo(400), "a master page parameter does not convert");
             Assert.That(UISite.Get("Page.aspx?n=1&deny=1").Status, Is.EqualTo(403));
         }
+
+        // Job 2: the page derives from VerbosePage; with Trace="true" it renders the trace, and
+        // its view state (with the members of page and master page) goes through a postback.
+        [Test]
+        public void TracedPageKeepsViewStateMembersOnPostBack()
+        {
+            SiteResponse page = UISite.Get("Page.aspx?n=5&m=2");
+            StringAssert.Contains("Trace Information", page.Html);
+            SiteResponse posted = UISite.PostBack(page);
+            Assert.That(posted.Status, Is.EqualTo(200), posted.Html);
+            // Parameters are read on the first request only.
+            Assert.That(posted.Element("out"), Does.StartWith("n=0 tags=- code= kept=kept5 "));
+            Assert.That(posted.Element("master"), Is.EqualTo("m=0 mkept=2"));
+            StringAssert.Contains("Trace Information", posted.Html);
+        }
     }
 }

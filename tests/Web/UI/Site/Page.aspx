@@ -31,7 +31,7 @@
         using (ICommonDbCommand command = Db.CreateCommand(SqlTemplateManager.GetSqlTemplate(Server.MapPath("~/App_Data/Items.st")), "CountItems", null))
             count = command.ExecuteScalar();
         Out.Text = String.Format("n={0} tags={1} code={2} kept={3} items={4} db={5} previous={6} logger={7} local={8}",
-            Number, String.Join(",", tag), code, Kept, count, Db.State, StateOf(previous),
+            Number, tag == null ? "-" : String.Join(",", tag), code, Kept, count, Db.State, StateOf(previous),
             Logger != null, GetLocalResource("Greeting", (object)"you"));
         previous = Db;
     }
