@@ -1,0 +1,1 @@
+// The site's own script, listed in the compound file ~/all.js.
