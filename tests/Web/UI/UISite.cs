@@ -100,6 +100,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
         private static SiteResponse Send(string method, string pathAndQuery, string body, string cookie)
         {
             WebApplicationHostRequest request = new WebApplicationHostRequest((HttpWebRequest)WebRequest.Create("http://localhost/" + pathAndQuery)) { Method = method };
+            request.RawHeaders.Add(HttpRequestHeader.UserAgent, "Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0.0.0 Safari/537.36");
             if (cookie != null)
                 request.RawHeaders.Add(HttpRequestHeader.Cookie, cookie);
             if (body != null)
@@ -113,7 +114,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
                 string setCookie = response.Headers[HttpResponseHeader.SetCookie];
-                return new SiteResponse((int)response.StatusCode, response.ContentType, reader.ReadToEnd(),
+                return new SiteResponse((int)response.StatusCode, response.ContentType, response.Headers[HttpResponseHeader.Location], reader.ReadToEnd(),
                     setCookie != null ? setCookie.Split(';')[0] : cookie);
             }
         }
@@ -178,10 +179,11 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
 
     internal sealed class SiteResponse
     {
-        internal SiteResponse(int status, string contentType, string html, string cookie)
+        internal SiteResponse(int status, string contentType, string location, string html, string cookie)
         {
             Status = status;
             ContentType = contentType;
+            Location = location;
             Html = html;
             Cookie = cookie;
         }
@@ -189,6 +191,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
         internal int Status { get; private set; }
 
         internal string ContentType { get; private set; }
+
+        internal string Location { get; private set; }
 
         internal string Html { get; private set; }
 
