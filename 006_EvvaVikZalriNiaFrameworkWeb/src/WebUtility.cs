@@ -57,12 +57,6 @@ namespace EvvaVik.ZalriNia.Framework.Web
 		private static readonly IReaderWriterLock TitleCacheLock = ThreadingUtility.CreateReaderWriterLock(typeof(WebUtility) + ".Title", TitleCacheLockTimeout, TitleCacheLockTimeout, false);
 		private static readonly PropertyInfo HttpExceptionWebEventCodePropertyInfo = typeof(HttpException).GetProperty("WebEventCode", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, typeof(int), Type.EmptyTypes, null);
 		private static readonly Regex DefaultPageNameRegex = new Regex(@"(?<previous>/|^)(?:default|index)\.(\w*)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-		/// <summary>
-		/// Both configuration sections are read once at type initialization, so later edits to them
-		/// are not seen until the application restarts.
-		/// </summary>
-		private static readonly OutputCacheSection OutputCacheConfiguration = (OutputCacheSection)WebConfigurationManager.GetSection("system.web/caching/outputCache");
-		private static readonly OutputCacheSettingsSection OutputCacheSettingsConfiguration = (OutputCacheSettingsSection)WebConfigurationManager.GetSection("system.web/caching/outputCacheSettings");
 		private static readonly char[] VarySeparatorChars = new char[] { ';' };
 
 		/// <summary>
@@ -304,10 +298,13 @@ namespace EvvaVik.ZalriNia.Framework.Web
 			if (string.IsNullOrEmpty(cacheProfileName)) {
 				return;
 			}
-			if (!OutputCacheConfiguration.EnableOutputCache) {
+			// Read here, not at type initialization: on Mono the first WebConfigurationManager read
+			// replaces the configuration system of the domain, which outside ASP.NET (the
+			// self-hosted server) loses the domain's own configuration file.
+			if (!((OutputCacheSection)WebConfigurationManager.GetSection("system.web/caching/outputCache")).EnableOutputCache) {
 				return;
 			}
-			OutputCacheProfile profile = OutputCacheSettingsConfiguration.OutputCacheProfiles[cacheProfileName];
+			OutputCacheProfile profile = ((OutputCacheSettingsSection)WebConfigurationManager.GetSection("system.web/caching/outputCacheSettings")).OutputCacheProfiles[cacheProfileName];
 			if (profile == null) {
 				// An unknown profile name is a configuration error and throws.
 				throw new HttpException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.Http_CacheProfileNotFound, cacheProfileName));

@@ -668,6 +668,15 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             return dictionary;
         }
 
+        /// <summary>
+        /// Special characters are encoded by System.Net: on Mono System.Web's encoder reads the web
+        /// configuration, which outside ASP.NET replaces the configuration of the server's domain.
+        /// </summary>
+        private static String HtmlEncode(String value)
+        {
+            return Web.WebUtility.HtmlEncode(System.Net.WebUtility.HtmlEncode(value), false, true, true);
+        }
+
         private static String RemoveHeaderValueParameter(String value)
         {
             if (String.IsNullOrEmpty(value))
@@ -712,25 +721,25 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             variables.Add("StatusCode", statusCode.ToString("D"));
             // Every value that comes from the request or the exception is HTML-encoded before it
             // goes into the page.
-            variables.Add("StatusDescription", Web.WebUtility.HtmlEncode(statusDescription, true, true, true));
+            variables.Add("StatusDescription", HtmlEncode(statusDescription));
             variables.Add("Encoding", ErrorPageEncoding.WebName);
 
             if (this.requestInfo != null)
             {
                 if (this.requestInfo.TargetUri.IsAbsoluteUri)
                 {
-                    variables.Add("HostName", Web.WebUtility.HtmlEncode(this.requestInfo.TargetUri.Host, true, true, true));
+                    variables.Add("HostName", HtmlEncode(this.requestInfo.TargetUri.Host));
                     // A port of 0 is shown as 80.
                     variables.Add("Port", this.requestInfo.TargetUri.Port != 0 ?
                         this.requestInfo.TargetUri.Port.ToString("0") : "80");
                 }
-                variables.Add("Path", Web.WebUtility.HtmlEncode(this.requestInfo.RawUrl, true, true, true));
+                variables.Add("Path", HtmlEncode(this.requestInfo.RawUrl));
             }
 
             if (this.exception != null)
             {
-                variables.Add("Error.Message", Web.WebUtility.HtmlEncode(this.exception.Message, true, true, true));
-                variables.Add("Error.StackTrace", Web.WebUtility.HtmlEncode(this.exception.StackTrace, true, true, true));
+                variables.Add("Error.Message", HtmlEncode(this.exception.Message));
+                variables.Add("Error.StackTrace", HtmlEncode(this.exception.StackTrace));
             }
 
             // Only the 400, 404 and 500 pages are loaded. Any other status would fail this
