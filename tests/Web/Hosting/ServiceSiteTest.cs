@@ -108,6 +108,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
             using (HttpWebResponse response = Send("GET", "all.js"))
             {
                 Assert.That(response.ContentType, Is.EqualTo("text/javascript"));
+                Assert.That(response.Headers[HttpResponseHeader.CacheControl], Is.EqualTo("private, max-age=60"));
                 Assert.That(response.Headers[HttpResponseHeader.ContentLength], Is.EqualTo("14"));
                 Assert.That(Answer(response), Is.EqualTo("200 var a;\nvar c;\n"));
                 eTag = response.Headers[HttpResponseHeader.ETag];

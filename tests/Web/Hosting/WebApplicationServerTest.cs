@@ -29,11 +29,17 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
                 StringAssert.StartsWith("HTTP/1.1 404 Not Found\r\n", notFound);
                 StringAssert.Contains("<code>/other?a=&lt;b&gt;</code>", notFound);
                 StringAssert.Contains("<address>[::1] Port " + endPoints[1].Port + "</address>", notFound);
+
+                // An application that fails leaves the request to the 500 page.
+                server.WebApplications.Add(new NamedApplication("/fail"));
+                string failed = ServiceSite.Send(endPoints[0], "GET /fail HTTP/1.1\r\nHost: a\r\n\r\n");
+                StringAssert.StartsWith("HTTP/1.1 500 Internal Server Error\r\n", failed);
+                StringAssert.Contains("<p>Failed&nbsp;at&nbsp;/fail.</p>", failed);
             }
             Assert.Throws<SocketException>(() => new TcpClient().Connect(endPoints[0]));
         }
 
-        // Answers every request with its virtual path.
+        // Answers every request with its virtual path; "/fail" throws instead.
         private sealed class NamedApplication : IWebApplication
         {
             private readonly string virtualPath;
@@ -72,6 +78,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
 
             public void ProcessRequest(IWebWorkerConnection connection)
             {
+                if (virtualPath == "/fail")
+                    throw new InvalidOperationException("Failed at /fail.");
                 byte[] body = Encoding.ASCII.GetBytes(virtualPath);
                 connection.WriteResponseHeaders(HttpStatusCode.OK, null, "Content-Length: " + body.Length + "\r\n", body.Length);
                 connection.WriteResponseBody(body, 0, body.Length);

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using EvvaVik.ZalriNia.Framework.Test;
+using EvvaVik.ZalriNia.Framework.Web.Hosting;
 using EvvaVik.ZalriNia.Framework.Web.Services.Implement;
 using NUnit.Framework;
 
@@ -112,6 +115,21 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
             lock (rejected) rejected.Clear();
             Assert.That(ServiceSite.Send(endPoint, "HELLO\r\n\r\n"), Is.Empty);
             lock (rejected) Assert.That(rejected, Is.EqualTo(new[] { "The request line is not valid: \"HELLO\"." }));
+        }
+
+        [Test]
+        public void UnloadedApplicationLeavesTheServer()
+        {
+            WebApplicationHost host = WebApplicationHost.CreateWebApplicationHost("/", server.WebApplicationHost.PhysicalPath, null);
+            using (WebApplicationServer other = new WebApplicationServer(IPAddress.Loopback, 0))
+            {
+                other.WebApplications.Add(host);
+                host.UnloadAppDomain();
+                Stopwatch watch = Stopwatch.StartNew();
+                while (other.WebApplications.Count > 0 && watch.ElapsedMilliseconds < 30000)
+                    Thread.Sleep(100);
+                Assert.That(other.WebApplications, Is.Empty);
+            }
         }
 
         private HttpWebResponse Send(string path, string form)
