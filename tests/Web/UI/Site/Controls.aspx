@@ -1,4 +1,5 @@
 <%@ Page Language="C#" Inherits="EvvaVik.ZalriNia.Framework.Tests.Web.UI.ControlsPage" ValidateRequest="false" UICulture="en-US" %>
+<%@ Register TagPrefix="zu" Namespace="EvvaVik.ZalriNia.Framework.Web.UI" Assembly="EvvaVik.ZalriNia.Framework.Web" %>
 <%-- Job 7: form controls, parameters, validators, setters, TinyMCE and the configured-default wrappers. --%>
 <script runat="server">
     protected void Page_Load(object sender, EventArgs e) {
@@ -45,6 +46,10 @@
 <zn:DefaultFocusSetter ID="DefaultFocus" runat="server" DefaultFocus="Name" />
 <zn:Reloader ID="Again" runat="server" />
 <zn:TinyMCE ID="Editor" runat="server" Text="<p>hi</p>" Languages="fr,en" Rows="5" />
+<zn:RadioButton ID="Choice" runat="server" GroupName="g" ForceRenderLabel="true" RelationControl="Name" />
+<zu:ScriptManager ID="Scripts" runat="server" />
+<zn:DataList ID="Listed" runat="server" DataSourceID="Items"><ItemTemplate><%# Eval("Name") %></ItemTemplate></zn:DataList>
+<zn:Login ID="SignIn" runat="server" />
 <zn:Panel ID="Box" runat="server"><zn:Literal ID="Lit" runat="server" Text="literal" /></zn:Panel>
 <zn:Image ID="Picture" runat="server" ImageUrl="~/x.gif" /><zn:ImageButton ID="PictureButton" runat="server" ImageUrl="~/x.gif" /><zn:LinkButton ID="Link" runat="server" Text="link" />
 <zn:LoginName ID="User" runat="server" /><zn:LoginStatus ID="Status" runat="server" />
