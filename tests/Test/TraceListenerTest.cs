@@ -1,0 +1,57 @@
+namespace EvvaVik.ZalriNia.Framework.Tests.Test
+{
+    using System;
+    using System.Diagnostics;
+    using System.IO;
+    using EvvaVik.ZalriNia.Framework.Test;
+    using NUnit.Framework;
+
+    [TestFixture]
+    public class TraceListenerTest
+    {
+        // Job 4: the source tt11.listeners (app.config) has an NUnitTraceListener to Error, a
+        // CascadingTraceListener to the listener in the domain data, one to the shared listener
+        // when no data names one, and a RedirectTraceListener to the Trace listeners.
+        [Test]
+        public void SourceListenersForwardTheEvent()
+        {
+            const string Event = "tt11.listeners Warning: 3 : hello";
+            AppDomain.CurrentDomain.SetData("tt11.cascade", new Kept("data"));
+            var trace = new Kept("trace");
+            var error = new StringWriter();
+            TextWriter testError = TestContext.Error;
+            Trace.Listeners.Add(trace);
+            TestContext.Error = error;
+            try
+            {
+                new TraceSource("tt11.listeners").TraceEvent(TraceEventType.Warning, 3, "hello");
+            }
+            finally
+            {
+                TestContext.Error = testError;
+                Trace.Listeners.Remove(trace);
+            }
+            Assert.That(error.ToString(), Is.EqualTo(Event + Environment.NewLine));
+            Assert.That(Kept.Take("data"), Is.EqualTo(Event + "\n"));
+            Assert.That(Kept.Take("tt11.kept"), Is.EqualTo(Event + "\n"));
+            Assert.That(Kept.Take("trace"), Is.EqualTo(Event + "\r\n"));
+        }
+
+        // A failed Trace.Assert fails the test.
+        [Test]
+        public void FailedTraceAssertFailsTheTest()
+        {
+            var listener = new AssertionFailureDetectionTraceListener();
+            Trace.Listeners.Insert(0, listener);
+            try
+            {
+                var failure = Assert.Throws<AssertionException>(() => Trace.Assert(false, "broken", "detail"));
+                Assert.That(failure.Message, Is.EqualTo("ASSERTION FAILED: broken" + Environment.NewLine + "detail"));
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+            }
+        }
+    }
+}
