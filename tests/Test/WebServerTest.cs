@@ -1,0 +1,164 @@
+namespace EvvaVik.ZalriNia.Framework.Tests.Test
+{
+    using System;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Text;
+    using System.Web;
+    using EvvaVik.ZalriNia.Framework.Configuration;
+    using EvvaVik.ZalriNia.Framework.Test;
+    using EvvaVik.ZalriNia.Framework.Web.Hosting;
+    using NUnit.Framework;
+    using OpenQA.Selenium;
+
+    // The test site (Resources/Test/Web.config): page.html, and echo.axd, which answers with the
+    // file its assembly was loaded from (before any shadow copy).
+    public class EchoHandler : IHttpHandler
+    {
+        public bool IsReusable
+        {
+            get { return false; }
+        }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            context.Response.Write(new Uri(GetType().Assembly.CodeBase).LocalPath);
+        }
+    }
+
+    [TestFixture]
+    public class WebServerTest
+    {
+        private const string Page = "<html><head><title>tt11</title></head><body><p id=\"out\">ready</p>"
+            + "<button id=\"go\" onclick=\"document.getElementById('out').textContent='clicked'\">Go</button></body></html>";
+
+        private ZalriNiaWebServer server;
+
+        // The site of ZalriNiaWebServer is at the deploy path of app.config, with all it needs in Bin.
+        [OneTimeSetUp]
+        public void StartServer()
+        {
+            Site("ZalriNiaSite", AssemblyRelatedFile.Assembly);
+            server = new ZalriNiaWebServer();
+        }
+
+        [OneTimeTearDown]
+        public void StopServer()
+        {
+            server.Close();
+        }
+
+        // Job 5: the environment copies files, resources and assemblies into the site; the tests
+        // assembly is not copied but resolved in the site's domain.
+        [Test]
+        public void InMemoryWebServerServesTheEnvironment()
+        {
+            WebApplicationEnvironment environment = Site("InMemorySite", AssemblyRelatedFile.None);
+            var inMemory = new InMemoryWebServer("/", environment);
+            try
+            {
+                Assert.That(Get(inMemory, "http://localhost/page.html"), Is.EqualTo(Page));
+                Assert.That(Get(inMemory, "http://localhost/echo.axd"), Is.EqualTo(new Uri(typeof(EchoHandler).Assembly.CodeBase).LocalPath));
+                Assert.That(Directory.GetFiles(Path.Combine(environment.RootPath, "Bin")), Has.Length.EqualTo(2));
+            }
+            finally
+            {
+                inMemory.Close();
+            }
+        }
+
+        // ZalriNiaWebServer answers on its free port, also after a restart.
+        [Test]
+        public void ZalriNiaWebServerServesTheDeployPath()
+        {
+            Assert.That(server.BaseUri.Port, Is.Not.EqualTo(0).And.EqualTo(server.WebApplicationServer.EndPoints[0].Port));
+            Assert.That(Get(server, server.BaseUri + "echo.axd"), Is.EqualTo(Path.Combine(Path.GetFullPath("ZalriNiaSite"), "Bin", "EvvaVik.ZalriNia.Framework.Tests.dll")));
+            server.Restart();
+            Assert.That(Get(server, server.BaseUri + "page.html"), Is.EqualTo(Page));
+        }
+
+        // GeneralWebServer waits for a running server; with none, the last refused attempt throws.
+        [Test]
+        public void GeneralWebServerWaitsForARunningServer()
+        {
+            RunningWebServer.At = server.BaseUri.Port;
+            Assert.That(Get(new RunningWebServer(), server.BaseUri + "page.html"), Is.EqualTo(Page));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            RunningWebServer.At = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var refused = Assert.Throws<WebException>(() => new RunningWebServer());
+            Assert.That(refused.Status, Is.EqualTo(WebExceptionStatus.ConnectFailure));
+        }
+
+        // Job 6: headless Chromium (app.config) clicks on the page; a failed action leaves a
+        // screenshot and the page source, and traces the driver.
+        [Test]
+        public void SeleniumDrivesHeadlessChromium()
+        {
+            Assert.That(SeleniumWebDriverManager.WebBrowserType, Is.EqualTo(WebBrowserType.Chrome));
+            SeleniumWebDriverManager.Execute(server.BaseUri, driver =>
+            {
+                driver.Navigate().GoToUrl(new Uri(driver.BaseUri, "page.html"));
+                IWebElement body = driver.FindElement(By.TagName("body"));
+                body.FindElementById("go").Click();
+                Assert.That(body.FindElementByTagName("p").Text, Is.EqualTo("clicked"));
+                Assert.That(driver.Title, Is.EqualTo("tt11"));
+            });
+
+            var trace = new Kept("selenium");
+            Trace.Listeners.Add(trace);
+            try
+            {
+                Assert.Throws<NoSuchElementException>(() => SeleniumWebDriverManager.Execute(server.BaseUri, driver =>
+                {
+                    driver.Navigate().GoToUrl(new Uri(driver.BaseUri, "page.html"));
+                    driver.FindElement(By.Id("none"));
+                }));
+            }
+            finally
+            {
+                Trace.Listeners.Remove(trace);
+            }
+            string saved = Path.Combine(TestContext.CurrentContext.TestDirectory, "selenium", TestContext.CurrentContext.Test.FullName);
+            Assert.That(new FileInfo(saved + ".png").Length, Is.GreaterThan(0));
+            StringAssert.Contains("id=\"go\"", File.ReadAllText(saved + ".html"));
+            StringAssert.Contains("Driver = {OpenQA.Selenium.Chrome.ChromeDriver", Kept.Take("selenium"));
+            // The service property, the capability and the preference of app.config reach the driver.
+            Assert.That(File.ReadAllText("chromedriver.log"), Does.Contain("\"tt11:marker\": true").And.Contain("intl.accept_languages"));
+        }
+
+        private static WebApplicationEnvironment Site(string name, AssemblyRelatedFile tests)
+        {
+            return WebApplicationEnvironment.Create(Path.Combine(TestContext.CurrentContext.TestDirectory, name),
+                new WebApplicationEntry("Web.config", typeof(WebServerTest).Assembly, "EvvaVik.ZalriNia.Framework.Tests.Resources.Test.Web.config"),
+                new WebApplicationEntry("page.html", () => new MemoryStream(Encoding.UTF8.GetBytes(Page))),
+                new WebApplicationEntry(typeof(WebApplicationHost).Assembly),
+                new WebApplicationEntry(typeof(ConfigurationLoader).Assembly),
+                new WebApplicationEntry(typeof(WebServerTest).Assembly, tests));
+        }
+
+        private static string Get(WebServer webServer, string uri)
+        {
+            using (HttpWebResponse response = webServer.Request((HttpWebRequest)WebRequest.Create(uri)))
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        // A server started elsewhere, on the port the test gives.
+        private sealed class RunningWebServer : GeneralWebServer
+        {
+            internal static int At;
+
+            protected override int Port
+            {
+                get { return At; }
+            }
+        }
+    }
+}
