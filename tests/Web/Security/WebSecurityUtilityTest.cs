@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Web.Security;
+using EvvaVik.ZalriNia.Framework.Test;
 using EvvaVik.ZalriNia.Framework.Web.Hosting;
 using NUnit.Framework;
 
@@ -13,30 +15,29 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
     [TestFixture]
     public class WebSecurityUtilityTest
     {
+        private InMemoryWebServer server;
         private WebApplicationHost host;
 
         [OneTimeSetUp]
         public void StartSite()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            string root = Path.Combine(bin, "SecuritySite");
-            if (Directory.Exists(root))
-                Directory.Delete(root, true);
-            Directory.CreateDirectory(Path.Combine(root, "App_Data"));
-            Directory.CreateDirectory(Path.Combine(root, "Bin"));
+            var entries = new List<WebApplicationEntry>
+            {
+                new WebApplicationEntry("App_Data"),
+                new WebApplicationEntry("Web.config", typeof(WebSecurityUtilityTest).Assembly, "EvvaVik.ZalriNia.Framework.Tests.Resources.Web.Security.Web.config"),
+            };
             foreach (string file in Directory.GetFiles(bin, "*.dll*"))
-                File.Copy(file, Path.Combine(root, "Bin", Path.GetFileName(file)));
-            using (Stream webConfig = typeof(WebSecurityUtilityTest).Assembly.GetManifestResourceStream("EvvaVik.ZalriNia.Framework.Tests.Resources.Web.Security.Web.config"))
-            using (Stream file = File.Create(Path.Combine(root, "Web.config")))
-                webConfig.CopyTo(file);
-            host = WebApplicationHost.CreateWebApplicationHost("/", root, null);
+                entries.Add(new WebApplicationEntry(Path.Combine("Bin", Path.GetFileName(file)), () => File.OpenRead(file)));
+            server = new InMemoryWebServer("/", WebApplicationEnvironment.Create(Path.Combine(bin, "SecuritySite"), entries.ToArray()));
+            host = server.WebApplicationHost;
             host.AppDomain.DoCallBack(SecurityDatabase.Create);
         }
 
         [OneTimeTearDown]
         public void StopSite()
         {
-            AppDomain.Unload(host.AppDomain);
+            server.Close();
         }
 
         [Test]
@@ -92,7 +93,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://localhost/security.axd?" + query);
             if (cookie != null)
                 request.Headers[HttpRequestHeader.Cookie] = cookie;
-            using (HttpWebResponse response = host.ProcessRequest(request))
+            using (HttpWebResponse response = server.Request(request))
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
                 setCookie = response.Headers[HttpResponseHeader.SetCookie];
