@@ -1,6 +1,7 @@
 namespace EvvaVik.ZalriNia.Framework.Tests.Test
 {
     using System;
+    using System.Configuration;
     using System.Diagnostics;
     using System.IO;
     using System.Net;
@@ -40,7 +41,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
         [OneTimeSetUp]
         public void StartServer()
         {
-            Site("ZalriNiaSite", AssemblyRelatedFile.Assembly);
+            Site(ConfigurationManager.AppSettings["UnitTest.WebApplication.DeployPath"], AssemblyRelatedFile.Assembly);
             server = new ZalriNiaWebServer();
         }
 
@@ -74,7 +75,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
         public void ZalriNiaWebServerServesTheDeployPath()
         {
             Assert.That(server.BaseUri.Port, Is.Not.EqualTo(0).And.EqualTo(server.WebApplicationServer.EndPoints[0].Port));
-            Assert.That(Get(server, server.BaseUri + "echo.axd"), Is.EqualTo(Path.Combine(Path.GetFullPath("ZalriNiaSite"), "Bin", "EvvaVik.ZalriNia.Framework.Tests.dll")));
+            Assert.That(Get(server, server.BaseUri + "echo.axd"), Is.EqualTo(Path.Combine(Path.GetFullPath(ConfigurationManager.AppSettings["UnitTest.WebApplication.DeployPath"]), "Bin", "EvvaVik.ZalriNia.Framework.Tests.dll")));
             server.Restart();
             Assert.That(Get(server, server.BaseUri + "page.html"), Is.EqualTo(Page));
         }
