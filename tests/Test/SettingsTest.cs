@@ -99,8 +99,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             }
         }
 
-        // A Chromium driver of its own; only its type is configured.
-        public sealed class ChromiumProbe : ChromiumDriver
+        // A Chromium driver of its own; only its type is configured. Not exported: sites that read the
+        // exported types of the tests assembly have no Selenium.
+        private sealed class ChromiumProbe : ChromiumDriver
         {
             public ChromiumProbe(ChromeDriverService service, ChromeOptions options, TimeSpan commandTimeout)
                 : base(service, options, commandTimeout)
