@@ -48,7 +48,19 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             SqlTemplate template = Db.Template("reload", "A =\n    SELECT 1\n");
             int changes = 0;
             template.SqlTemplateChanged += (sender, e) => Interlocked.Increment(ref changes);
-            File.WriteAllText(Db.File("reload.sql"), "A =\n    SELECT 2\n");
+            // The monitor may still be reloading after the file's creation, which holds it open.
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    File.WriteAllText(Db.File("reload.sql"), "A =\n    SELECT 2\n");
+                    break;
+                }
+                catch (IOException) when (attempt < 50)
+                {
+                    Thread.Sleep(50);
+                }
+            }
 
             // The file monitor reloads on its own thread.
             Stopwatch watch = Stopwatch.StartNew();
