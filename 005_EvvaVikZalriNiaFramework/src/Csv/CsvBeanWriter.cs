@@ -26,16 +26,6 @@ namespace EvvaVik.ZalriNia.Framework.Csv
         // public constructor
 
 
-        public CsvBeanWriter(TextWriter writer)
-            : this(writer, null)
-        {
-        }
-
-        public CsvBeanWriter(TextWriter writer, CsvBeanWriterSettings settings)
-            : this(writer, settings, false)
-        {
-        }
-
         public CsvBeanWriter(TextWriter writer, CsvBeanWriterSettings settings, bool leaveOpen)
             : base(writer, settings, leaveOpen)
         {

@@ -38,16 +38,6 @@ namespace EvvaVik.ZalriNia.Framework.Csv
         // public constructor
 
 
-        public CsvWriter(TextWriter writer)
-            : this(writer, null)
-        {
-        }
-
-        public CsvWriter(TextWriter writer, CsvBeanWriterSettings settings)
-            : this(writer, settings, false)
-        {
-        }
-
         public CsvWriter(TextWriter writer, CsvBeanWriterSettings settings, bool leaveOpen)
             : base(writer, leaveOpen)
         {
