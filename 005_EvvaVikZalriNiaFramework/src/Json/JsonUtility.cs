@@ -142,7 +142,7 @@ namespace EvvaVik.ZalriNia.Framework.Json {
                 var type = Nullable.GetUnderlyingType(instanceType) ?? instanceType;
                 if (typeof(IJsonRawValue).IsAssignableFrom(type))
                     return JsonValueType.Raw;
-                if (type == typeof(string) || typeof(IDictionary).IsAssignableFrom(type) || FindGenericInterface(type, typeof(IDictionary<,>)) != null || !typeof(IEnumerable).IsAssignableFrom(type))
+                if (type == typeof(string) || typeof(IDictionary).IsAssignableFrom(type) || TypeFinder.FindInterface(type, typeof(IDictionary<,>)).Length > 0 || !typeof(IEnumerable).IsAssignableFrom(type))
                     return JsonValueType.Auto;
                 valueType = JsonValueType.Array;
             }
@@ -152,9 +152,9 @@ namespace EvvaVik.ZalriNia.Framework.Json {
                 else if (instanceType.IsArray)
                     arrayMemberType = instanceType.GetElementType();
                 else {
-                    var enumerable = FindGenericInterface(instanceType, typeof(IEnumerable<>));
-                    if (enumerable != null)
-                        arrayMemberType = enumerable.GetGenericArguments()[0];
+                    var enumerables = TypeFinder.FindInterface(instanceType, typeof(IEnumerable<>));
+                    if (enumerables.Length > 0)
+                        arrayMemberType = enumerables[0].GetGenericArguments()[0];
                 }
             }
             return valueType;
@@ -208,15 +208,5 @@ namespace EvvaVik.ZalriNia.Framework.Json {
         }
 
         #endregion
-
-        private static Type FindGenericInterface(Type type, Type genericInterface) {
-            if (type.IsInterface && type.IsGenericType && type.GetGenericTypeDefinition() == genericInterface)
-                return type;
-            foreach (var item in type.GetInterfaces()) {
-                if (item.IsGenericType && item.GetGenericTypeDefinition() == genericInterface)
-                    return item;
-            }
-            return null;
-        }
     }
 }
