@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
@@ -16,13 +15,11 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
         private readonly IList<string> arguments;
         private int index = -1;
 
+        /// <summary>
+        /// Its callers, the Parse methods, have already rejected a null command line.
+        /// </summary>
         internal CommandLineArgumentEnumerator(string commandLine)
         {
-            if (commandLine == null)
-            {
-                throw new ArgumentNullException("commandLine");
-            }
-
             this.arguments = Split(commandLine);
         }
 
