@@ -166,9 +166,13 @@ namespace EvvaVik.ZalriNia.Framework.IO
             }
         }
 
+        /// <summary>
+        /// A slash and a backslash count on every platform: between them they are the separators of
+        /// Windows and Unix, so Path's own separator characters add nothing.
+        /// </summary>
         internal static bool IsDirectorySeparator(char value)
         {
-            return value == Path.DirectorySeparatorChar || value == Path.AltDirectorySeparatorChar || value == '/' || value == '\\';
+            return value == '/' || value == '\\';
         }
 
         private static bool IsAbsolutePath(string path)
