@@ -46,6 +46,11 @@ namespace EvvaVik.ZalriNia.Framework.Threading
 		}
 
 		/// <summary>
+		/// Occurs when a callback throws; the timer thread goes on with the next item.
+		/// </summary>
+		public event TimerErrorEventHandler Error;
+
+		/// <summary>
 		/// Registers a callback to run once after the given time.
 		/// </summary>
 		/// <param name="callback">
@@ -113,7 +118,7 @@ namespace EvvaVik.ZalriNia.Framework.Threading
 			}
 		}
 
-		[SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "A failing callback must not end the timer thread.")]
+		[SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Reported through the Error event.")]
 		private void Run()
 		{
 			while (true)
@@ -128,9 +133,13 @@ namespace EvvaVik.ZalriNia.Framework.Threading
 				{
 					item.Callback(item, item.Context);
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
-					// The thread goes on with the next item.
+					var error = this.Error;
+					if (error != null)
+					{
+						error(this, new TimerErrorEventArgs(item, ex));
+					}
 				}
 			}
 		}
