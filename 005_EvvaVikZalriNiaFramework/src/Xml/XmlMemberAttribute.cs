@@ -55,12 +55,6 @@ namespace EvvaVik.ZalriNia.Framework.Xml
       }
 
       /// <summary>
-      /// <see cref="XmlMemberAttribute"/> クラスの新しいインスタンスを初期化します。
-      /// </summary>
-      /// <param name="memberType">属性のメンバ型。</param>
-      /// <param name="name">属性のメンバ名。</param>
-      /// <param name="namespaceURI">属性の名前空間。</param>
-      /// <summary>
       /// Element または Attribute のメンバを名前で指定します。名前空間は 1 引数の形と同じく、Attribute は空、Element は任意です。
       /// </summary>
       public XmlMemberAttribute(XmlMemberType memberType, String name)
@@ -68,6 +62,12 @@ namespace EvvaVik.ZalriNia.Framework.Xml
       {
       }
 
+      /// <summary>
+      /// <see cref="XmlMemberAttribute"/> クラスの新しいインスタンスを初期化します。
+      /// </summary>
+      /// <param name="memberType">属性のメンバ型。</param>
+      /// <param name="name">属性のメンバ名。</param>
+      /// <param name="namespaceURI">属性の名前空間。</param>
       [SuppressMessage("Microsoft.Naming",
           "CA1709:IdentifiersShouldBeCasedCorrectly",
           Justification = "OK, Same as System.Xml.")]
