@@ -219,14 +219,19 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
         }
 
         /// <summary>
+        /// Mono's internal PropertyInformationCollection.Add, looked up once; null on the .NET
+        /// Framework.
+        /// </summary>
+        private static readonly MethodInfo PropertyInformationAdd = typeof(PropertyInformationCollection).GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(PropertyInformation) }, null);
+
+        /// <summary>
         /// Mono's ConfigurationElement reads and writes every value through the property
         /// information that ElementInformation took from Properties when first read, so a property
         /// added later must be entered there too. The .NET Framework keeps values apart from that
         /// information and has no such entry point, so nothing is done there.
         /// </summary>
         private void RegisterPropertyInformation(ConfigurationProperty property) {
-            MethodInfo add = typeof(PropertyInformationCollection).GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(PropertyInformation) }, null);
-            if (add == null) {
+            if (PropertyInformationAdd == null) {
                 return;
             }
 
@@ -235,7 +240,7 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
                 return;
             }
 
-            add.Invoke(propertyInformations, new[] {
+            PropertyInformationAdd.Invoke(propertyInformations, new[] {
                 Activator.CreateInstance(typeof(PropertyInformation), BindingFlags.Instance | BindingFlags.NonPublic, null, new Object[] { this, property }, null)
             });
         }
