@@ -10,7 +10,6 @@ namespace EvvaVik.ZalriNia.Framework.Xml
     using System.Xml.Schema;
     using System.Xml.XPath;
     using EvvaVik.ZalriNia.Framework.Diagnostics;
-    using EvvaVik.ZalriNia.Framework.Reflection;
 
     /// <summary>
     /// Xml Bean を管理するクラスです。

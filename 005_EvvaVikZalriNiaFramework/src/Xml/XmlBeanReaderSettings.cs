@@ -3,7 +3,6 @@ namespace EvvaVik.ZalriNia.Framework.Xml
     using System.Diagnostics.CodeAnalysis;
     using System.Xml;
     using System.Xml.Schema;
-    using EvvaVik.ZalriNia.Framework.Reflection;
 
     /// <summary>
     /// XmlBeanManager による XML Bean Instance Data を読み込む際の設定情報を表すクラスです。
