@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 
@@ -10,7 +11,7 @@ namespace EvvaVik.ZalriNia.Framework.Collection
     /// <typeparam name="TKey">键类型。</typeparam>
     /// <typeparam name="TValue">值类型。</typeparam>
     [DebuggerDisplay("Count = {Count}")]
-    public class ReadOnlyKeyObjectCollection<TKey, TValue>
+    public class ReadOnlyKeyObjectCollection<TKey, TValue> : IEnumerable<TValue>
     {
         private readonly IKeyObjectCollection<TKey, TValue> items;
 
@@ -37,6 +38,19 @@ namespace EvvaVik.ZalriNia.Framework.Collection
         { get { return items.Count; } }
 
         /// <summary>
+        /// 获取键的集合。
+        /// </summary>
+        public ICollection<TKey> Keys
+        { get { return items.Keys; } }
+
+        /// <summary>
+        /// 获取指定索引处的项。
+        /// </summary>
+        /// <param name="index">索引。</param>
+        public TValue this[int index]
+        { get { return items[index]; } }
+
+        /// <summary>
         /// 获取与指定的键相关联的项。
         /// </summary>
         /// <param name="key">键。</param>
@@ -45,11 +59,27 @@ namespace EvvaVik.ZalriNia.Framework.Collection
         { get { return items[key]; } }
 
         /// <summary>
+        /// 确定是否包含指定的键。
+        /// </summary>
+        /// <param name="key">键。</param>
+        public bool ContainsKey(TKey key)
+        { return items.ContainsKey(key); }
+
+        /// <summary>
         /// 获取与指定的键关联的项。
         /// </summary>
         /// <param name="key">键。</param>
         /// <param name="item">找到的项；否则为默认值。</param>
         public bool TryGetValue(TKey key, out TValue item)
         { return items.TryGetValue(key, out item); }
+
+        /// <summary>
+        /// 返回循环访问集合的枚举器。
+        /// </summary>
+        public IEnumerator<TValue> GetEnumerator()
+        { return items.GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        { return GetEnumerator(); }
     }
 }
