@@ -149,7 +149,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 			// default layout is used.
 			var consoleBufferWidth = ConsoleBufferWidth;
 			var message = String.Format(CultureInfo.CurrentCulture, Resources.Message_InstallerUsage,
-				   Path.GetFileName(Assembly.GetEntryAssembly().Location),
+				   Path.GetFileName(GetAssemblyPath()),
 				   commandType.ToString().ToLowerInvariant(),
 				   consoleBufferWidth != null
 					   ? CommandLineArgumentParser.CreateUsage(type, consoleBufferWidth.Value)
