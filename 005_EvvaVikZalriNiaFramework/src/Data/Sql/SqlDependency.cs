@@ -10,19 +10,13 @@ namespace EvvaVik.ZalriNia.Framework.Data.Sql
     {
         private readonly System.Data.SqlClient.SqlDependency dependency;
 
-        private OnChangeEventHandler onChange;
-
         internal SqlDependency(SqlCommand command, string options, int timeout)
         {
             this.dependency = new System.Data.SqlClient.SqlDependency(command.NativeDbCommand, options, timeout);
             this.dependency.OnChange += this.NativeOnChange;
         }
 
-        public override event OnChangeEventHandler OnChange
-        {
-            add { this.onChange += value; }
-            remove { this.onChange -= value; }
-        }
+        public override event OnChangeEventHandler OnChange;
 
         public override string Id
         {
@@ -42,7 +36,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.Sql
         private void NativeOnChange(object sender, SqlNotificationEventArgs e)
         {
             // The framework's enumerations carry the same numbers as SqlClient's.
-            OnChangeEventHandler handler = this.onChange;
+            OnChangeEventHandler handler = this.OnChange;
             if (handler != null)
             {
                 handler(this, new DbNotificationEventArgs((DbNotificationType)e.Type, (DbNotificationInfo)e.Info, (DbNotificationSource)e.Source));
