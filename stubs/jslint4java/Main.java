@@ -37,10 +37,10 @@ public final class Main {
                 files.add(arg);
                 continue;
             }
-            String name = arg.substring(2);
-            if (!arg.startsWith("--") || name.equals("help") || name.isEmpty()) {
+            if (!arg.startsWith("--") || arg.equals("--help") || arg.equals("--")) {
                 usage();
             }
+            String name = arg.substring(2);
             if (!VALUE_OPTIONS.contains(name)) {
                 options.add(name + "=true");
             }
