@@ -1,12 +1,9 @@
 using System;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Runtime.InteropServices;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
@@ -171,11 +168,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
             for (int i = 0; i < headers.Length; i += 2)
                 request.RawHeaders.Add(headers[i], headers[i + 1]);
             if (body != null)
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
-                request.RawHeaders.Add(HttpRequestHeader.ContentLength, bytes.Length.ToString(CultureInfo.InvariantCulture));
-                request.ReadEntityBodyDelegate = new Body(bytes).Read;
-            }
+                Http.SetBody(request, body);
             return server.Request(request);
         }
 
@@ -185,27 +178,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
             using (response)
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 return (int)response.StatusCode + " " + reader.ReadToEnd();
-        }
-
-        // A request body, copied into the site's domain with the request.
-        [Serializable]
-        private sealed class Body
-        {
-            private readonly byte[] bytes;
-            private int position;
-
-            internal Body(byte[] bytes)
-            {
-                this.bytes = bytes;
-            }
-
-            public int Read([In, Out] byte[] buffer, int offset, int size)
-            {
-                int count = Math.Min(size, bytes.Length - position);
-                Buffer.BlockCopy(bytes, position, buffer, offset, count);
-                position += count;
-                return count;
-            }
         }
     }
 }

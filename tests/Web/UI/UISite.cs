@@ -5,12 +5,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using EvvaVik.ZalriNia.Framework.Data;
 using EvvaVik.ZalriNia.Framework.Test;
+using EvvaVik.ZalriNia.Framework.Tests.Web.Hosting;
 using EvvaVik.ZalriNia.Framework.Web;
 using EvvaVik.ZalriNia.Framework.Web.Hosting;
 using NUnit.Framework;
@@ -105,10 +105,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
                 request.RawHeaders.Add(HttpRequestHeader.Cookie, cookie);
             if (body != null)
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
                 request.RawHeaders.Add(HttpRequestHeader.ContentType, "application/x-www-form-urlencoded");
-                request.RawHeaders.Add(HttpRequestHeader.ContentLength, bytes.Length.ToString(CultureInfo.InvariantCulture));
-                request.ReadEntityBodyDelegate = new Body(bytes).Read;
+                Http.SetBody(request, body);
             }
             using (HttpWebResponse response = server.Request(request))
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
@@ -138,27 +136,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
                 Assert.That(npm.ExitCode, Is.EqualTo(0), "npm install");
             }
             return modules;
-        }
-
-        // A request body, copied into the site's domain with the request.
-        [Serializable]
-        private sealed class Body
-        {
-            private readonly byte[] bytes;
-            private int position;
-
-            internal Body(byte[] bytes)
-            {
-                this.bytes = bytes;
-            }
-
-            public int Read([In, Out] byte[] buffer, int offset, int size)
-            {
-                int count = Math.Min(size, bytes.Length - position);
-                Buffer.BlockCopy(bytes, position, buffer, offset, count);
-                position += count;
-                return count;
-            }
         }
     }
 
