@@ -10,6 +10,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
     using System.Web;
     using EvvaVik.ZalriNia.Framework.Configuration;
     using EvvaVik.ZalriNia.Framework.Test;
+    using EvvaVik.ZalriNia.Framework.Tests.Web.Hosting;
     using EvvaVik.ZalriNia.Framework.Web.Hosting;
     using NUnit.Framework;
     using OpenQA.Selenium;
@@ -144,11 +145,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
 
         private static string Get(WebServer webServer, string uri)
         {
-            using (HttpWebResponse response = webServer.Request((HttpWebRequest)WebRequest.Create(uri)))
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return reader.ReadToEnd();
-            }
+            return Http.ReadBody(webServer.Request((HttpWebRequest)WebRequest.Create(uri)));
         }
 
         // A server started elsewhere, on the port the test gives.

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -7,7 +8,7 @@ using EvvaVik.ZalriNia.Framework.Web.Hosting;
 
 namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
 {
-    // Requests of the sites that the tests host in memory.
+    // Request bodies and response texts of the test sites.
     internal static class Http
     {
         // Gives the request the text as its body (UTF-8), with its Content-Length.
@@ -16,6 +17,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
             byte[] bytes = Encoding.UTF8.GetBytes(body);
             request.RawHeaders.Add(HttpRequestHeader.ContentLength, bytes.Length.ToString(CultureInfo.InvariantCulture));
             request.ReadEntityBodyDelegate = new Body(bytes).Read;
+        }
+
+        // The body of the response as text; closes the response.
+        internal static string ReadBody(WebResponse response)
+        {
+            using (response)
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                return reader.ReadToEnd();
         }
 
         // A request body, copied into the site's domain with the request.

@@ -175,9 +175,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
         // The status code and the body.
         private static string Answer(HttpWebResponse response)
         {
-            using (response)
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-                return (int)response.StatusCode + " " + reader.ReadToEnd();
+            return (int)response.StatusCode + " " + Http.ReadBody(response);
         }
     }
 }

@@ -45,9 +45,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
             {
                 Assert.That(response.StatusCode, Is.EqualTo(HttpStatusCode.OK));
                 Assert.That(response.ContentType, Is.EqualTo("application/json; charset=utf-8"));
-                Assert.That(Read(response), Is.EqualTo(SimpleServiceMethod.GetBody()));
+                Assert.That(Http.ReadBody(response), Is.EqualTo(SimpleServiceMethod.GetBody()));
             }
-            Assert.That(Read(Send("Info.axd?x=1", null)), Is.EqualTo(InfoHttpHandler.FormatBody("/Info.axd?x=1", "/Info.axd", "~/Info.axd", "", "x=1")));
+            Assert.That(Http.ReadBody(Send("Info.axd?x=1", null)), Is.EqualTo(InfoHttpHandler.FormatBody("/Info.axd?x=1", "/Info.axd", "~/Info.axd", "", "x=1")));
         }
 
         [Test]
@@ -61,14 +61,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
                 Assert.That(response.Headers.GetValues("X-Keep-Header-Multi-Test"), Is.EqualTo(new[] { "OK1", "OK2" }));
                 Assert.That(response.Headers["X-DoNot-Keep-Header-Test"], Is.Null);
                 StringAssert.Contains("no-cache", response.Headers[HttpResponseHeader.CacheControl]);
-                Assert.That(Read(response), Is.EqualTo("{\"status\":500,\"message\":\"An internal error occurred in the service.\"}"));
+                Assert.That(Http.ReadBody(response), Is.EqualTo("{\"status\":500,\"message\":\"An internal error occurred in the service.\"}"));
             }
 
             // A POST body without a content type is read as a form: abort=true aborts the thread.
             using (HttpWebResponse response = Send("Service.jsvc/ExceptionServiceMethod", "abort=true"))
             {
                 Assert.That(response.StatusCode, Is.EqualTo(HttpStatusCode.RequestTimeout));
-                Assert.That(Read(response), Is.EqualTo("{\"status\":408,\"message\":\"The request timed out.\"}"));
+                Assert.That(Http.ReadBody(response), Is.EqualTo("{\"status\":408,\"message\":\"The request timed out.\"}"));
             }
         }
 
@@ -150,13 +150,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
             {
                 return (HttpWebResponse)ex.Response;
             }
-        }
-
-        private static string Read(WebResponse response)
-        {
-            using (response)
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-                return reader.ReadToEnd();
         }
     }
 }

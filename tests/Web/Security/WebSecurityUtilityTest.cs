@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Web.Security;
 using EvvaVik.ZalriNia.Framework.Test;
+using EvvaVik.ZalriNia.Framework.Tests.Web.Hosting;
 using EvvaVik.ZalriNia.Framework.Web.Hosting;
 using NUnit.Framework;
 
@@ -93,12 +94,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://localhost/security.axd?" + query);
             if (cookie != null)
                 request.Headers[HttpRequestHeader.Cookie] = cookie;
-            using (HttpWebResponse response = server.Request(request))
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-            {
-                setCookie = response.Headers[HttpResponseHeader.SetCookie];
-                return reader.ReadToEnd();
-            }
+            HttpWebResponse response = server.Request(request);
+            setCookie = response.Headers[HttpResponseHeader.SetCookie];
+            return Http.ReadBody(response);
         }
     }
 }

@@ -108,13 +108,10 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
                 request.RawHeaders.Add(HttpRequestHeader.ContentType, "application/x-www-form-urlencoded");
                 Http.SetBody(request, body);
             }
-            using (HttpWebResponse response = server.Request(request))
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-            {
-                string setCookie = response.Headers[HttpResponseHeader.SetCookie];
-                return new SiteResponse((int)response.StatusCode, response.ContentType, response.Headers[HttpResponseHeader.Location], reader.ReadToEnd(),
-                    setCookie != null ? setCookie.Split(';')[0] : cookie);
-            }
+            HttpWebResponse response = server.Request(request);
+            string setCookie = response.Headers[HttpResponseHeader.SetCookie];
+            return new SiteResponse((int)response.StatusCode, response.ContentType, response.Headers[HttpResponseHeader.Location], Http.ReadBody(response),
+                setCookie != null ? setCookie.Split(';')[0] : cookie);
         }
 
         private static WebApplicationEntry FileEntry(string relativePath, string file)
