@@ -4,6 +4,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
     using System.Data;
     using System.Data.SQLite;
     using EvvaVik.ZalriNia.Framework.Data;
+    using EvvaVik.ZalriNia.Framework.Tests.Test;
     using NUnit.Framework;
 
     [TestFixture]
@@ -69,9 +70,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 // EmptyToNull sends the empty text as NULL; the trace shows it with its time.
                 command = zoned.CreateCommand("IsNull");
                 command.Parameters.Add("s", string.Empty);
-                DataLog.Take();
+                Kept.Take("dataLog");
                 Assert.That(command.ExecuteScalar(), Is.EqualTo(1L));
-                string log = DataLog.Take();
+                string log = Kept.Take("dataLog");
                 StringAssert.Contains("CommandText: SELECT NULL IS NULL", log);
                 StringAssert.Contains("Command finished", log);
                 StringAssert.Contains("Time: ", log);

@@ -6,6 +6,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
     using EvvaVik.ZalriNia.Framework.Data;
     using EvvaVik.ZalriNia.Framework.Data.SQLite;
     using EvvaVik.ZalriNia.Framework.Data.Sql;
+    using EvvaVik.ZalriNia.Framework.Tests.Test;
     using NUnit.Framework;
 
     [TestFixture]
@@ -52,13 +53,13 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void OpenFailureIsLoggedWithoutPassword()
         {
-            DataLog.Take();
+            Kept.Take("dataLog");
             using (ICommonDbConnection connection = DataManager.CreateConnection("sqlite", "Data Source=/nonexistent/x.db;FailIfMissing=True;Password=secret", null))
             {
                 Assert.Throws(Is.InstanceOf<DbException>(), () => connection.Open());
             }
             // In diagnostic mode the log names the setting and gives the connection string.
-            string log = DataLog.Take();
+            string log = Kept.Take("dataLog");
             StringAssert.Contains("Could not open the connection 'sqlite'", log);
             StringAssert.Contains("/nonexistent/x.db", log);
             StringAssert.DoesNotContain("secret", log);

@@ -3,6 +3,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
     using System.Collections.Generic;
     using System.Data;
     using EvvaVik.ZalriNia.Framework.Data;
+    using EvvaVik.ZalriNia.Framework.Tests.Test;
     using NUnit.Framework;
 
     [TestFixture]
@@ -82,14 +83,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 Assert.That(notified, Is.EqualTo(new[] { "b" }));
 
                 // One scope without a mark undoes the whole unit, and the log names the manager.
-                DataLog.Take();
+                Kept.Take("dataLog");
                 using (TransactionScope outer = shop.Begin())
                 {
                     part.Add("c", false);
                     outer.MarkToCommit();
                 }
                 Assert.That(Count(connection), Is.EqualTo(2L));
-                StringAssert.Contains("Shop ended without a commit.", DataLog.Take());
+                StringAssert.Contains("Shop ended without a commit.", Kept.Take("dataLog"));
 
                 using (TransactionScope outer = shop.Begin())
                 {
