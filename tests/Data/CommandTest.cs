@@ -102,10 +102,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void AdaptersFillAndUpdate()
         {
-            SqlTemplate template = Db.Template("adapter", Text);
-            using (ICommonDbConnection connection = DataManager.CreateConnection("sqlite", template))
+            using (ICommonDbConnection connection = Db.Open("adapter", Text))
             {
-                connection.CreateCommand("Create").ExecuteNonQuery();
                 ICommonDbCommand insert = connection.CreateCommand("Insert");
                 insert.Parameters.Add("n", 1);
                 insert.Parameters.Add("s", "a");

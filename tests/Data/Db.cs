@@ -6,7 +6,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
     using NUnit.Framework;
 
     /// <summary>
-    /// Template files that the data tests write for themselves.
+    /// Template files that the data tests write for themselves, and connections over them.
     /// </summary>
     internal static class Db
     {
@@ -24,6 +24,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             string path = File(name + ".sql");
             System.IO.File.WriteAllText(path, text, new UTF8Encoding(false));
             return SqlTemplateManager.GetSqlTemplate(path);
+        }
+
+        /// <summary>Opens the connection "sqlite" over a written template and runs its Create statement.</summary>
+        internal static ICommonDbConnection Open(string name, string text)
+        {
+            ICommonDbConnection connection = DataManager.CreateConnection("sqlite", Template(name, text));
+            connection.CreateCommand("Create").ExecuteNonQuery();
+            return connection;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void BeansAreReadAndWritten()
         {
-            using (ICommonDbConnection connection = Open("orm"))
+            using (ICommonDbConnection connection = Db.Open("orm", Text))
             using (ICommonDbTransaction transaction = connection.BeginTransaction())
             {
                 var a = new Item { Name = "a" };
@@ -51,7 +51,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void UpdateOfMissingRowThrows()
         {
-            using (ICommonDbConnection connection = Open("orm-missing"))
+            using (ICommonDbConnection connection = Db.Open("orm-missing", Text))
             using (ICommonDbTransaction transaction = connection.BeginTransaction())
             {
                 var error = Assert.Throws<UnexpectedAffectedRowsException>(() => DbDataOperator.Update(transaction, new Item { Id = 9, Name = "x" }));
@@ -72,7 +72,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 "{{{\n" +
                 "INSERT INTO item (name) VALUES ('${v}')\n" +
                 "}}}\n";
-            using (ICommonDbConnection connection = Open("import"))
+            using (ICommonDbConnection connection = Db.Open("import", Text))
             using (ICommonDbTransaction transaction = connection.BeginTransaction())
             {
                 transaction.CreateCommand("Seed").ExecuteNonQuery();
@@ -83,13 +83,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 IList<Item> all = DbDataOperator.ReadAll<Item>(transaction.CreateCommand("All"));
                 Assert.That(all.Select(item => item.Id + ":" + item.Name + "/" + item.Note), Is.EqualTo(new[] { "1:a/vv", "2:b c/Q", "3:vv/x" }));
             }
-        }
-
-        private static ICommonDbConnection Open(string name)
-        {
-            ICommonDbConnection connection = DataManager.CreateConnection("sqlite", Db.Template(name, Text));
-            connection.CreateCommand("Create").ExecuteNonQuery();
-            return connection;
         }
 
         // Not strict: a null field is not set, so example beans name only the fields they hold.

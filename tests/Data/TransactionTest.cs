@@ -18,7 +18,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void TransactionBindsCommandsAndAdapters()
         {
-            using (ICommonDbConnection connection = Open("transaction"))
+            using (ICommonDbConnection connection = Db.Open("transaction", Text))
             {
                 using (ICommonDbTransaction transaction = connection.BeginTransaction(IsolationLevel.Serializable))
                 {
@@ -46,7 +46,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void RollbackLeavesNoRow()
         {
-            using (ICommonDbConnection connection = Open("rollback"))
+            using (ICommonDbConnection connection = Db.Open("rollback", Text))
             {
                 using (ICommonDbTransaction transaction = connection.BeginTransaction())
                 {
@@ -63,7 +63,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void NestedScopesCommitOnlyWhenAllAgree()
         {
-            using (ICommonDbConnection connection = Open("unit-of-work"))
+            using (ICommonDbConnection connection = Db.Open("unit-of-work", Text))
             {
                 var shop = new Shop(connection);
                 var part = new Shop(shop);
@@ -100,13 +100,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 }
                 Assert.That(Count(connection), Is.EqualTo(2L));
             }
-        }
-
-        private static ICommonDbConnection Open(string name)
-        {
-            ICommonDbConnection connection = DataManager.CreateConnection("sqlite", Db.Template(name, Text));
-            connection.CreateCommand("Create").ExecuteNonQuery();
-            return connection;
         }
 
         private static object Count(ICommonDbConnection connection)

@@ -96,8 +96,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
 
         private static ICommonDbConnection Open()
         {
-            ICommonDbConnection connection = DataManager.CreateConnection("sqlite", Db.Template("stores", Text));
-            connection.CreateCommand("Create").ExecuteNonQuery();
+            ICommonDbConnection connection = Db.Open("stores", Text);
             connection.CreateCommand("Fill").ExecuteNonQuery();
             return connection;
         }
