@@ -6,7 +6,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
     using NUnit.Framework;
 
     /// <summary>
-    /// Template files that the data tests write for themselves, and connections over them.
+    /// Template files that the data tests write for themselves, connections over them, and the
+    /// tables of the test sites.
     /// </summary>
     internal static class Db
     {
@@ -32,6 +33,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             ICommonDbConnection connection = DataManager.CreateConnection("sqlite", Template(name, text));
             connection.CreateCommand("Create").ExecuteNonQuery();
             return connection;
+        }
+
+        /// <summary>Runs the CreateTables statement of a template over a configured connection.</summary>
+        internal static void CreateTables(string connectionName, string templatePath)
+        {
+            using (ICommonDbConnection connection = DataManager.CreateConnection(connectionName, SqlTemplateManager.GetSqlTemplate(templatePath)))
+            using (ICommonDbCommand command = connection.CreateCommand("CreateTables"))
+                command.ExecuteNonQuery();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Configuration.Provider;
 using System.Web.Security;
 using EvvaVik.ZalriNia.Framework.Data;
+using EvvaVik.ZalriNia.Framework.Tests.Data;
 using EvvaVik.ZalriNia.Framework.Web.Profile;
 using EvvaVik.ZalriNia.Framework.Web.Security;
 
@@ -16,9 +17,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
 
         internal static void Create()
         {
-            using (ICommonDbConnection connection = DataManager.CreateConnection("security", SqlTemplateManager.GetSqlTemplate(TemplatePath)))
-            using (ICommonDbCommand command = connection.CreateCommand("CreateTables"))
-                command.ExecuteNonQuery();
+            Db.CreateTables("security", TemplatePath);
         }
     }
 

@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using EvvaVik.ZalriNia.Framework.Data;
 using EvvaVik.ZalriNia.Framework.Test;
+using EvvaVik.ZalriNia.Framework.Tests.Data;
 using EvvaVik.ZalriNia.Framework.Tests.Web.Hosting;
 using EvvaVik.ZalriNia.Framework.Web;
 using EvvaVik.ZalriNia.Framework.Web.Hosting;
@@ -142,12 +143,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
     {
         internal static void Create()
         {
-            using (ICommonDbConnection connection = DataManager.CreateConnection("sqlite", SqlTemplateManager.GetSqlTemplate(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Items.st"))))
-            using (ICommonDbCommand command = connection.CreateCommand("CreateTables"))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            Db.CreateTables("sqlite", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Items.st"));
         }
     }
 
