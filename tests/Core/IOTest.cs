@@ -48,23 +48,13 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             using (var file = new TemporaryFile(Path.GetTempPath(), "tcc", "config"))
             {
                 File.WriteAllText(file.Path, "<?xml version=\"1.0\"?><configuration>" + configuration + "</configuration>");
-                var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = file.Path };
-                var domain = AppDomain.CreateDomain("io", null, setup);
-                try
-                {
-                    domain.DoCallBack(StoreMonitorType);
-                    return (string)domain.GetData("monitor");
-                }
-                finally
-                {
-                    AppDomain.Unload(domain);
-                }
+                return TestDomain.Run(AppDomain.CurrentDomain.BaseDirectory, file.Path, StoreMonitorType);
             }
         }
 
         private static void StoreMonitorType()
         {
-            AppDomain.CurrentDomain.SetData("monitor", IOManager.FileStateMonitor.GetType().Name);
+            AppDomain.CurrentDomain.SetData("result", IOManager.FileStateMonitor.GetType().Name);
         }
 
         // Job 7: the callbacks (run on pool threads, so in no fixed order) report each state.

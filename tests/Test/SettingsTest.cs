@@ -57,16 +57,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             string configurationFile = Path.Combine(folder, "settings.config");
             File.WriteAllText(configurationFile, configuration);
-            AppDomain domain = AppDomain.CreateDomain("settings", null, new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = configurationFile });
-            try
-            {
-                domain.DoCallBack(callBack);
-                return (string)domain.GetData("result");
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            return TestDomain.Run(folder, configurationFile, callBack);
         }
 
         private static void ReadSettings()

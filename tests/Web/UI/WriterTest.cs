@@ -62,16 +62,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
             string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FaultyWeb.config");
             File.WriteAllText(config, "<configuration><configSections><sectionGroup name=\"evvavik.zalrinia\"><section name=\"web\" type=\""
                 + typeof(WebSection).AssemblyQualifiedName + "\" /></sectionGroup></configSections><evvavik.zalrinia><web unknown=\"1\" /></evvavik.zalrinia></configuration>");
-            AppDomain domain = AppDomain.CreateDomain("FaultyWeb", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
-            try
-            {
-                domain.DoCallBack(UseScriptHelpers);
-                Assert.That(domain.GetData("result"), Is.EqualTo("'it\\'s\\n'|javascript:a();b()|styles|no configuration"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.That(TestDomain.Run(AppDomain.CurrentDomain.BaseDirectory, config, UseScriptHelpers), Is.EqualTo("'it\\'s\\n'|javascript:a();b()|styles|no configuration"));
         }
 
         private static void UseScriptHelpers()
