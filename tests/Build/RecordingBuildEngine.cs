@@ -4,12 +4,11 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Build
     using System.Collections.Generic;
     using Microsoft.Build.Framework;
 
-    /// <summary>A build engine that records what a task logs.</summary>
+    /// <summary>A build engine that records the errors and warnings that a task logs.</summary>
     public class RecordingBuildEngine : IBuildEngine
     {
         public readonly List<BuildErrorEventArgs> Errors = new List<BuildErrorEventArgs>();
         public readonly List<BuildWarningEventArgs> Warnings = new List<BuildWarningEventArgs>();
-        public readonly List<BuildMessageEventArgs> Messages = new List<BuildMessageEventArgs>();
 
         public bool ContinueOnError { get { return false; } }
         public int LineNumberOfTaskNode { get { return 0; } }
@@ -24,6 +23,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Build
         public void LogCustomEvent(CustomBuildEventArgs e) { }
         public void LogErrorEvent(BuildErrorEventArgs e) { this.Errors.Add(e); }
         public void LogWarningEvent(BuildWarningEventArgs e) { this.Warnings.Add(e); }
-        public void LogMessageEvent(BuildMessageEventArgs e) { this.Messages.Add(e); }
+        public void LogMessageEvent(BuildMessageEventArgs e) { }
     }
 }
