@@ -8,6 +8,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     using System.Text;
     using System.Xml;
     using System.Xml.Schema;
+    using EvvaVik.ZalriNia.Framework.IO;
     using EvvaVik.ZalriNia.Framework.Xml;
     using NUnit.Framework;
 
@@ -26,15 +27,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             "</xs:sequence><xs:attribute name='id' type='xs:int' use='required'/></xs:complexType></xs:element>" +
             "</xs:schema>";
 
-        private string dir;
+        private TemporaryDirectory dir;
         private IXmlSchemaEntry[] entries;
 
         [SetUp]
         public void SetUp()
         {
-            this.dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(this.dir);
-            string schemaPath = Path.Combine(this.dir, "book.xsd");
+            this.dir = new TemporaryDirectory();
+            string schemaPath = Path.Combine(this.dir.Path, "book.xsd");
             File.WriteAllText(schemaPath, Schema);
             this.entries = new IXmlSchemaEntry[] { new XmlSchemaUriEntry(Ns, new Uri(schemaPath), null) };
         }
@@ -42,13 +42,13 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         [TearDown]
         public void TearDown()
         {
-            Directory.Delete(this.dir, true);
+            this.dir.Dispose();
         }
 
         [Test]
         public void LoadBuildsTheGraphWithLinesAndSaveWritesItBack()
         {
-            string path = Path.Combine(this.dir, "book.xml");
+            string path = Path.Combine(this.dir.Path, "book.xml");
             File.WriteAllText(path,
                 "<?xml version='1.0'?>\n" +
                 "<book xmlns='urn:tc4' id='7'>\n" +
@@ -74,7 +74,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         [Test]
         public void SchemaInvalidFileIsRefused()
         {
-            string path = Path.Combine(this.dir, "bad.xml");
+            string path = Path.Combine(this.dir.Path, "bad.xml");
             File.WriteAllText(path, "<book xmlns='urn:tc4' id='x'><title>T</title><published>2020-01-02T03:04:05</published></book>");
             Assert.Catch<XmlSchemaException>(() => XmlBeanManager.Load<Book>(path, this.entries));
         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
+using EvvaVik.ZalriNia.Framework.IO;
 using EvvaVik.ZalriNia.Framework.ServiceProcess;
 using NUnit.Framework;
 
@@ -14,7 +15,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.ServiceProcess
     [TestFixture]
     public class ServiceProgramTest
     {
-        string directory;
+        TemporaryDirectory directory;
         string executable;
         AppDomain domain;
 
@@ -30,10 +31,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.ServiceProcess
         [OneTimeSetUp]
         public void CreateProgram()
         {
-            directory = Path.Combine(Path.GetTempPath(), "ts7-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(directory);
+            directory = new TemporaryDirectory();
             var name = new AssemblyName("TestServiceProgram");
-            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, directory);
+            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, directory.Path);
             var type = assembly.DefineDynamicModule(name.Name, name.Name + ".exe").DefineType("Program", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
             var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(int), new[] { typeof(string[]) });
             var il = main.GetILGenerator();
@@ -43,7 +43,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.ServiceProcess
             type.CreateType();
             assembly.SetEntryPoint(main, PEFileKinds.ConsoleApplication);
             assembly.Save(name.Name + ".exe");
-            executable = Path.Combine(directory, name.Name + ".exe");
+            executable = Path.Combine(directory.Path, name.Name + ".exe");
             var setup = AppDomain.CurrentDomain.SetupInformation;
             domain = AppDomain.CreateDomain("TestServiceProgram", null, new AppDomainSetup { ApplicationBase = setup.ApplicationBase, ConfigurationFile = setup.ConfigurationFile });
         }
@@ -52,7 +52,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.ServiceProcess
         public void DeleteProgram()
         {
             AppDomain.Unload(domain);
-            Directory.Delete(directory, true);
+            directory.Dispose();
         }
 
         ServiceProgramResult Run(out string output, params string[] args)
@@ -102,7 +102,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.ServiceProcess
         [Test]
         public void InstallAndUninstallReachTheInstaller()
         {
-            var log = Path.Combine(directory, "install.log");
+            var log = Path.Combine(directory.Path, "install.log");
             string output;
             Assert.That(Run(out output, "install", "-n=TestService", "--display-name=Test service", "--description=A test",
                 "-s", "Automatic", "-a", "LocalService", "-l=" + log), Is.EqualTo(ServiceProgramResult.Success), output);
