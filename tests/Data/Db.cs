@@ -19,11 +19,16 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             return Path.Combine(folder, name);
         }
 
-        /// <summary>Writes a template file and returns it through the template manager.</summary>
+        /// <summary>
+        /// Writes a template file and returns it through the template manager. A file that already
+        /// holds the text is left alone: rewriting it makes the file monitor reload a template that
+        /// may be in use, and a reload that reads the file half written finds no statements.
+        /// </summary>
         internal static SqlTemplate Template(string name, string text)
         {
             string path = File(name + ".sql");
-            System.IO.File.WriteAllText(path, text, new UTF8Encoding(false));
+            if (!System.IO.File.Exists(path) || System.IO.File.ReadAllText(path) != text)
+                System.IO.File.WriteAllText(path, text, new UTF8Encoding(false));
             return SqlTemplateManager.GetSqlTemplate(path);
         }
 
