@@ -3,6 +3,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
     using System.Collections.Generic;
     using System.Data;
     using EvvaVik.ZalriNia.Framework.Data;
+    using EvvaVik.ZalriNia.Framework.Tests.Test;
     using NUnit.Framework;
 
     [TestFixture]
@@ -17,7 +18,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void TransactionBindsCommandsAndAdapters()
         {
-            using (ICommonDbConnection connection = Open("transaction"))
+            using (ICommonDbConnection connection = Db.Open("transaction", Text))
             {
                 using (ICommonDbTransaction transaction = connection.BeginTransaction(IsolationLevel.Serializable))
                 {
@@ -45,7 +46,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void RollbackLeavesNoRow()
         {
-            using (ICommonDbConnection connection = Open("rollback"))
+            using (ICommonDbConnection connection = Db.Open("rollback", Text))
             {
                 using (ICommonDbTransaction transaction = connection.BeginTransaction())
                 {
@@ -62,7 +63,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void NestedScopesCommitOnlyWhenAllAgree()
         {
-            using (ICommonDbConnection connection = Open("unit-of-work"))
+            using (ICommonDbConnection connection = Db.Open("unit-of-work", Text))
             {
                 var shop = new Shop(connection);
                 var part = new Shop(shop);
@@ -82,14 +83,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 Assert.That(notified, Is.EqualTo(new[] { "b" }));
 
                 // One scope without a mark undoes the whole unit, and the log names the manager.
-                DataLog.Take();
+                Kept.Take("dataLog");
                 using (TransactionScope outer = shop.Begin())
                 {
                     part.Add("c", false);
                     outer.MarkToCommit();
                 }
                 Assert.That(Count(connection), Is.EqualTo(2L));
-                StringAssert.Contains("Shop ended without a commit.", DataLog.Take());
+                StringAssert.Contains("Shop ended without a commit.", Kept.Take("dataLog"));
 
                 using (TransactionScope outer = shop.Begin())
                 {
@@ -99,13 +100,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 }
                 Assert.That(Count(connection), Is.EqualTo(2L));
             }
-        }
-
-        private static ICommonDbConnection Open(string name)
-        {
-            ICommonDbConnection connection = DataManager.CreateConnection("sqlite", Db.Template(name, Text));
-            connection.CreateCommand("Create").ExecuteNonQuery();
-            return connection;
         }
 
         private static object Count(ICommonDbConnection connection)

@@ -5,12 +5,13 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using EvvaVik.ZalriNia.Framework.Data;
 using EvvaVik.ZalriNia.Framework.Test;
+using EvvaVik.ZalriNia.Framework.Tests.Data;
+using EvvaVik.ZalriNia.Framework.Tests.Web.Hosting;
 using EvvaVik.ZalriNia.Framework.Web;
 using EvvaVik.ZalriNia.Framework.Web.Hosting;
 using NUnit.Framework;
@@ -105,18 +106,13 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
                 request.RawHeaders.Add(HttpRequestHeader.Cookie, cookie);
             if (body != null)
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
                 request.RawHeaders.Add(HttpRequestHeader.ContentType, "application/x-www-form-urlencoded");
-                request.RawHeaders.Add(HttpRequestHeader.ContentLength, bytes.Length.ToString(CultureInfo.InvariantCulture));
-                request.ReadEntityBodyDelegate = new Body(bytes).Read;
+                Http.SetBody(request, body);
             }
-            using (HttpWebResponse response = server.Request(request))
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-            {
-                string setCookie = response.Headers[HttpResponseHeader.SetCookie];
-                return new SiteResponse((int)response.StatusCode, response.ContentType, response.Headers[HttpResponseHeader.Location], reader.ReadToEnd(),
-                    setCookie != null ? setCookie.Split(';')[0] : cookie);
-            }
+            HttpWebResponse response = server.Request(request);
+            string setCookie = response.Headers[HttpResponseHeader.SetCookie];
+            return new SiteResponse((int)response.StatusCode, response.ContentType, response.Headers[HttpResponseHeader.Location], Http.ReadBody(response),
+                setCookie != null ? setCookie.Split(';')[0] : cookie);
         }
 
         private static WebApplicationEntry FileEntry(string relativePath, string file)
@@ -139,27 +135,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
             }
             return modules;
         }
-
-        // A request body, copied into the site's domain with the request.
-        [Serializable]
-        private sealed class Body
-        {
-            private readonly byte[] bytes;
-            private int position;
-
-            internal Body(byte[] bytes)
-            {
-                this.bytes = bytes;
-            }
-
-            public int Read([In, Out] byte[] buffer, int offset, int size)
-            {
-                int count = Math.Min(size, bytes.Length - position);
-                Buffer.BlockCopy(bytes, position, buffer, offset, count);
-                position += count;
-                return count;
-            }
-        }
     }
 
     // Runs in the site's domain: the Item table of App_Data/Items.st over the site's SQLite
@@ -168,12 +143,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
     {
         internal static void Create()
         {
-            using (ICommonDbConnection connection = DataManager.CreateConnection("sqlite", SqlTemplateManager.GetSqlTemplate(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Items.st"))))
-            using (ICommonDbCommand command = connection.CreateCommand("CreateTables"))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            Db.CreateTables("sqlite", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Items.st"));
         }
     }
 
