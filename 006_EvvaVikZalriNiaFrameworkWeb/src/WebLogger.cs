@@ -69,30 +69,14 @@ namespace EvvaVik.ZalriNia.Framework.Web
 
         /// <summary>
         /// Appends the type, message, properties and stack trace of the exception and of each
-        /// inner exception, outermost first.
+        /// inner exception, outermost first, as the server's own log entries have them.
         /// </summary>
         public static void CollectException(MultilineTraceStringBuilder builder, Exception exception)
         {
             if (builder == null)
                 throw new ArgumentNullException("builder");
 
-            while (exception != null)
-            {
-                builder.Append("Exception", exception.GetType().FullName);
-                builder.Append("Message", exception.Message);
-                LoggingHelper.CollectPropertyValues(exception, (name, index, value) =>
-                {
-                    string key = "Exception." + name;
-                    if (index != null)
-                        builder.Append(key, index, value);
-                    else
-                        builder.Append(key, value);
-                });
-                string stackTrace = exception.StackTrace;
-                if (!string.IsNullOrEmpty(stackTrace))
-                    builder.Append("StackTrace", stackTrace);
-                exception = exception.InnerException;
-            }
+            Hosting.WebApplicationServer.CollectException(builder, exception);
         }
 
         /// <summary>

@@ -179,7 +179,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             return found;
         }
 
-        private static void CollectException(MultilineTraceStringBuilder builder, Exception exception)
+        internal static void CollectException(MultilineTraceStringBuilder builder, Exception exception)
         {
             // Walks the exception and then each inner exception, outermost first. A stack trace is
             // written only when one exists.
