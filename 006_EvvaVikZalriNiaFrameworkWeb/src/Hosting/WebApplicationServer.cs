@@ -166,7 +166,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             // "/application/page".
             IWebApplication found = null;
             String foundPath = null;
-            this.webApplications.Find(item =>
+            foreach (IWebApplication item in this.webApplications)
             {
                 String virtualPath = item.VirtualPath;
                 if (connection.TargetUri.AbsolutePath.StartsWith(virtualPath, StringComparison.InvariantCultureIgnoreCase) && (foundPath == null || virtualPath.Length > foundPath.Length))
@@ -174,8 +174,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
                     found = item;
                     foundPath = virtualPath;
                 }
-                return false;
-            });
+            }
             return found;
         }
 
