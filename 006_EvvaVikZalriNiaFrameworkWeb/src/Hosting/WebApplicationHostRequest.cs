@@ -10,22 +10,10 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
     /// reference.
     /// </summary>
     [Serializable]
-    [DebuggerDisplay("{method} {rawUrl}")]
+    [DebuggerDisplay("{Method} {RawUrl}")]
     public class WebApplicationHostRequest
     {
-        private string absolutePath;
-        private string filePath;
-        private string pathInfo;
-        private string queryPart;
-        private string rawUrl;
-        private string method = "GET";
-        private Version protocolVersion = HttpVersion.Version11;
-        private WebHeaderCollection rawHeaders = new WebHeaderCollection();
-        private ReadEntityBodyDelegate readEntityBodyDelegate;
-
-        public WebApplicationHostRequest()
-        {
-        }
+        private readonly WebHeaderCollection rawHeaders = new WebHeaderCollection();
 
         /// <summary>
         /// Takes the path, query, method, version and headers of the request; the Host and the
@@ -40,12 +28,12 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             }
 
             Uri uri = request.RequestUri;
-            absolutePath = uri.AbsolutePath;
+            AbsolutePath = uri.AbsolutePath;
             // The query is kept without its '?', as HttpWorkerRequest.GetQueryString gives it.
-            queryPart = uri.Query.Length > 0 ? uri.Query.Substring(1) : string.Empty;
-            rawUrl = uri.PathAndQuery;
-            method = request.Method;
-            protocolVersion = request.ProtocolVersion;
+            QueryPart = uri.Query.Length > 0 ? uri.Query.Substring(1) : string.Empty;
+            RawUrl = uri.PathAndQuery;
+            Method = request.Method;
+            ProtocolVersion = request.ProtocolVersion;
             foreach (string name in request.Headers.AllKeys)
             {
                 foreach (string value in request.Headers.GetValues(name))
@@ -70,70 +58,43 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
         /// <summary>
         /// The path of the URL, still escaped, e.g. "/app/page.aspx/extra".
         /// </summary>
-        public string AbsolutePath
-        {
-            get { return absolutePath; }
-            set { absolutePath = value; }
-        }
+        public string AbsolutePath { get; }
 
         /// <summary>
-        /// Null lets the worker request split the path into file path and path info itself.
+        /// Always null: the worker request splits the path into file path and path info itself.
         /// </summary>
         public string FilePath
         {
-            get { return filePath; }
-            set { filePath = value; }
+            get { return null; }
         }
 
         /// <summary>
-        /// Null lets the worker request split the path into file path and path info itself.
+        /// Always null: the worker request splits the path into file path and path info itself.
         /// </summary>
         public string PathInfo
         {
-            get { return pathInfo; }
-            set { pathInfo = value; }
+            get { return null; }
         }
 
         /// <summary>
         /// The query string without the leading '?'.
         /// </summary>
-        public string QueryPart
-        {
-            get { return queryPart; }
-            set { queryPart = value; }
-        }
+        public string QueryPart { get; }
 
-        public string RawUrl
-        {
-            get { return rawUrl; }
-            set { rawUrl = value; }
-        }
+        public string RawUrl { get; }
 
-        public string Method
-        {
-            get { return method; }
-            set { method = value; }
-        }
+        public string Method { get; set; }
 
-        public Version ProtocolVersion
-        {
-            get { return protocolVersion; }
-            set { protocolVersion = value; }
-        }
+        public Version ProtocolVersion { get; }
 
         public WebHeaderCollection RawHeaders
         {
             get { return rawHeaders; }
-            set { rawHeaders = value; }
         }
 
         /// <summary>
         /// Reads the request body; null means the request has no body.
         /// </summary>
-        public ReadEntityBodyDelegate ReadEntityBodyDelegate
-        {
-            get { return readEntityBodyDelegate; }
-            set { readEntityBodyDelegate = value; }
-        }
+        public ReadEntityBodyDelegate ReadEntityBodyDelegate { get; set; }
     }
 }
