@@ -25,7 +25,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(PathAttributeName, IsKey = true, IsRequired = true)]
         public string Path {
             get { return (string)this[PathAttributeName]; }
-            set { this[PathAttributeName] = value; }
         }
 
         /// <summary>
@@ -34,7 +33,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(MimeTypeAttributeName)]
         public string MimeType {
             get { return (string)this[MimeTypeAttributeName]; }
-            set { this[MimeTypeAttributeName] = value; }
         }
 
         /// <summary>
@@ -43,7 +41,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(EncodingAttributeName)]
         public string Encoding {
             get { return (string)this[EncodingAttributeName]; }
-            set { this[EncodingAttributeName] = value; }
         }
 
         /// <summary>
@@ -52,7 +49,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(CacheProfileNameAttributeName)]
         public string CacheProfileName {
             get { return (string)this[CacheProfileNameAttributeName]; }
-            set { this[CacheProfileNameAttributeName] = value; }
         }
 
         [ConfigurationProperty(ResourcesElementName)]

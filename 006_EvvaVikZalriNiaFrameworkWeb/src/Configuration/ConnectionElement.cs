@@ -23,7 +23,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(NameAttributeName, IsKey = true, IsRequired = true)]
         public string Name {
             get { return (string)this[NameAttributeName]; }
-            set { this[NameAttributeName] = value; }
         }
 
         /// <summary>
@@ -32,7 +31,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(ConnectionNameAttributeName)]
         public string ConnectionName {
             get { return (string)this[ConnectionNameAttributeName]; }
-            set { this[ConnectionNameAttributeName] = value; }
         }
 
         /// <summary>
@@ -41,7 +39,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(SqlTemplateAttributeName)]
         public string SqlTemplate {
             get { return (string)this[SqlTemplateAttributeName]; }
-            set { this[SqlTemplateAttributeName] = value; }
         }
 
         /// <summary>

@@ -21,7 +21,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [TypeConverter(typeof(WebTypeNameConverter))]
         public Type Type {
             get { return (Type)this[TypeAttributeName]; }
-            set { this[TypeAttributeName] = value; }
         }
 
         [ConfigurationProperty(ControlPropertiesElementName, IsDefaultCollection = true)]

@@ -23,19 +23,16 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(PathAttributeName, IsKey = true, IsRequired = true)]
         public string Path {
             get { return (string)this[PathAttributeName]; }
-            set { this[PathAttributeName] = value; }
         }
 
         [ConfigurationProperty(NameAttributeName, IsRequired = true)]
         public string Name {
             get { return (string)this[NameAttributeName]; }
-            set { this[NameAttributeName] = value; }
         }
 
         [ConfigurationProperty(AssemblyAttributeName, IsRequired = true)]
         public string Assembly {
             get { return (string)this[AssemblyAttributeName]; }
-            set { this[AssemblyAttributeName] = value; }
         }
     }
 

@@ -28,7 +28,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(ResourceTypeAttributeName, DefaultValue = ResourceType.File)]
         public ResourceType ResourceType {
             get { return (ResourceType)this[ResourceTypeAttributeName]; }
-            set { this[ResourceTypeAttributeName] = value; }
         }
 
         /// <summary>
@@ -37,7 +36,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(PathAttributeName)]
         public string Path {
             get { return (string)this[PathAttributeName]; }
-            set { this[PathAttributeName] = value; }
         }
 
         /// <summary>
@@ -46,7 +44,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(NameAttributeName)]
         public string Name {
             get { return (string)this[NameAttributeName]; }
-            set { this[NameAttributeName] = value; }
         }
 
         /// <summary>
@@ -55,19 +52,16 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(AssemblyAttributeName)]
         public string Assembly {
             get { return (string)this[AssemblyAttributeName]; }
-            set { this[AssemblyAttributeName] = value; }
         }
 
         [ConfigurationProperty(CultureAttributeName)]
         public string Culture {
             get { return (string)this[CultureAttributeName]; }
-            set { this[CultureAttributeName] = value; }
         }
 
         [ConfigurationProperty(UICultureAttributeName)]
         public string UICulture {
             get { return (string)this[UICultureAttributeName]; }
-            set { this[UICultureAttributeName] = value; }
         }
 
         [ConfigurationProperty(FiltersElementName)]

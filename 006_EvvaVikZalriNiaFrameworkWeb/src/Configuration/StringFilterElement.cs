@@ -28,31 +28,26 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(PatternAttributeName, IsRequired = true)]
         public string Pattern {
             get { return (string)this[PatternAttributeName]; }
-            set { this[PatternAttributeName] = value; }
         }
 
         [ConfigurationProperty(ReplacementAttributeName)]
         public VariableString Replacement {
             get { return (VariableString)this[ReplacementAttributeName]; }
-            set { this[ReplacementAttributeName] = value; }
         }
 
         [ConfigurationProperty(IgnoreCaseAttributeName, DefaultValue = false)]
         public bool IgnoreCase {
             get { return (bool)this[IgnoreCaseAttributeName]; }
-            set { this[IgnoreCaseAttributeName] = value; }
         }
 
         [ConfigurationProperty(CultureAttributeName)]
         public string Culture {
             get { return (string)this[CultureAttributeName]; }
-            set { this[CultureAttributeName] = value; }
         }
 
         [ConfigurationProperty(UICultureAttributeName)]
         public string UICulture {
             get { return (string)this[UICultureAttributeName]; }
-            set { this[UICultureAttributeName] = value; }
         }
 
         /// <summary>
