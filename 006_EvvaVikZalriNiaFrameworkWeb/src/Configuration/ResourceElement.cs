@@ -122,7 +122,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         /// </summary>
         public Stream CreateStream() {
             if (ResourceType == ResourceType.AssemblyResource) {
-                return GetSomeoneTypeInAssembly().Assembly.GetManifestResourceStream(Name);
+                return System.Reflection.Assembly.Load(Assembly).GetManifestResourceStream(Name);
             }
             string filePath = GetDependencyFilePath();
             return filePath == null ? null : new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
