@@ -11,8 +11,8 @@ namespace EvvaVik.ZalriNia.Framework.Media
         public const string ApplicationOctetStream = "application/octet-stream";
 
         /// <summary>
-        /// The extension may be given with or without its dot; an unknown one gives
-        /// application/octet-stream.
+        /// The extension is given with its dot, as Path.GetExtension returns it; an unknown one
+        /// gives application/octet-stream.
         /// </summary>
         public static string GetMimeType(string extension)
         {
@@ -21,7 +21,7 @@ namespace EvvaVik.ZalriNia.Framework.Media
                 throw new ArgumentNullException("extension");
             }
 
-            return MimeMapping.GetMimeMapping(extension.StartsWith(".", StringComparison.Ordinal) ? extension : "." + extension);
+            return MimeMapping.GetMimeMapping(extension);
         }
     }
 }
