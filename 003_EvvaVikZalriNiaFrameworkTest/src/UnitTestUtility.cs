@@ -1,5 +1,4 @@
 using System.Collections.Specialized;
-using System.Configuration;
 using global::EvvaVik.ZalriNia.Framework.Diagnostics;
 
 namespace EvvaVik.ZalriNia.Framework.Test
@@ -11,11 +10,10 @@ namespace EvvaVik.ZalriNia.Framework.Test
     public sealed class UnitTestUtility
     {
         /// <summary>
-        /// Empty when the configuration has no "testSettings" section or it is not a name/value
-        /// section, so lookups give null instead of failing on the section itself.
+        /// The "testSettings" section as Utility reads it: empty when the configuration has no such
+        /// name/value section, so lookups give null instead of failing on the section itself.
         /// </summary>
-        private static readonly NameValueCollection ConfigurationInstance = ConfigurationManager.GetSection("testSettings") as NameValueCollection
-            ?? new NameValueCollection();
+        private static readonly NameValueCollection ConfigurationInstance = Utility.Configuration;
         /// <summary>
         /// Logs under this type's namespace name.
         /// </summary>
