@@ -28,7 +28,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(ResourceTypeAttributeName, DefaultValue = ResourceType.File)]
         public ResourceType ResourceType {
             get { return (ResourceType)this[ResourceTypeAttributeName]; }
-            set { this[ResourceTypeAttributeName] = value; }
         }
 
         /// <summary>
@@ -37,7 +36,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(PathAttributeName)]
         public string Path {
             get { return (string)this[PathAttributeName]; }
-            set { this[PathAttributeName] = value; }
         }
 
         /// <summary>
@@ -46,7 +44,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(NameAttributeName)]
         public string Name {
             get { return (string)this[NameAttributeName]; }
-            set { this[NameAttributeName] = value; }
         }
 
         /// <summary>
@@ -55,19 +52,16 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         [ConfigurationProperty(AssemblyAttributeName)]
         public string Assembly {
             get { return (string)this[AssemblyAttributeName]; }
-            set { this[AssemblyAttributeName] = value; }
         }
 
         [ConfigurationProperty(CultureAttributeName)]
         public string Culture {
             get { return (string)this[CultureAttributeName]; }
-            set { this[CultureAttributeName] = value; }
         }
 
         [ConfigurationProperty(UICultureAttributeName)]
         public string UICulture {
             get { return (string)this[UICultureAttributeName]; }
-            set { this[UICultureAttributeName] = value; }
         }
 
         [ConfigurationProperty(FiltersElementName)]
@@ -128,7 +122,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
         /// </summary>
         public Stream CreateStream() {
             if (ResourceType == ResourceType.AssemblyResource) {
-                return GetSomeoneTypeInAssembly().Assembly.GetManifestResourceStream(Name);
+                return System.Reflection.Assembly.Load(Assembly).GetManifestResourceStream(Name);
             }
             string filePath = GetDependencyFilePath();
             return filePath == null ? null : new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);

@@ -166,7 +166,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
             // "/application/page".
             IWebApplication found = null;
             String foundPath = null;
-            this.webApplications.Find(item =>
+            foreach (IWebApplication item in this.webApplications)
             {
                 String virtualPath = item.VirtualPath;
                 if (connection.TargetUri.AbsolutePath.StartsWith(virtualPath, StringComparison.InvariantCultureIgnoreCase) && (foundPath == null || virtualPath.Length > foundPath.Length))
@@ -174,12 +174,11 @@ namespace EvvaVik.ZalriNia.Framework.Web.Hosting
                     found = item;
                     foundPath = virtualPath;
                 }
-                return false;
-            });
+            }
             return found;
         }
 
-        private static void CollectException(MultilineTraceStringBuilder builder, Exception exception)
+        internal static void CollectException(MultilineTraceStringBuilder builder, Exception exception)
         {
             // Walks the exception and then each inner exception, outermost first. A stack trace is
             // written only when one exists.
