@@ -90,6 +90,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.That(section.Values.Select(e => e.Value), Is.EqualTo(new[] { "v", "w" }));
             Assert.That(section.Types.Single().Type, Is.EqualTo(typeof(ArgumentException)));
             Assert.That(section.Paths["x.txt"].Path, Is.EqualTo("x.txt"));
+            // Relative to the configuration file's folder, then basePath.
+            Assert.That(section.Paths.ResolveAbsolutePath("a.txt"), Is.EqualTo(Path.Combine(TestContext.CurrentContext.TestDirectory, "data", "a.txt")));
             Assert.That(section.Urls["p"].Url, Is.EqualTo("p"));
 
             // The collections' keyed setters replace the entry under a key.

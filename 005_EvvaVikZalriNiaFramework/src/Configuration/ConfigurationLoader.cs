@@ -282,14 +282,17 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
             return result;
         }
         private static string GetElementSource(ConfigurationSection section, ConfigurationElement element) {
-            // Under NUnit the source path is rebuilt from the test directory plus the section's
-            // configSource, or app.config when the section is inline.
+            // Under NUnit, or where the element names no source (always so under Mono), the source
+            // path is rebuilt from the test directory, or else the running configuration file's
+            // directory, plus the section's configSource, or app.config when the section is inline.
             string baseDirectoryPath = GetNUnitTestAssemblyDirectoryPath();
-            if (baseDirectoryPath != null) {
-                string sourcePath = section.SectionInformation.ConfigSource;
-                return Path.Combine(baseDirectoryPath, string.IsNullOrEmpty(sourcePath) ? "app.config" : sourcePath);
+            if (baseDirectoryPath == null) {
+                if (!string.IsNullOrEmpty(element.ElementInformation.Source))
+                    return element.ElementInformation.Source;
+                baseDirectoryPath = Path.GetDirectoryName(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
             }
-            return element.ElementInformation.Source;
+            string sourcePath = section.SectionInformation.ConfigSource;
+            return Path.Combine(baseDirectoryPath, string.IsNullOrEmpty(sourcePath) ? "app.config" : sourcePath);
         }
         private static string GetNUnitTestAssemblyDirectoryPath() {
             // Bugfix for NUnit.

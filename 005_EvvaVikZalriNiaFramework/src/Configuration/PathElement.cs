@@ -86,7 +86,11 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
 		/// BasePath "data", name "a.txt" gives "C:\app\data\a.txt".
 		/// </summary>
 		public string ResolveAbsolutePath(string name) {
-			return System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ElementInformation.Source) ?? string.Empty, BasePath), name);
+			// Under Mono the element names no source: it is then the running configuration file.
+			string source = ElementInformation.Source;
+			if (string.IsNullOrEmpty(source))
+				source = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+			return System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(source) ?? string.Empty, BasePath), name);
 		}
 
 		protected override string GetRawElementKey(PathElement element) {
