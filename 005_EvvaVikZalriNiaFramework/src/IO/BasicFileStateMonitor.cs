@@ -127,40 +127,43 @@ namespace EvvaVik.ZalriNia.Framework.IO
             private void OnChangedHandler(object source, FileSystemEventArgs e)
             {
                 // Events run on watcher threads; the reader lock keeps the file map from changing
-                // while it is read.
+                // while it is read. Notify runs after it is released: Register holds the base
+                // monitor's lock while it takes this one.
+                string path;
                 using (monitor.syncRoot.AcquireReaderLock())
                 {
-                    string path;
                     if (!files.TryGetValue(e.Name, out path))
                         return;
-
-                    // The change types are tested as flags, so one event may produce more than one
-                    // notification.
-                    if ((e.ChangeType & WatcherChangeTypes.Created) != 0)
-                        monitor.Notify(path, MonitoredFileState.FileCreated);
-
-                    if ((e.ChangeType & WatcherChangeTypes.Changed) != 0)
-                        monitor.Notify(path, MonitoredFileState.FileChanged);
-
-                    if ((e.ChangeType & WatcherChangeTypes.Deleted) != 0)
-                        monitor.Notify(path, MonitoredFileState.FileDeleted);
                 }
+
+                // The change types are tested as flags, so one event may produce more than one
+                // notification.
+                if ((e.ChangeType & WatcherChangeTypes.Created) != 0)
+                    monitor.Notify(path, MonitoredFileState.FileCreated);
+
+                if ((e.ChangeType & WatcherChangeTypes.Changed) != 0)
+                    monitor.Notify(path, MonitoredFileState.FileChanged);
+
+                if ((e.ChangeType & WatcherChangeTypes.Deleted) != 0)
+                    monitor.Notify(path, MonitoredFileState.FileDeleted);
             }
 
             private void OnRenamedHandler(object source, RenamedEventArgs e)
             {
+                string path, oldPath;
                 using (monitor.syncRoot.AcquireReaderLock())
                 {
-                    string path;
-
-                    // A rename counts as creation of the new name and deletion of the old one, for
-                    // each name that is registered.
-                    if (files.TryGetValue(e.Name, out path))
-                        monitor.Notify(path, MonitoredFileState.FileCreated);
-
-                    if (files.TryGetValue(e.OldName, out path))
-                        monitor.Notify(path, MonitoredFileState.FileDeleted);
+                    files.TryGetValue(e.Name, out path);
+                    files.TryGetValue(e.OldName, out oldPath);
                 }
+
+                // A rename counts as creation of the new name and deletion of the old one, for
+                // each name that is registered.
+                if (path != null)
+                    monitor.Notify(path, MonitoredFileState.FileCreated);
+
+                if (oldPath != null)
+                    monitor.Notify(oldPath, MonitoredFileState.FileDeleted);
             }
 
             private readonly BasicFileStateMonitor monitor;
