@@ -45,7 +45,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         [Test]
         public void FileTemplateReloadsWhenChanged()
         {
-            SqlTemplate template = Db.Template("reload", "A =\n    SELECT 1\n");
+            SqlTemplate included = Db.Template("included", "I =\n    SELECT 'inc'\n");
+            SqlTemplate template = Db.Template("reload", "@include included.sql\nA =\n    SELECT 1\n");
             int changes = 0;
             template.SqlTemplateChanged += (sender, e) => Interlocked.Increment(ref changes);
             // The monitor may still be reloading after the file's creation, which holds it open.
@@ -53,7 +54,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             {
                 try
                 {
-                    File.WriteAllText(Db.File("reload.sql"), "A =\n    SELECT 2\n");
+                    File.WriteAllText(Db.File("reload.sql"), "@include included.sql\nA =\n    SELECT 2\n");
                     break;
                 }
                 catch (IOException) when (attempt < 50)
@@ -70,6 +71,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             }
             Assert.That(Text(template, "A"), Is.EqualTo("SELECT 2"));
             Assert.That(changes, Is.GreaterThan(0));
+            // The included template, which the manager holds, outlives the reload of the one that includes it.
+            Assert.That(Text(template, "I"), Is.EqualTo("SELECT 'inc'"));
+            Assert.That(Text(included, "I"), Is.EqualTo("SELECT 'inc'"));
         }
 
         [Test]

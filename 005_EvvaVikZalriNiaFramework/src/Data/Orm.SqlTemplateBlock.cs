@@ -123,9 +123,12 @@ namespace EvvaVik.ZalriNia.Framework.Data {
             // The wrapped collection is disposed only when this block owns it and the call comes
             // through Dispose(). A second Dispose call forwards to it again.
             if (!disposing || !disposeStatementBlocks) return;
+            // An included SqlTemplate that the manager still holds is shared and stays usable.
             // Collections that do not implement IDisposable are left untouched.
+            SqlTemplate sqlTemplate = statementBlocks as SqlTemplate;
             IDisposable disp = statementBlocks as IDisposable;
-            if (disp != null) disp.Dispose();
+            if (sqlTemplate != null) SqlTemplateManager.DisposeIfNotExists(sqlTemplate);
+            else if (disp != null) disp.Dispose();
         }
     }
 }
