@@ -85,6 +85,18 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             }
         }
 
+        // Without an AUTOINCREMENT table SQLite has no sqlite_sequence, and no sequence to reset.
+        [Test]
+        public void ImportResetsNothingWithoutAnAutoincrementTable()
+        {
+            using (ICommonDbConnection connection = Db.Open("import-plain", "Create =\n    CREATE TABLE note (id INTEGER PRIMARY KEY, text TEXT)\n"))
+            using (ICommonDbTransaction transaction = connection.BeginTransaction())
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes("note\nTEXT\na\n")))
+            {
+                Assert.That(DbDataOperator.Import(transaction, stream), Is.EqualTo(1));
+            }
+        }
+
         // Not strict: a null field is not set, so example beans name only the fields they hold.
         [DbTable("item", Strict = false)]
         public class Item

@@ -327,6 +327,13 @@ namespace EvvaVik.ZalriNia.Framework.Data {
     /// <param name="nextValue">リセットしたカウントンダウン開始値。</param>
     /// <exception cref="ArgumentNullException"><paramref name="transaction"/>が<see langword="null"/>だった場合にスローされます。</exception>
     public static void ResetSequence(ICommonDbTransaction transaction, string sequenceName, object nextValue) {
+      // SQLite keeps its sequences in sqlite_sequence, which exists only once some AUTOINCREMENT
+      // table does; until then no table has a sequence to reset.
+      if (transaction.Connection.Utility is SQLite.SQLiteUtility) {
+        using (ICommonDbCommand command = transaction.CreateCommand(Template, "Query", new SqlStatementOption { { "Query_Statement", "SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'sqlite_sequence'" } })) {
+          if (Convert.ToInt64(command.ExecuteScalar()) == 0) return;
+        }
+      }
       // Without a next value the utility's own reset statement is used; otherwise the given value
       // is passed to it.
       SqlStatementOption option = new SqlStatementOption {
