@@ -281,6 +281,16 @@ namespace EvvaVik.ZalriNia.Framework.Test
                 driverServiceType = null;
                 driverOptions = null;
                 capabilities = CreateCapabilities();
+                // Selenium 4 opens a remote session only with capabilities that its own options
+                // build: those of the named browser's local driver, made from the same settings.
+                var remoteBrowserType = DetectWebBrowserType(webDriverType, capabilities);
+                foreach (DictionaryEntry pair in WebDriveTypes)
+                {
+                    if ((WebBrowserType)pair.Value == remoteBrowserType)
+                    {
+                        driverOptions = CreateDriverOptions(GetDriverOptionsType((Type)pair.Key));
+                    }
+                }
             }
             webBrowserType = DetectWebBrowserType(webDriverType, capabilities);
             description += " Capabilities = {" + capabilities + "}";
@@ -475,6 +485,12 @@ namespace EvvaVik.ZalriNia.Framework.Test
             {
                 foreach (var driverOptionsCapability in GetAppSettingsEnumerable(WebDriverCapabilitiesPrefixAppSettingKey))
                 {
+                    // The options name their browser themselves; a remote driver's settings name it
+                    // to choose the options.
+                    if (string.Equals(driverOptionsCapability.Key, CapabilityType.BrowserName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
                     try
                     {
                         driverOptions.AddAdditionalOption(driverOptionsCapability.Key,
@@ -778,7 +794,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
             }
             else
             {
-                webDriver = new RemoteWebDriver(RemoteAddress, WebDriverCapabilities, TimeSpan.FromMilliseconds(CommandTimeoutValue));
+                webDriver = new RemoteWebDriver(RemoteAddress, WebDriverOptionsInstance.ToCapabilities(), TimeSpan.FromMilliseconds(CommandTimeoutValue));
             }
             // The driver's Timeouts object is fetched only when at least one timeout is
             // configured; each unset timeout is left at the driver's default.

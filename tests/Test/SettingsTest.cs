@@ -47,7 +47,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             Assert.That(result, Is.EqualTo("Chromium"));
         }
 
-        private static string InDomain(string configuration, CrossAppDomainDelegate callBack)
+        internal static string InDomain(string configuration, CrossAppDomainDelegate callBack)
         {
             string folder = Path.Combine(TestContext.CurrentContext.TestDirectory, "SettingsTest");
             if (Directory.Exists(folder))

@@ -133,6 +133,51 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             Assert.That(File.ReadAllText("chromedriver.log"), Does.Contain("\"tt11:marker\": true").And.Contain("intl.accept_languages"));
         }
 
+        // A RemoteWebDriver made from the settings (in a domain of its own) drives headless Chromium
+        // through chromedriver, which stands in for a Selenium server on a free port of this machine.
+        [Test]
+        public void SeleniumDrivesARemoteBrowser()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using (Process chromedriver = Process.Start(new ProcessStartInfo("/usr/bin/chromedriver", "--port=" + port) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                try
+                {
+                    chromedriver.StandardOutput.ReadLine();
+                    string arguments = string.Empty;
+                    foreach (string key in ConfigurationManager.AppSettings.AllKeys)
+                        if (key.StartsWith("UnitTest.Selenium.WebDriver.Options.Arguments.", StringComparison.Ordinal))
+                            arguments += "<add key=\"" + key + "\" value=\"" + ConfigurationManager.AppSettings[key] + "\" />";
+                    string result = SettingsTest.InDomain("<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>"
+                        + "<add key=\"UnitTest.Selenium.WebDriver\" value=\"OpenQA.Selenium.Remote.RemoteWebDriver, Selenium.WebDriver\" />"
+                        + "<add key=\"UnitTest.Selenium.WebDriver.RemoteAddress\" value=\"http://127.0.0.1:" + port + "/\" />"
+                        + "<add key=\"UnitTest.Selenium.WebDriver.Capabilities.browserName\" value=\"chrome\" />"
+                        + "<add key=\"UnitTest.Selenium.WebDriver.Options.Properties.BinaryLocation\" value=\"/usr/bin/chromium\" />"
+                        + arguments + "<add key=\"tt18.page\" value=\"" + server.BaseUri + "page.html\" />"
+                        + "</appSettings></configuration>", ReadRemotePage);
+                    Assert.That(result, Is.EqualTo("Chrome tt11 ready"));
+                }
+                finally
+                {
+                    chromedriver.Kill();
+                }
+            }
+        }
+
+        private static void ReadRemotePage()
+        {
+            string result = SeleniumWebDriverManager.WebBrowserType.ToString();
+            SeleniumWebDriverManager.Execute(new Uri(ConfigurationManager.AppSettings["tt18.page"]), driver =>
+            {
+                driver.Navigate().GoToUrl(driver.BaseUri);
+                result += " " + driver.Title + " " + driver.FindElement(By.Id("out")).Text;
+            });
+            AppDomain.CurrentDomain.SetData("result", result);
+        }
+
         private static WebApplicationEnvironment Site(string name, AssemblyRelatedFile tests)
         {
             return WebApplicationEnvironment.Create(Path.Combine(TestContext.CurrentContext.TestDirectory, name),
