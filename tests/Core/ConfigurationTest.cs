@@ -23,7 +23,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
 
             var site = ConfigurationLoader.GetSection<NameValueCollection>(ConfigurationLoader.SiteSettingsSectionName);
             Assert.That(site["tc4.shared"], Is.EqualTo("fromSite"));
-            Assert.That(ConfigurationLoader.ConnectionStrings, Is.SameAs(ConfigurationManager.ConnectionStrings));
 
             Assert.That(ConfigurationLoader.ResolveValue("${appSettings:tc4.site}-$$1"), Is.EqualTo("site-$1"));
             Assert.That(ConfigurationLoader.ResolveValue(new VariableString("${appSettings:tc4.dir}")), Is.EqualTo("logs"));

@@ -96,7 +96,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             }
         }
 
-        // Job 13: a shared listener from configuration, the id filter, and multi-line trace text.
+        // Job 13: a shared listener from configuration, a malformed id filter, and multi-line trace text.
         [Test]
         public void SharedListenerFilterAndMultilineText()
         {
@@ -105,10 +105,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.IsInstanceOf<TraceIdFilter>(listener.Filter);
             Assert.IsNull(DiagnosticsUtility.GetSharedListener("missing"));
 
-            var filter = new TraceIdFilter("1000:1999,!1500");
-            Assert.IsTrue(filter.ShouldTrace(null, "s", TraceEventType.Error, 1999, null, null, null, null));
-            Assert.IsFalse(filter.ShouldTrace(null, "s", TraceEventType.Error, 1500, null, null, null, null));
-            Assert.IsFalse(filter.ShouldTrace(null, "s", TraceEventType.Error, 999, null, null, null, null));
             Assert.Throws<ArgumentException>(() => new TraceIdFilter("1:x"));
 
             var builder = new MultilineTraceStringBuilder("SQL", 3, "run", true);

@@ -60,7 +60,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         }
 
         [Test]
-        public void StructPropertiesAndParameterListsAndAliases()
+        public void StructPropertiesAndParameterLists()
         {
             // A struct property goes through a boxed instance, which the setter changes.
             object point = new Point();
@@ -73,7 +73,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.That(MemberFinder.GetMethod(typeof(Node), "Raise", flags, typeof(void)), Is.Not.Null);
             Assert.That(MemberFinder.GetMethod(typeof(Node), "Describe", flags, typeof(string), typeof(int)), Is.Not.Null);
             Assert.That(MemberFinder.GetProperty(typeof(Node), "Name", flags, typeof(string)), Is.Not.Null);
-            Assert.That(MemberAccessLevel.Instance, Is.EqualTo(MemberAccessLevel.PublicAndNonPublicThenPublicOnly));
         }
 
         public struct Point

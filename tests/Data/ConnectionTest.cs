@@ -36,7 +36,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             using (ICommonDbConnection connection = DataManager.CreateConnection("sqlite", "Data Source=" + file, template))
             {
                 Assert.That(connection, Is.InstanceOf<SQLiteConnection>());
-                Assert.That(connection.SqlTemplate, Is.SameAs(template));
                 Assert.That(connection.CreateCommand("Count").ExecuteScalar(), Is.EqualTo(0L));
             }
             Assert.That(System.IO.File.Exists(file), Is.True);

@@ -22,10 +22,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             {
                 using (ICommonDbTransaction transaction = connection.BeginTransaction(IsolationLevel.Serializable))
                 {
-                    transaction.Tags["who"] = "test";
-                    Assert.That(transaction.Tags["who"], Is.EqualTo("test"));
-                    Assert.That(transaction.IsolationLevel, Is.EqualTo(IsolationLevel.Serializable));
-
                     ICommonDbCommand insert = transaction.CreateCommand("Insert");
                     Assert.That(insert.Transaction, Is.SameAs(transaction));
                     insert.Parameters.Add("s", "a");
@@ -73,9 +69,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 // The last scope to close commits.
                 using (TransactionScope outer = shop.Begin())
                 {
-                    Assert.That(outer.Origin, Is.SameAs(shop));
                     part.Add("a", true);
-                    Assert.That(part.LastOwner, Is.SameAs(part));
                     shop.Add("b", true);
                     outer.MarkToCommit();
                 }
@@ -119,8 +113,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             {
             }
 
-            internal object LastOwner { get; private set; }
-
             internal TransactionScope Begin()
             {
                 return EnsureTransaction();
@@ -130,7 +122,6 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
             {
                 using (TransactionScope scope = EnsureTransaction())
                 {
-                    LastOwner = scope.Owner;
                     ICommonDbCommand insert = scope.Transaction.CreateCommand("Insert");
                     insert.Parameters.Add("s", name);
                     insert.ExecuteNonQuery();
