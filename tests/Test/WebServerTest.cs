@@ -88,10 +88,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             RunningWebServer.At = server.BaseUri.Port;
             Assert.That(Get(new RunningWebServer(), server.BaseUri + "page.html"), Is.EqualTo(Page));
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            RunningWebServer.At = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            RunningWebServer.At = FreePort();
             var refused = Assert.Throws<WebException>(() => new RunningWebServer());
             Assert.That(refused.Status, Is.EqualTo(WebExceptionStatus.ConnectFailure));
         }
@@ -138,15 +135,16 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
         [Test]
         public void SeleniumDrivesARemoteBrowser()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             using (Process chromedriver = Process.Start(new ProcessStartInfo("/usr/bin/chromedriver", "--port=" + port) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 try
                 {
-                    chromedriver.StandardOutput.ReadLine();
+                    // chromedriver says when it listens.
+                    string line;
+                    while ((line = chromedriver.StandardOutput.ReadLine()) != null && !line.Contains("started successfully"))
+                    {
+                    }
                     string arguments = string.Empty;
                     foreach (string key in ConfigurationManager.AppSettings.AllKeys)
                         if (key.StartsWith("UnitTest.Selenium.WebDriver.Options.Arguments.", StringComparison.Ordinal))
@@ -186,6 +184,15 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
                 new WebApplicationEntry(typeof(WebApplicationHost).Assembly),
                 new WebApplicationEntry(typeof(ConfigurationLoader).Assembly),
                 new WebApplicationEntry(typeof(WebServerTest).Assembly, tests));
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static string Get(WebServer webServer, string uri)
