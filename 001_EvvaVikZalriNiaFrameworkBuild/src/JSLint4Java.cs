@@ -9,6 +9,7 @@ namespace EvvaVik.ZalriNia.Framework.Build {
     using System.IO;
     using System.Security.Permissions;
     using System.Text;
+    using System.Threading;
     using Microsoft.Build.Framework;
     using Microsoft.Build.Utilities;
 
@@ -49,6 +50,12 @@ namespace EvvaVik.ZalriNia.Framework.Build {
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string options;
+
+        /// <summary>
+        /// Gets jslint4java standard error text of the current run.
+        /// </summary>
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string standardErrorText;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="JSLint4Java" /> class.
@@ -184,8 +191,15 @@ namespace EvvaVik.ZalriNia.Framework.Build {
             using (FileStream stdout = outputPath != null ? new FileStream(outputPath, FileMode.Create, FileAccess.Write, FileShare.Read) : null) {
                 using (StreamWriter outputWriter = stdout != null ? new StreamWriter(stdout, Encoding.UTF8) : null) {
                     using (Process process = Process.Start(info)) {
-                        // Stdout is drained completely before stderr, and both before WaitForExit.
-                        if (!this.ReadAllFromStandardOutput(process, outputWriter, ref hasError)) {
+                        // Stderr is collected on a separate thread while stdout is drained, and both before WaitForExit.
+                        Thread errorThread = new Thread(delegate() { this.standardErrorText = process.StandardError.ReadToEnd(); });
+                        errorThread.Start();
+                        bool outputCompleted = this.ReadAllFromStandardOutput(process, outputWriter, ref hasError);
+                        if (!outputCompleted) {
+                            process.StandardOutput.ReadToEnd();
+                        }
+                        errorThread.Join();
+                        if (!outputCompleted) {
                             return false;
                         }
                         if (!this.ReadAllFromStandardError(process, sourcePath, ref hasError)) {
@@ -246,7 +260,8 @@ namespace EvvaVik.ZalriNia.Framework.Build {
         private bool ReadAllFromStandardError(Process process, string sourcePath, ref bool hasError) {
             bool hasErr = false;
             string line;
-            while ((line = process.StandardError.ReadLine()) != null) {
+            StringReader errorReader = new StringReader(this.standardErrorText ?? String.Empty);
+            while ((line = errorReader.ReadLine()) != null) {
                 // Leading blank lines are skipped. After the first real stderr line, blank lines
                 // are logged too, so multi-line messages keep their shape.
                 if (!hasErr && String.IsNullOrEmpty(line)) {
