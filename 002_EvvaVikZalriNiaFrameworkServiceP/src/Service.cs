@@ -234,9 +234,9 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 
             DialogResult response;
             // The lengths are passed in bytes as UTF-16: 2 per char, so a 5-char caption gives 10.
-            // The last argument makes the call wait for a reply only when a timeout is given. With
-            // 0 it returns at once.
-            if (!NativeMethods.WTSSendMessage(NativeMethods.WtsCurrentServerHandle, sessionId, caption ?? string.Empty, caption == null ? 0 : (caption.Length * 2), text ?? string.Empty, text == null ? 0 : (text.Length * 2), (int)buttons | (int)icon | (int)defaultButton | (int)options, timeout, out response, timeout != 0))
+            // The last argument makes the call wait for a reply. With a timeout of 0 it waits
+            // until the user answers.
+            if (!NativeMethods.WTSSendMessage(NativeMethods.WtsCurrentServerHandle, sessionId, caption ?? string.Empty, caption == null ? 0 : (caption.Length * 2), text ?? string.Empty, text == null ? 0 : (text.Length * 2), (int)buttons | (int)icon | (int)defaultButton | (int)options, timeout, out response, true))
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }
