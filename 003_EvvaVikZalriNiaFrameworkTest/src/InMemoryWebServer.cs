@@ -16,6 +16,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
         private readonly string virtualPath;
         private readonly string physicalPath;
         private readonly IDictionary<string, object> appDomainData;
+        private readonly WebApplicationEnvironment environment;
         /// <summary>
         /// Volatile because Restart swaps the host while other threads may still be reading it.
         /// </summary>
@@ -43,6 +44,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
             this.virtualPath = virtualPath;
             this.appDomainData = appDomainData;
             this.physicalPath = environment.RootPath;
+            this.environment = environment;
             this.webApplicationHost = CreateWebApplicationHost(virtualPath, environment.RootPath, appDomainData);
             // The resolver is attached to the new host's AppDomain so assemblies from the
             // environment can be loaded there.
@@ -83,6 +85,10 @@ namespace EvvaVik.ZalriNia.Framework.Test
                 // The new host is created before the old one is touched; if creation throws, the
                 // current host stays in place and nothing is disposed.
                 WebApplicationHost newWebApplicationHost = CreateWebApplicationHost(this.virtualPath, this.physicalPath, this.appDomainData);
+                if (this.environment != null)
+                {
+                    this.environment.SetupAssemblyResolver(newWebApplicationHost.AppDomain);
+                }
                 oldWebApplicationHost = this.webApplicationHost;
                 this.webApplicationHost = newWebApplicationHost;
             }
