@@ -46,6 +46,9 @@ namespace EvvaVik.ZalriNia.Framework.Test
         /// </summary>
         private bool? isSuspendAppDomain;
 
+        [ThreadStatic]
+        private static bool isWriting;
+
         /// <summary>
         /// Initializes a new <seealso cref="RedirectTraceListener"/> class.
         /// </summary>
@@ -91,16 +94,21 @@ namespace EvvaVik.ZalriNia.Framework.Test
         /// </param>
         public override void Write(string message)
         {
-            if (IsSuspendAppDomain) {
+            if (IsSuspendAppDomain || isWriting) {
                 return;
             }
 
             if (NeedIndent) {
                 WriteIndent();
             }
-            // Output goes to every Trace listener. If this listener is also registered on Trace it
-            // would recurse, so it must sit in another listener collection.
-            Trace.Write(message);
+            // Output goes to every Trace listener. If this listener is also registered on Trace,
+            // the nested call on the same thread is skipped.
+            isWriting = true;
+            try {
+                Trace.Write(message);
+            } finally {
+                isWriting = false;
+            }
         }
 
         /// <summary>
