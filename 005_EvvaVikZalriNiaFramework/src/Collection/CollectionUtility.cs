@@ -33,7 +33,7 @@ namespace EvvaVik.ZalriNia.Framework.Collection
             {
                 // Each key's hash is XORed with the hash of its whole value array, so the values
                 // "a,b" under one key hash differently from an empty value array under that key.
-                hashCode ^= key.GetHashCode() ^
+                hashCode ^= (key == null ? 0 : key.GetHashCode()) ^
                     GetHashCode(nameValueCollection.GetValues(key));
             }
             return hashCode;
