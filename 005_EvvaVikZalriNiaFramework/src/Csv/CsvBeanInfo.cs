@@ -300,6 +300,8 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 			foreach (var columnInfo in baseColumnInfos ?? specifiedColumnInfos.Concat(fixedColumnInfos)) {
 				if (columnInfo == null) {
 					index++;
+					object skipped;
+					columnValueResolver(index, out skipped);
 					continue;
 				}
 
