@@ -214,7 +214,7 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 			// Only Nullable<T> members ask the value itself. Otherwise only a DbValue counts as
 			// having no value.
 			if (hasValuePropertyInfo != null)
-				return (bool)hasValuePropertyInfo.GetValue(value, null);
+				return value != null;
 			if (value is DbValue)
 				return false;
 			return true;
