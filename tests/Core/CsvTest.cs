@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using EvvaVik.ZalriNia.Framework.Csv;
@@ -122,6 +123,11 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             var writer = new StringWriter { NewLine = "\n" };
             Assert.AreEqual(2, CsvOperator.WriteAll(writer, items));
             Assert.AreEqual("name,age\nAnn,30\n\"B,\"\"b\"\"\",4\n", writer.ToString());
+
+            // The header comes from the first bean; a null before it is an empty line.
+            writer = new StringWriter { NewLine = "\n" };
+            Assert.AreEqual(1, CsvOperator.WriteAll(writer, (IEnumerable)new[] { null, items[0] }));
+            Assert.AreEqual("name,age\n\nAnn,30\n", writer.ToString());
 
             writer = new StringWriter { NewLine = "\n" };
             CsvOperator.WriteAll<CsvItem>(writer, items, null, false);

@@ -136,14 +136,26 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 			if (!e.MoveNext())
 				return 0;
 			using (var beanWriter = new CsvWriter(writer, settings, true)) {
-				// The column layout comes from the runtime type of the first element and is used
-				// for every later element.
+				// Leading null elements are counted and written as empty lines after the header.
+				var leadingNulls = 0;
+				while (e.Current == null) {
+					leadingNulls++;
+					if (!e.MoveNext()) {
+						for (var i = 0; i < leadingNulls; i++)
+							beanWriter.WriteLine();
+						return 0;
+					}
+				}
+				// The column layout comes from the runtime type of the first non-null element and
+				// is used for every later element.
 				var beanInfo = CsvBeanInfoManager.Get(e.Current.GetType());
 				var columnInfos = beanInfo.GetFilteredColumnInfos(beanInfo, settings != null ? settings.MultiColumnLabelsDictionary : null, settings != null ? settings.ColumnFilter : null);
 				if (outputHeader) {
 					beanWriter.WriteHeader(beanInfo, columnInfos, settings != null ? settings.ColumnLabelResolver : null);
 					beanWriter.WriteLine();
 				}
+				for (var i = 0; i < leadingNulls; i++)
+					beanWriter.WriteLine();
 				var count = 0;
 				do {
 					var bean = e.Current;
