@@ -111,8 +111,8 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
 			{
 				this.transaction = value;
 
-				// A null value throws here, after the field has already been changed.
-				this.command.Transaction = value.NativeDbTransaction;
+				// A null value clears the native command's transaction as well.
+				this.command.Transaction = value != null ? value.NativeDbTransaction : null;
 			}
 		}
 
