@@ -97,10 +97,9 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
             set
             {
                 this.selectCommand = value;
-                // Passing null throws NullReferenceException here, after the wrapper field has
-                // already been changed, so the two can disagree; the same holds for the other
-                // three command setters.
-                this.dataAdapter.SelectCommand = value.NativeDbCommand;
+                // Passing null clears both the wrapper field and the native command; the same
+                // holds for the other three command setters.
+                this.dataAdapter.SelectCommand = value == null ? null : value.NativeDbCommand;
             }
         }
 
@@ -114,7 +113,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
             set
             {
                 this.insertCommand = value;
-                this.dataAdapter.InsertCommand = value.NativeDbCommand;
+                this.dataAdapter.InsertCommand = value == null ? null : value.NativeDbCommand;
             }
         }
 
@@ -128,7 +127,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
             set
             {
                 this.updateCommand = value;
-                this.dataAdapter.UpdateCommand = value.NativeDbCommand;
+                this.dataAdapter.UpdateCommand = value == null ? null : value.NativeDbCommand;
             }
         }
 
@@ -142,7 +141,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
             set
             {
                 this.deleteCommand = value;
-                this.dataAdapter.DeleteCommand = value.NativeDbCommand;
+                this.dataAdapter.DeleteCommand = value == null ? null : value.NativeDbCommand;
             }
         }
 
