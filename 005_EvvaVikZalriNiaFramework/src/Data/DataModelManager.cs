@@ -233,7 +233,13 @@ namespace EvvaVik.ZalriNia.Framework.Data {
 				if (referenceCount++ != 0)
 					return;
 				if (connection != null) {
-					transaction = new DataModelTransaction(connection.BeginTransaction());
+					try {
+						transaction = new DataModelTransaction(connection.BeginTransaction());
+					}
+					catch {
+						referenceCount--;
+						throw;
+					}
 				}
 				commitable = true;
 				ignoreCommit = false;
