@@ -13,7 +13,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
         private const string Text =
             "Create =\n    CREATE TABLE item (id INTEGER PRIMARY KEY AUTOINCREMENT, name TEXT, note TEXT DEFAULT 'x')\n" +
             "Seed =\n    INSERT INTO item (name) VALUES ('s1'), ('s2'), ('s3')\n" +
-            "All =\n    SELECT * FROM item ORDER BY id\n";
+            "All =\n    SELECT * FROM item ORDER BY id\n" +
+            "Prefixed =\n    SELECT id, name AS p_Name FROM item WHERE id = 2\n";
 
         [Test]
         public void BeansAreReadAndWritten()
@@ -31,6 +32,12 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 Assert.That(DbDataOperator.Fill(transaction, read), Is.True);
                 Assert.That(new[] { read.Name, read.Note }, Is.EqualTo(new[] { "b", "none" }));
                 Assert.That(DbDataOperator.Fill(transaction, new Item { Id = 9 }), Is.False);
+                // With a prefix, the columns named prefix + property name fill the bean.
+                using (ICommonDbDataReader reader = transaction.CreateCommand("Prefixed").ExecuteReader())
+                {
+                    reader.Read();
+                    Assert.That(DbDataOperator.Fill(reader, "p_", new Item()).Name, Is.EqualTo("b"));
+                }
 
                 a.Name = "a2";
                 a.Note = DbValue.DbNull;

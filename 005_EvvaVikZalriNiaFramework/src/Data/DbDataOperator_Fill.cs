@@ -393,9 +393,16 @@ namespace EvvaVik.ZalriNia.Framework.Data {
 
       for (int i = 0; i < columns.Length; i++) {
         IList<IDbFieldBinder> fieldBinders;
-        // The prefix is prepended to the reader column name before lookup, e.g. prefix "category_"
-        // with column "categoryId" looks up "category_categoryId".
-        if (tableInfo.FieldBinders.TryGetValue(string.IsNullOrEmpty(prefix) ? reader.GetName(i) : prefix + reader.GetName(i), out fieldBinders)) {
+        // The prefix is stripped from the reader column name before lookup, e.g. prefix "category_"
+        // with column "category_categoryId" looks up "categoryId"; other columns are skipped.
+        string columnName = reader.GetName(i);
+        if (!string.IsNullOrEmpty(prefix)) {
+          if (!columnName.StartsWith(prefix, StringComparison.Ordinal)) {
+            continue;
+          }
+          columnName = columnName.Substring(prefix.Length);
+        }
+        if (tableInfo.FieldBinders.TryGetValue(columnName, out fieldBinders)) {
           columns[i] = new ColumnInfo(fieldBinders, i);
         }
       }
