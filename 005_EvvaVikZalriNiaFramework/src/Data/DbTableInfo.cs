@@ -280,9 +280,11 @@ namespace EvvaVik.ZalriNia.Framework.Data {
 
             string name = field.Name;
             foreach (KeyValuePair<string, IList<IDbFieldBinder>> nestedBinders in field.TableInfo.FieldBinders) {
+                List<IDbFieldBinder> nestedList = new List<IDbFieldBinder>();
                 foreach (IDbFieldBinder nestedBinder in nestedBinders.Value) {
-                    binders.Add(name + nestedBinders.Key, new List<IDbFieldBinder> { new NestedDbFieldBinder(field, nestedBinder) });
+                    nestedList.Add(new NestedDbFieldBinder(field, nestedBinder));
                 }
+                binders.Add(name + nestedBinders.Key, nestedList);
             }
         }
     }
