@@ -40,9 +40,8 @@ namespace EvvaVik.ZalriNia.Framework.Data
 		{
 			get
 			{
-				// Reports the type of the intermediate member, not the type of the value
-				// fieldBinder2 reads or writes.
-				return this.fieldBinder1.Type;
+				// Reports the type of the value fieldBinder2 reads or writes.
+				return this.fieldBinder2.Type;
 			}
 		}
 
