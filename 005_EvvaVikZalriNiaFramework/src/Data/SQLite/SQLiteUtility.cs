@@ -264,10 +264,10 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
 
             foreach (SQLiteParameter parameter in command.Parameters)
             {
-                // DBNull becomes the NULL keyword. A plain null Value is not DBNull, so it goes on
-                // to ConvertToSqlString.
+                // DBNull becomes the NULL keyword. A plain null Value also becomes the NULL
+                // keyword.
                 parameters.Add(parameter.ParameterName,
-                    parameter.Value == DBNull.Value ? "NULL" : ConvertToSqlString(parameter));
+                    parameter.Value == null || parameter.Value == DBNull.Value ? "NULL" : ConvertToSqlString(parameter));
             }
 
             return parameters;
@@ -330,7 +330,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.SQLite
                     if (parameter.Value.GetType().IsEnum)
                         return ((Enum)parameter.Value).ToString("D");
                     else
-                        return parameter.Value.ToString();
+                        return Convert.ToString(parameter.Value, CultureInfo.InvariantCulture);
             }
         }
     }
