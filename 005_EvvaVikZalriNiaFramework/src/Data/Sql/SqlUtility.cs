@@ -594,7 +594,7 @@ END
                     if (valueBytes != null)
                     {
                         // Style 1 makes CONVERT read the text as "0x" followed by hex digits.
-                        builder.Append("CONVERT(BINARY,'0x");
+                        builder.Append("CONVERT(VARBINARY(MAX),'0x");
                         TextUtility.ConvertToHexString(valueBytes, 0, valueBytes.Length, builder);
                         builder.Append("', 1)");
                     }
@@ -610,7 +610,7 @@ END
                     break;
                 default:
                     // Enums are written as their numeric value, not their name.
-                    builder.Append(value.GetType().IsEnum ? ((Enum)value).ToString("D") : value.ToString());
+                    builder.Append(value.GetType().IsEnum ? ((Enum)value).ToString("D") : Convert.ToString(value, CultureInfo.InvariantCulture));
                     break;
             }
         }
