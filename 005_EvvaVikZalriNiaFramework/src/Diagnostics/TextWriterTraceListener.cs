@@ -182,7 +182,10 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
             AppendHeader(builder, source, eventType, id, currentSettings.EventIdFormat, this.IndentLevel, this.IndentSize);
             // Arguments are always formatted with the invariant culture, whatever the
             // invariantCulture attribute says.
-            builder.AppendFormat(CultureInfo.InvariantCulture, format, args);
+            if (args != null)
+                builder.AppendFormat(CultureInfo.InvariantCulture, format, args);
+            else
+                builder.Append(format);
             builder.AppendLine();
             AppendFooter(builder, eventCache, this.TraceOutputOptions, currentSettings, this.IndentLevel, this.IndentSize);
             this.Write(builder.ToString());
