@@ -86,13 +86,13 @@ namespace EvvaVik.ZalriNia.Framework.Globalization
                 if (provider != null)
                 {
                     // Booleans use this provider's rules; other IFormattable values use the base
-                    // provider when there is one, and everything else uses ToString().
+                    // provider, or the current culture when there is none, and everything else uses ToString().
                     if (arg is bool)
                     {
                         return Format(format, (bool) arg, provider);
                     }
 
-                    if (provider.baseFormatProvider != null)
+                    if (provider.baseFormatProvider != null || arg is IFormattable)
                     {
                         IFormattable formattableArg = arg as IFormattable;
                         if (formattableArg != null)
