@@ -61,10 +61,12 @@ namespace EvvaVik.ZalriNia.Framework.IO.Configuration
         {
             base.Reset(parentElement);
 
-            // Reset runs when inheriting from a parent section; the default is applied after the
-            // base copy, so the monitor element here always ends up as a new BasicFileStateMonitor
-            // one after a reset.
-            this.FileStateMonitor = new FileStateMonitorElement(typeof(BasicFileStateMonitor));
+            // Reset runs when inheriting from a parent section; the default is applied only when
+            // there is no parent, so a monitor element copied from the parent is kept.
+            if (parentElement == null)
+            {
+                this.FileStateMonitor = new FileStateMonitorElement(typeof(BasicFileStateMonitor));
+            }
         }
     }
 }
