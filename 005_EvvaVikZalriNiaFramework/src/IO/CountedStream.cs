@@ -166,8 +166,11 @@ namespace EvvaVik.ZalriNia.Framework.IO
         {
             // EndWrite has no return value, so the requested count travels in the wrapper to be
             // added on completion. Nothing is counted when the write begins.
+            AsyncCallback wrappedCallback = null;
+            if (callback != null)
+                wrappedCallback = ar => callback(new AsyncResult(ar, count));
             return new AsyncResult(
-                EnsureBaseStream().BeginWrite(buffer, offset, count, callback, state), count);
+                EnsureBaseStream().BeginWrite(buffer, offset, count, wrappedCallback, state), count);
         }
         /// <summary>
         /// 结束异步写入
@@ -177,7 +180,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
         {
             // An IAsyncResult that is not this class's wrapper is passed to the base stream
             // unchanged and adds nothing to the written count. The callback given to BeginWrite
-            // goes to the base stream, so it receives the base stream's result, not the wrapper.
+            // receives a wrapper around the base stream's result.
             if (!(asyncResult is AsyncResult stateResult))
             {
                 EnsureBaseStream().EndWrite(asyncResult);
