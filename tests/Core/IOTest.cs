@@ -133,6 +133,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             var writer = Task.Run(() => pipe.Write(data, 0, 3));
             Assert.AreEqual(3, pipe.Read(buffer, 0, 16));
             Assert.IsTrue(writer.Wait(5000));
+            // A read with a timeout and no writer gives up.
+            pipe.ReadTimeout = 100;
+            Assert.IsTrue(Task.Run(() => Assert.Throws<TimeoutException>(() => pipe.Read(buffer, 0, 16))).Wait(5000));
             pipe.Dispose();
             Assert.AreEqual(0, pipe.Read(buffer, 0, 16));
 

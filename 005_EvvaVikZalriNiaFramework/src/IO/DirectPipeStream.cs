@@ -266,7 +266,10 @@ namespace EvvaVik.ZalriNia.Framework.IO
                 // and the next pass sees alreadyDisposed and returns 0.
                 try
                 {
-                    writeEvent.WaitOne(readTimeout);
+                    if (!writeEvent.WaitOne(readTimeout))
+                    {
+                        throw new TimeoutException();
+                    }
                 }
                 catch (ObjectDisposedException)
                 {
@@ -335,7 +338,10 @@ namespace EvvaVik.ZalriNia.Framework.IO
                 // Same wait-and-recheck as in Read. After disposal the next pass returns -1.
                 try
                 {
-                    writeEvent.WaitOne(readTimeout);
+                    if (!writeEvent.WaitOne(readTimeout))
+                    {
+                        throw new TimeoutException();
+                    }
                 }
                 catch (ObjectDisposedException)
                 {
