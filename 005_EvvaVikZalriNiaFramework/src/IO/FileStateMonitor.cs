@@ -59,10 +59,12 @@ namespace EvvaVik.ZalriNia.Framework.IO {
                 }
                 else {
                     registeredCallback = new List<MonitoredFileCallback>();
-                    registeredCallbacks.Add(path, registeredCallback);
                 }
                 // Only the first callback for a path starts monitoring. Later callbacks share it.
-                if (! callbacksExist) RegisterPath(path); //  This is the first registration for this path.
+                if (! callbacksExist) { //  This is the first registration for this path.
+                    RegisterPath(path);
+                    registeredCallbacks.Add(path, registeredCallback);
+                }
                 // BeginInvoke runs the callback on a pool thread, so it never runs under this
                 // lock. The Registered notice may therefore arrive after later notices.
                 callback.BeginInvoke(path, MonitoredFileState.Registered, null, null);
