@@ -621,6 +621,7 @@ namespace EvvaVik.ZalriNia.Framework.IO {
             if (writeBuffer != null && writeBuffer.Length == limitLength) {
                 return;
             }
+            writeBufferLength = 0;
             writeBuffer = new byte[limitLength];
         }
     }
