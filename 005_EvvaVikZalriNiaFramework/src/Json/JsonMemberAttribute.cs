@@ -126,12 +126,19 @@ namespace EvvaVik.ZalriNia.Framework.Json
 			{
 				// Raw and Array share one valueType field, so setting one of the obsolete flags
 				// while the other holds would silently overwrite it; the check refuses instead.
-				if (this.valueType == JsonValueType.Array)
+				if (value && (this.valueType == JsonValueType.Array))
 				{
 					throw new ArgumentException(Resources.Argument_JsonMemberAttribute_CannotSetRawValue, "value");
 				}
 
-				this.valueType = JsonValueType.Raw;
+				if (value)
+				{
+					this.valueType = JsonValueType.Raw;
+				}
+				else if (this.valueType == JsonValueType.Raw)
+				{
+					this.valueType = default(JsonValueType);
+				}
 			}
 		}
 
@@ -161,12 +168,19 @@ namespace EvvaVik.ZalriNia.Framework.Json
 			{
 				// Same rule as IsRawValue in reverse: a member already marked Raw cannot become an
 				// array.
-				if (this.valueType == JsonValueType.Raw)
+				if (value && (this.valueType == JsonValueType.Raw))
 				{
 					throw new ArgumentException(Resources.Argument_JsonMemberAttribute_CannotCollection, "value");
 				}
 
-				this.valueType = JsonValueType.Array;
+				if (value)
+				{
+					this.valueType = JsonValueType.Array;
+				}
+				else if (this.valueType == JsonValueType.Array)
+				{
+					this.valueType = default(JsonValueType);
+				}
 			}
 		}
 
