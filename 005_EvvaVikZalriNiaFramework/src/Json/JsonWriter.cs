@@ -747,9 +747,9 @@ namespace EvvaVik.ZalriNia.Framework.Json
 			}
 			else if (posixTimeDecimalDigits < 0)
 			{
-				// A negative digit count coarsens the unit. For -3, the ticks are divided by 10^4
+				// A negative digit count coarsens the unit. For -3, the ticks are divided by 10^10
 				// and the result is thousands of seconds.
-				WriteLiteral(ticks / (long) Math.Pow(10, 7 + posixTimeDecimalDigits));
+				WriteLiteral(ticks / (long) Math.Pow(10, 7 - posixTimeDecimalDigits));
 			}
 			else
 			{
