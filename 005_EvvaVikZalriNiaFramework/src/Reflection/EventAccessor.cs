@@ -56,7 +56,7 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
 				return false;
 			}
 
-			eventInfo.AddEventHandler(target, handler);
+			eventInfo.GetAddMethod(true).Invoke(target, new object[] { handler });
 
 			return true;
 		}
@@ -104,7 +104,7 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
 
 			// Removing a handler that was never added is not detected; true only means the event
 			// and delegate type matched.
-			eventInfo.RemoveEventHandler(target, handler);
+			eventInfo.GetRemoveMethod(true).Invoke(target, new object[] { handler });
 
 			return true;
 		}
