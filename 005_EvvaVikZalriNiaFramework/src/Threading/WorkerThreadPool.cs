@@ -158,7 +158,7 @@ namespace EvvaVik.ZalriNia.Framework.Threading
 			// demand by QueueUserWorkItem.
 			if (startThreads > 0)
 			{
-				for (var i = 0; i < startThreads; i++)
+				for (var i = 0; i < startThreads && i < maxThreads; i++)
 				{
 					this.AddIdleWorker();
 				}
@@ -620,7 +620,15 @@ namespace EvvaVik.ZalriNia.Framework.Threading
 					return false;
 				}
 
-				item.Execute();
+				try
+				{
+					item.Execute();
+				}
+				catch (Exception e)
+				{
+					Debug.WriteLine(e);
+				}
+
 				return true;
 			}
 		}
