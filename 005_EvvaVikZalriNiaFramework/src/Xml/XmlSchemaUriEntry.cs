@@ -117,7 +117,7 @@ namespace EvvaVik.ZalriNia.Framework.Xml
         /// </summary>
         public virtual string BaseURI
         {
-            get { return this.dataURI.AbsolutePath; }
+            get { return this.dataURI.AbsoluteUri; }
         }
 
         /// <summary>
