@@ -86,7 +86,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
                         throw;
                     }
                     catch (Exception ex) {
-                        logger.Warning(LoggingTargets.Textual, 5122,
+                        if (logger != null) logger.Warning(LoggingTargets.Textual, 5122,
                             Utility.Format(Resources.Log_Web_WebXmlBeanManager_CatchIOExceptionAtMonitorUnregister, pair.Key), ex);
                     }
                     DisposeElement(pair.Key, pair.Value);
@@ -115,7 +115,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
                     throw;
                 }
                 catch (Exception ex) {
-                    logger.Warning(LoggingTargets.Textual, 5121,
+                    if (logger != null) logger.Warning(LoggingTargets.Textual, 5121,
                         Utility.Format(Resources.Log_Web_WebXmlBeanManager_CatchIOExceptionAtMonitorRegister, path), ex);
                 }
             }
@@ -139,7 +139,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Configuration {
                 throw;
             }
             catch (Exception ex) {
-                logger.Warning(LoggingTargets.Textual, 5123,
+                if (logger != null) logger.Warning(LoggingTargets.Textual, 5123,
                     Utility.Format(Resources.Log_Web_WebXmlBeanManager_CatchExceptionAtDocumentDispose, path), ex);
             }
         }
