@@ -194,6 +194,11 @@ namespace EvvaVik.ZalriNia.Framework.Web.Security
                 // message about the cookie.
                 throw new HttpException(Resources.Http_WebSecurityUtility_CannotDecryptCookie, ex);
             }
+            // An expired ticket is not renewed.
+            if (ticket == null || ticket.Expired)
+            {
+                return;
+            }
             // 刷新 Cookie 时间
             FormsAuthenticationTicket renewTicket = FormsAuthentication.RenewTicketIfOld(ticket);
             // 检查是否需要刷新

@@ -63,6 +63,11 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.Security
             StringAssert.StartsWith("auth=", setCookie);
             Assert.That(setCookie.Split(';')[0], Is.Not.EqualTo(oldCookie));
 
+            // An expired ticket is not renewed into a fresh cookie.
+            Request("action=rewrite&age=40", null, out setCookie);
+            Request("action=renew", setCookie.Split(';')[0], out setCookie);
+            Assert.That(setCookie, Is.Null);
+
             Request("action=remove", cookie, out setCookie);
             StringAssert.Contains("expires=Tue, 12 Oct 1999", setCookie);
         }
