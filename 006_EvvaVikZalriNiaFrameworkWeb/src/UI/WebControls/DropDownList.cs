@@ -496,6 +496,9 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 			}
 			else
 			{
+				// The items captured in OnInit never hold the first item, so it must be added again.
+				wasSelected = false;
+
 				if (KeepStaticItems)
 				{
 					staticItems = this.staticItems;
