@@ -77,12 +77,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 
             string defaultButtonClientID = defaultButtonControl.ClientID;
 
-            // When DefaultButton already equals the client ID, nothing is registered here.
-            if (defaultButton == defaultButtonClientID)
-            {
-                return;
-            }
-
             System.Web.UI.Page page = Page;
 
             // Each following check returns early when some other source already decides focus: an
