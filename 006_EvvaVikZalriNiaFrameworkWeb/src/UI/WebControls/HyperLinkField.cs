@@ -145,6 +145,8 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
             newNameField.KeepSpace = KeepSpace;
             newNameField.KeepBreak = KeepBreak;
             newNameField.HtmlEncode = HtmlEncode;
+            newNameField.NavigateMethod = NavigateMethod;
+            newNameField.DialogControl = DialogControl;
 
             // The parameter collection is deep-cloned so that edits to the copy's parameters never
             // reach the original field.
