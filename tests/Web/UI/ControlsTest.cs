@@ -35,7 +35,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
             StringAssert.IsMatch("<table id=\"Listed\"[^>]*>\\s*<tr>\\s*<td>it1</td>", html);
             StringAssert.Contains("Sys.WebForms.PageRequestManager._initialize('Scripts', document.getElementById('f'));", html);
             // A radio button with a label and no text, and the control that it enables.
-            StringAssert.Contains("<input id=\"Choice\" type=\"radio\" name=\"g\" value=\"Choice\" onclick=\"javascript:__EvvaVik_ZalriNia_Framework_Web_UI_WebControls_RadioButton_Changed(this);\" /><label for=\"Choice\"></label>", html);
+            StringAssert.Contains("<input id=\"Choice\" type=\"radio\" name=\"g\" value=\"Choice\" onclick=\"javascript:__EvvaVik_ZalriNia_Framework_Web_UI_WebControls_RadioButton_Changed(null);\" /><label for=\"Choice\"></label>", html);
             StringAssert.Contains("Choice.relationcontrol = \"Name\";", html);
             // The validators' messages are formatted with the name of the field.
             Assert.That(Validator(html, "Required"), Is.EqualTo("hidden:Name is required"));

@@ -159,8 +159,8 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 				HtmlTextWriterWrapper.AddAttribute(Page.ClientScript, this.ClientID, RelationControlAttributeName,
 					WebUtility.FindControl<Control>(this, RelationControl).ClientID);
 			}
-			// Each click re-evaluates the clicked button's related control.
-			writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "javascript:" + ChangedFunctionName + "(this);");
+			// Each click re-evaluates the related controls of all radio buttons, so a button that became unchecked is updated too.
+			writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "javascript:" + ChangedFunctionName + "(null);");
 		}
 	}
 }
