@@ -366,7 +366,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 
 			// InnerValue holds ValueToCompare converted to the row's data type during binding. It
 			// is null when the row's value was null or DBNull.
-			object newValue = radioButton.InnerValue;
+			object newValue = radioButton.InnerValue ?? ValueToCompare;
 			string dataField = DataField;
 			// Overwrites an existing entry, because Add would throw on a duplicate key.
 			if (dictionary.Contains(dataField))
