@@ -24,6 +24,12 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         [JsonMember(HideIfNull = true)] public string Hidden;
     }
 
+    [JsonBean]
+    public class JsonStamp
+    {
+        [JsonMember(PosixTimeDecimalDigits = -3)] public DateTime When;
+    }
+
     [TestFixture]
     public class JsonTest
     {
@@ -49,6 +55,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             var dictionary = new Dictionary<string, object> { { "n", 1.5 }, { "e", JsonColor.Red }, { "l", new[] { true, false } }, { "z", null } };
             Assert.AreEqual("{\"n\":1.5,\"e\":\"Red\",\"l\":[true,false],\"z\":null}", JsonOperator.ToString(dictionary));
             Assert.AreEqual("\"2024-01-02T03:04:05Z\"", JsonOperator.ToString(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc)));
+            // Negative digits count thousands of seconds for -3.
+            Assert.AreEqual("{\"When\":100}", JsonOperator.ToString(new JsonStamp { When = new DateTime(1970, 1, 2, 3, 46, 40, DateTimeKind.Utc) }));
             Assert.AreEqual("\"a\\\"b\\n\\u0001\"", JsonOperator.EscapeJsonLiteral("a\"b\n\u0001"));
 
             var writer = new StringWriter { NewLine = "\n" };
@@ -70,6 +78,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.AreEqual(9007199254740993, item.Big);
             Assert.AreEqual(JsonColor.Green, item.Color);
             Assert.AreEqual(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), item.When);
+            Assert.AreEqual(new DateTime(1970, 1, 2, 3, 46, 40, DateTimeKind.Utc), JsonOperator.FromString<JsonStamp>("{\"When\":100}").When);
             Assert.AreEqual(new DateTime(2024, 1, 2), item.Day);
             Assert.AreEqual("{\"x\":[1,2]}", item.Raw);
             CollectionAssert.AreEqual(new[] { 1, 2 }, item.Numbers);

@@ -219,7 +219,7 @@ namespace EvvaVik.ZalriNia.Framework.Json
 					// example digits 0 and value 2 give 2 × 10^7 ticks, 2 seconds after the epoch.
 					if (digits <= 0)
 					{
-						time = Convert.ToInt64(value) * (long)Math.Pow(10, 7 + digits);
+						time = Convert.ToInt64(value) * (long)Math.Pow(10, 7 - digits);
 					}
 					else
 					{
