@@ -477,7 +477,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     {
                         // Any other failure is logged with event id 4401 and the dialog is
                         // restored, so the worker thread never ends with an unhandled exception.
-                        Logger.Error(4401, Resources.Log_ApplicationServiceContext_CommandThreadExceptionOccurred, ex);
+                        Logger.Error(Logging.CommandThreadExceptionOccurred, Resources.Log_ApplicationServiceContext_CommandThreadExceptionOccurred, ex);
                         RestoreServiceControlStatus(dialog);
                     }
                 });

@@ -327,7 +327,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
         /// <param name="disposing">激活释放资源。</param>
         protected virtual void Dispose(bool disposing)
         {
-            this.Context.Logger.Debug(4103, Resources.Log_ServiceCommandDispose, disposing);
+            this.Context.Logger.Debug(Logging.ServiceCommandDispose, Resources.Log_ServiceCommandDispose, disposing);
             // Disposing the queue makes later posts abort their commands, and makes a blocked
             // GetServiceCommand return Disposed.
             this.commandQueue.Dispose();
@@ -339,7 +339,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
         /// <param name="command">发送的命令。</param>
         protected virtual void PostServiceCommand(ServiceCommand command)
         {
-            this.Context.Logger.Debug(4101, Resources.Log_ServiceCommandSending, command);
+            this.Context.Logger.Debug(Logging.ServiceCommandSending, Resources.Log_ServiceCommandSending, command);
 
             // StopRequestPosted is reported before the command is queued, so the context knows of
             // the request before the worker can dequeue it.
@@ -384,20 +384,20 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
             switch (result)
             {
                 case EventQueueResult.Success:
-                    this.Context.Logger.Debug(4102, Resources.Log_ServiceCommandReceived, serviceCommand);
+                    this.Context.Logger.Debug(Logging.ServiceCommandReceived, Resources.Log_ServiceCommandReceived, serviceCommand);
                     break;
 
                 case EventQueueResult.Timeout:
                     // A zero-timeout poll that finds nothing is normal, so it is not logged.
                     if (timeout != TimeSpan.Zero)
                     {
-                        this.Context.Logger.Debug(4122, Resources.Log_ServiceCommandReceiveTimeout);
+                        this.Context.Logger.Debug(Logging.ServiceCommandReceiveTimeout, Resources.Log_ServiceCommandReceiveTimeout);
                     }
 
                     return ServiceCommandStatus.Timeout;
 
                 case EventQueueResult.Disposed:
-                    this.Context.Logger.Debug(4501, Resources.Log_ServiceDisposed);
+                    this.Context.Logger.Debug(Logging.ServiceDisposed, Resources.Log_ServiceDisposed);
                     return ServiceCommandStatus.Disposed;
             }
 
@@ -419,20 +419,20 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
             switch (result)
             {
                 case EventQueueResult.Success:
-                    this.Context.Logger.Debug(4102, Resources.Log_ServiceCommandReceived, serviceCommand);
+                    this.Context.Logger.Debug(Logging.ServiceCommandReceived, Resources.Log_ServiceCommandReceived, serviceCommand);
                     break;
 
                 case EventQueueResult.Timeout:
                     // A zero-timeout poll that finds nothing is normal, so it is not logged.
                     if (millisecondsTimeout != 0)
                     {
-                        this.Context.Logger.Debug(4122, Resources.Log_ServiceCommandReceiveTimeout);
+                        this.Context.Logger.Debug(Logging.ServiceCommandReceiveTimeout, Resources.Log_ServiceCommandReceiveTimeout);
                     }
 
                     return ServiceCommandStatus.Timeout;
 
                 case EventQueueResult.Disposed:
-                    this.Context.Logger.Debug(4501, Resources.Log_ServiceDisposed);
+                    this.Context.Logger.Debug(Logging.ServiceDisposed, Resources.Log_ServiceDisposed);
                     return ServiceCommandStatus.Disposed;
             }
 
@@ -457,7 +457,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
             {
                 try
                 {
-                    this.Context.Logger.Debug(4001, Resources.Log_ServiceThreadStarted);
+                    this.Context.Logger.Debug(Logging.ServiceThreadStarted, Resources.Log_ServiceThreadStarted);
 
                     try
                     {
@@ -478,11 +478,11 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     {
                         if (exitCode == 0)
                         {
-                            this.Context.Logger.Information(4502, Resources.Log_ServiceFinished);
+                            this.Context.Logger.Information(Logging.ServiceFinished, Resources.Log_ServiceFinished);
                         }
                         else
                         {
-                            this.Context.Logger.Information(4503, Resources.Log_ServiceFinishedWithErrorCode, exitCode);
+                            this.Context.Logger.Information(Logging.ServiceFinishedWithErrorCode, Resources.Log_ServiceFinishedWithErrorCode, exitCode);
                         }
 
                         // 让用户处理指令至少三秒钟之后再退出
@@ -490,19 +490,19 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     }
                     else
                     {
-                        this.Context.Logger.Debug(4002, Resources.Log_ServiceThreadStop, exitCode);
+                        this.Context.Logger.Debug(Logging.ServiceThreadStop, Resources.Log_ServiceThreadStop, exitCode);
                     }
                 }
                 catch (ThreadAbortException e)
                 {
-                    this.Context.Logger.Information(4011, Resources.Log_ServiceThreadAborted, e);
+                    this.Context.Logger.Information(Logging.ServiceThreadAborted, Resources.Log_ServiceThreadAborted, e);
                     // ResetAbort keeps the abort from propagating, so the cleanup and the Stopped
                     // event below still run.
                     Thread.ResetAbort();
                 }
                 catch (Exception e)
                 {
-                    this.Context.Logger.Error(4012, Resources.Log_ServiceThreadExceptionOccurred, e);
+                    this.Context.Logger.Error(Logging.ServiceThreadExceptionOccurred, Resources.Log_ServiceThreadExceptionOccurred, e);
                 }
             }
             finally
@@ -574,12 +574,12 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                         throw new CannotStartException();
                     }
                 },
-                4301,
+                Logging.OnStartExecuting,
                 Resources.Log_OnStartExecuting,
                 true,
-                4302,
+                Logging.OnStartSuccessful,
                 Resources.Log_OnStartSuccessful,
-                4309,
+                Logging.OnStartFailed,
                 Resources.Log_OnStartFailed,
                 s.ToString());
         }
@@ -597,19 +597,19 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     this.WaitStop(ServiceCommandType.StopRequest);
                     if (this.context.ExitCode == 0)
                     {
-                        this.Context.Logger.Information(4312, Resources.Log_OnStopSuccessful);
+                        this.Context.Logger.Information(Logging.OnStopSuccessful, Resources.Log_OnStopSuccessful);
                     }
                     else
                     {
-                        this.Context.Logger.Warning(4313, Resources.Log_OnStopSuccessfulWithErrorCode, this.context.ExitCode);
+                        this.Context.Logger.Warning(Logging.OnStopSuccessfulWithErrorCode, Resources.Log_OnStopSuccessfulWithErrorCode, this.context.ExitCode);
                     }
                 },
-                4311,
+                Logging.OnStopExecuting,
                 Resources.Log_OnStopExecuting,
                 false,
                 null,
                 null,
-                4319,
+                Logging.OnStopFailed,
                 Resources.Log_OnStopFailed);
         }
 
@@ -625,12 +625,12 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                 {
                     this.SendCommandAndWait(new ServiceCommand(ServiceCommandType.ContinueRequest, true));
                 },
-                4321,
+                Logging.OnContinueExecuting,
                 Resources.Log_OnContinueExecuting,
                 true,
-                4322,
+                Logging.OnContinueSuccessful,
                 Resources.Log_OnContinueSuccessful,
-                4329,
+                Logging.OnContinueFailed,
                 Resources.Log_OnContinueFailed);
         }
 
@@ -646,12 +646,12 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                 {
                     this.SendCommandAndWait(new ServiceCommand(ServiceCommandType.PauseRequest, true));
                 },
-                4331,
+                Logging.OnPauseExecuting,
                 Resources.Log_OnPauseExecuting,
                 true,
-                4332,
+                Logging.OnPauseSuccessful,
                 Resources.Log_OnPauseSuccessful,
-                4339,
+                Logging.OnPauseFailed,
                 Resources.Log_OnPauseFailed);
         }
 
@@ -668,19 +668,19 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     this.WaitStop(ServiceCommandType.ShutdownRequest);
                     if (this.context.ExitCode == 0)
                     {
-                        this.Context.Logger.Information(4342, Resources.Log_OnShutdownSuccessful);
+                        this.Context.Logger.Information(Logging.OnShutdownSuccessful, Resources.Log_OnShutdownSuccessful);
                     }
                     else
                     {
-                        this.Context.Logger.Warning(4343, Resources.Log_OnShutdownSuccessfulWithErrorCode, this.context.ExitCode);
+                        this.Context.Logger.Warning(Logging.OnShutdownSuccessfulWithErrorCode, Resources.Log_OnShutdownSuccessfulWithErrorCode, this.context.ExitCode);
                     }
                 },
-                4341,
+                Logging.OnShutdownExecuting,
                 Resources.Log_OnShutdownExecuting,
                 false,
                 null,
                 null,
-                4349,
+                Logging.OnShutdownFailed,
                 Resources.Log_OnShutdownFailed);
         }
 
@@ -697,12 +697,12 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                 {
                     this.SendCommandAndWait(new ServiceCommand(command, true));
                 },
-                4351,
+                Logging.OnCustomCommandExecuting,
                 Resources.Log_OnCustomCommandExecuting,
                 false,
-                4352,
+                Logging.OnCustomCommandSuccessful,
                 Resources.Log_OnCustomCommandSuccessful,
-                4359,
+                Logging.OnCustomCommandFailed,
                 Resources.Log_OnCustomCommandFailed,
                 command);
         }
@@ -720,12 +720,12 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                 {
                     this.SendCommandAndWait(new ServiceCommand(changeDescription, true));
                 },
-                4361,
+                Logging.OnSessionChangeExecuting,
                 Resources.Log_OnSessionChangeExecuting,
                 true,
-                4362,
+                Logging.OnSessionChangeSuccessful,
                 Resources.Log_OnSessionChangeSuccessful,
-                4369,
+                Logging.OnSessionChangeFailed,
                 Resources.Log_OnSessionChangeFailed,
                 changeDescription);
         }
@@ -758,12 +758,12 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                         result = rs.PowerEventResult;
                     }
                 },
-                4371,
+                Logging.OnPowerEventExecuting,
                 Resources.Log_OnPowerEventExecuting,
                 true,
-                4372,
+                Logging.OnPowerEventSuccessful,
                 Resources.Log_OnPowerEventSuccessful,
-                4379,
+                Logging.OnPowerEventFailed,
                 Resources.Log_OnPowerEventFailed,
                 powerStatus);
 
@@ -798,7 +798,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                         // when the thread was never started or has already ended.
                         if (this.serviceThread == null || this.serviceThread.ThreadState == System.Threading.ThreadState.Stopped)
                         {
-                            this.Context.Logger.Debug(4121, Resources.Log_ServiceCommandCannotSendAtStopped, commandName);
+                            this.Context.Logger.Debug(Logging.ServiceCommandCannotSendAtStopped, Resources.Log_ServiceCommandCannotSendAtStopped, commandName);
                             return;
                         }
                     }
@@ -888,14 +888,14 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     break;
                 }
 
-                this.Context.Logger.Debug(4111, Resources.Log_ServiceCommandTimeoutExtend, response.AdditionalTime);
+                this.Context.Logger.Debug(Logging.ServiceCommandTimeoutExtend, Resources.Log_ServiceCommandTimeoutExtend, response.AdditionalTime);
                 this.context.RequestAdditionalTime(response.AdditionalTime);
             }
 
             // Unknown means the command was aborted or never handled by the worker.
             if (response.ServiceCommandResponseType == ServiceCommandResponseType.Unknown)
             {
-                this.Context.Logger.Information(4131, Resources.Log_ServiceCommandDidNotTreated, command);
+                this.Context.Logger.Information(Logging.ServiceCommandDidNotTreated, Resources.Log_ServiceCommandDidNotTreated, command);
             }
 
             return response;
@@ -927,12 +927,12 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
 
             // 推送“停止”到指令队列
             this.SendCommandAndWait(stopCommand);
-            this.Context.Logger.Debug(4003, Resources.Log_ServiceThreadStopWaiting);
+            this.Context.Logger.Debug(Logging.ServiceThreadStopWaiting, Resources.Log_ServiceThreadStopWaiting);
 
             // 等待子线程的完全退出
             st.Join();
 
-            this.Context.Logger.Debug(4004, Resources.Log_ServiceThreadStopped);
+            this.Context.Logger.Debug(Logging.ServiceThreadStopped, Resources.Log_ServiceThreadStopped);
         }
 
         /// <summary>
