@@ -149,7 +149,7 @@ namespace EvvaVik.ZalriNia.Framework.Build {
                 info.WindowStyle = ProcessWindowStyle.Hidden;
                 // This collects stderr lines that come before the first recognised "path:line:
                 // ERROR|WARNING - msg" header. It stays null until such a line arrives.
-                List<string> temp = null;
+                List<string> pendingLines = null;
                 using (Process process = Process.Start(info)) {
                     string line;
                     CompilerOutput compilerOutput = null;
@@ -179,18 +179,18 @@ namespace EvvaVik.ZalriNia.Framework.Build {
                             }
                             // Text that came before this first header is flushed as one warning
                             // against the source file, so it is not mixed into this entry.
-                            if (temp != null) {
-                                this.Log.LogWarning(null, null, null, sourcePath, 0, 0, 0, 0, String.Join("\n", temp.ToArray()));
-                                temp = null;
+                            if (pendingLines != null) {
+                                this.Log.LogWarning(null, null, null, sourcePath, 0, 0, 0, 0, String.Join("\n", pendingLines.ToArray()));
+                                pendingLines = null;
                             }
                             compilerOutput = new CompilerOutput(this.Log, groups["path"].Value, lineNumber, columnNumber, groups["type"].Value, groups["message"].Value);
                             continue;
                         }
                         else if (compilerOutput == null) {
-                            if (temp == null) {
-                                temp = new List<string>();
+                            if (pendingLines == null) {
+                                pendingLines = new List<string>();
                             }
-                            temp.Add(line);
+                            pendingLines.Add(line);
                             continue;
                         }
                         else if (compilerOutput.ColumnNumber > 0) {
@@ -201,8 +201,8 @@ namespace EvvaVik.ZalriNia.Framework.Build {
                         // The compiler prints the source line and then a line with only spaces and
                         // a '^' under the fault. The caret line's length becomes the column, which
                         // is 1-based. For example, "    ^" gives column 5.
-                        Match match2 = ClosureCompiler.ColumnArrowLineRegex.Match(line);
-                        if (!match2.Success) {
+                        Match columnArrowMatch = ClosureCompiler.ColumnArrowLineRegex.Match(line);
+                        if (!columnArrowMatch.Success) {
                             compilerOutput.AppendMessageLine(line);
                         }
                         else {
@@ -216,17 +216,17 @@ namespace EvvaVik.ZalriNia.Framework.Build {
 
                     // Stdout is read only after stderr reaches its end, and before WaitForExit, so
                     // the exit wait cannot stall on an undrained pipe.
-                    string o = process.StandardOutput.ReadToEnd();
+                    string standardOutput = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
 
                     // Success needs both a zero exit code and an output file that exists. In that
                     // case leftover text is only a warning.
                     if (process.ExitCode == 0 && File.Exists(outputPath)) {
-                        if (temp != null) {
-                            this.Log.LogWarning(null, null, null, sourcePath, 0, 0, 0, 0, String.Join("\n", temp.ToArray()));
+                        if (pendingLines != null) {
+                            this.Log.LogWarning(null, null, null, sourcePath, 0, 0, 0, 0, String.Join("\n", pendingLines.ToArray()));
                         }
-                        if (!String.IsNullOrEmpty(o)) {
-                            this.Log.LogWarning(null, null, null, sourcePath, 0, 0, 0, 0, o);
+                        if (!String.IsNullOrEmpty(standardOutput)) {
+                            this.Log.LogWarning(null, null, null, sourcePath, 0, 0, 0, 0, standardOutput);
                         }
                         continue;
                     }
@@ -234,11 +234,11 @@ namespace EvvaVik.ZalriNia.Framework.Build {
                     // On failure, the same leftover text becomes an error, and any partial output
                     // is deleted so the next run's timestamp check does not treat it as up to
                     // date.
-                    if (temp != null) {
-                        this.Log.LogError(null, null, null, sourcePath, 0, 0, 0, 0, String.Join("\n", temp.ToArray()));
+                    if (pendingLines != null) {
+                        this.Log.LogError(null, null, null, sourcePath, 0, 0, 0, 0, String.Join("\n", pendingLines.ToArray()));
                     }
-                    if (!String.IsNullOrEmpty(o)) {
-                        this.Log.LogError(null, null, null, sourcePath, 0, 0, 0, 0, o);
+                    if (!String.IsNullOrEmpty(standardOutput)) {
+                        this.Log.LogError(null, null, null, sourcePath, 0, 0, 0, 0, standardOutput);
                     }
                     try {
                         File.Delete(outputPath);

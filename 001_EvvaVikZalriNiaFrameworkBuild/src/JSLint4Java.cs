@@ -188,8 +188,8 @@ namespace EvvaVik.ZalriNia.Framework.Build {
 
             // FileMode.Create truncates any existing report before the process starts, so a run
             // that is stopped early leaves an empty or partial file, not a stale one.
-            using (FileStream stdout = outputPath != null ? new FileStream(outputPath, FileMode.Create, FileAccess.Write, FileShare.Read) : null) {
-                using (StreamWriter outputWriter = stdout != null ? new StreamWriter(stdout, Encoding.UTF8) : null) {
+            using (FileStream outputStream = outputPath != null ? new FileStream(outputPath, FileMode.Create, FileAccess.Write, FileShare.Read) : null) {
+                using (StreamWriter outputWriter = outputStream != null ? new StreamWriter(outputStream, Encoding.UTF8) : null) {
                     using (Process process = Process.Start(info)) {
                         // Stderr is collected on a separate thread while stdout is drained, and both before WaitForExit.
                         Thread errorThread = new Thread(delegate() { this.standardErrorText = process.StandardError.ReadToEnd(); });
@@ -258,21 +258,21 @@ namespace EvvaVik.ZalriNia.Framework.Build {
         /// <see langword="True" /> for normal termination, <see langword="false" /> for interruption.
         /// </returns>
         private bool ReadAllFromStandardError(Process process, string sourcePath, ref bool hasError) {
-            bool hasErr = false;
+            bool hasErrorLine = false;
             string line;
             StringReader errorReader = new StringReader(this.standardErrorText ?? String.Empty);
             while ((line = errorReader.ReadLine()) != null) {
                 // Leading blank lines are skipped. After the first real stderr line, blank lines
                 // are logged too, so multi-line messages keep their shape.
-                if (!hasErr && String.IsNullOrEmpty(line)) {
+                if (!hasErrorLine && String.IsNullOrEmpty(line)) {
                     continue;
                 }
                 hasError = true;
-                hasErr = true;
+                hasErrorLine = true;
                 Log.LogError(null, null, null, sourcePath, 0, 0, 0, 0, line);
             }
             // Any stderr output marks the task as failed and stops the remaining sources.
-            return !hasErr;
+            return !hasErrorLine;
         }
     }
 }
