@@ -225,13 +225,13 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     // A new service instance is created on every Start press, so each
                     // stop-then-start cycle runs against a fresh object.
                     IService target = serviceCreator(this);
-                    Service srv = target as Service;
-                    if (srv != null)
+                    Service service = target as Service;
+                    if (service != null)
                     {
                         // Only targets derived from Service report Stopped; for any other IService
                         // the dialog is never moved to Stopped and targetService keeps the old
                         // instance.
-                        srv.Stopped += (param0, param1) =>
+                        service.Stopped += (stoppedSender, stoppedArgs) =>
                         {
                             // The status is updated before the reference is cleared, so the dialog
                             // shows Stopped even if a later command sees targetService as null.
@@ -250,10 +250,10 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                     dialog.CanHandlePowerEvent = canHandlePowerEvent;
                     Start(dialog, e.Argument);
                 };
-                dialog.Stop += (param0, param1) => Stop(dialog);
-                dialog.Continue += (param0, param1) => Continue(dialog);
-                dialog.Pause += (param0, param1) => Pause(dialog);
-                dialog.Shutdown += (param0, param1) => Shutdown(dialog);
+                dialog.Stop += (sender, e) => Stop(dialog);
+                dialog.Continue += (sender, e) => Continue(dialog);
+                dialog.Pause += (sender, e) => Pause(dialog);
+                dialog.Shutdown += (sender, e) => Shutdown(dialog);
                 dialog.CustomCommand += (sender, e) => CustomCommand(dialog, e.Argument);
                 dialog.SessionChange += (sender, e) => SessionChange(dialog, e.SessionChangeDescription);
                 dialog.PowerEvent += (sender, e) => PowerEvent(dialog, e.PowerBroadcastStatus);
@@ -450,7 +450,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
             // Each command runs on a pool thread so a slow OnStart or OnStop never freezes the
             // dialog; two commands sent quickly can overlap.
             ThreadPool.QueueUserWorkItem(
-                param0 =>
+                state =>
                 {
                     try
                     {

@@ -451,7 +451,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
         {
             // -1 stays the exit code if the worker method throws before returning.
             var exitCode = -1;
-            ServiceCommand service = null;
+            ServiceCommand stopCommand = null;
 
             try
             {
@@ -471,10 +471,10 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
                         // result is the request that caused the stop. Because this runs in a
                         // finally block, the slot is filled even when the worker throws, so later
                         // WaitStop calls see it as taken and only join the thread.
-                        service = Interlocked.CompareExchange(ref this.stopOrShutdownCommand, new ServiceCommand(ServiceCommandType.StopRequest, true), null);
+                        stopCommand = Interlocked.CompareExchange(ref this.stopOrShutdownCommand, new ServiceCommand(ServiceCommandType.StopRequest, true), null);
                     }
 
-                    if (service == null)
+                    if (stopCommand == null)
                     {
                         if (exitCode == 0)
                         {
@@ -508,7 +508,7 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
             finally
             {
                 // 把未完成的命令全部设置为关闭
-                this.AbortAllCommand(service);
+                this.AbortAllCommand(stopCommand);
             }
 
             this.context.ExitCode = exitCode;
@@ -516,9 +516,9 @@ namespace EvvaVik.ZalriNia.Framework.ServiceProcess
             // Only a real stop or shutdown request has a caller blocked in Wait. NotifyStop is
             // sent after AbortAllCommand and after ExitCode is set, so that caller reads the final
             // exit code once it wakes.
-            if (service != null && service.UseResponse)
+            if (stopCommand != null && stopCommand.UseResponse)
             {
-                service.NotifyStop();
+                stopCommand.NotifyStop();
             }
 
             // The delegate is copied into a local first so that a concurrent remove cannot make it
