@@ -97,7 +97,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                 // Compare receives the expected value as x and the actual value as y. The walk
                 // treats the first argument as the expected side, so wildcard markers are honored
                 // only there.
-                return CompareAnonymouseStructureFrom(ConvertAnonymouseStructureFrom(x), ConvertAnonymouseStructureFrom(y), new Stack());
+                return CompareAnonymousStructureFrom(ConvertAnonymousStructureFrom(x), ConvertAnonymousStructureFrom(y), new Stack());
             }
 
             internal void ClearResult()
@@ -118,26 +118,26 @@ namespace EvvaVik.ZalriNia.Framework.Test
             /// registered bean is serialized and read back, and anything else passes through
             /// unchanged.
             /// </summary>
-            private object ConvertAnonymouseStructureFrom(object obj)
+            private object ConvertAnonymousStructureFrom(object obj)
             {
                 string jsonString = obj as string;
                 if (jsonString != null) {
                     return JsonOperator.FromString(jsonString);
                 } else if (JsonBeanInfoManager.Get(obj) != null) {
-                    return ConvertAnonymouseStructureIfJsonBeanFrom(obj);
+                    return ConvertAnonymousStructureIfJsonBeanFrom(obj);
                 } else {
                     return obj;
                 }
             }
 
-            private object ConvertAnonymouseStructureIfJsonBeanFrom(object obj)
+            private object ConvertAnonymousStructureIfJsonBeanFrom(object obj)
             {
                 if (obj == null) {
                     return null;
                 }
 
                 if (JsonBeanInfoManager.Get(obj) != null) {
-                    return ConvertForceAnonymouseStructureFrom(obj);
+                    return ConvertForceAnonymousStructureFrom(obj);
                 } else {
                     return obj;
                 }
@@ -148,7 +148,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
             /// generic structure. The same encoding is used both ways, and the position is reset to
             /// 0 before reading.
             /// </summary>
-            private object ConvertForceAnonymouseStructureFrom(object obj)
+            private object ConvertForceAnonymousStructureFrom(object obj)
             {
                 using (var ms = new System.IO.MemoryStream()) {
                     using (var w = new System.IO.StreamWriter(ms, System.Text.Encoding.UTF8)) {
@@ -167,7 +167,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
             /// match at that node. Any matches everything, including a missing actual value and a
             /// bean that was never converted.
             /// </summary>
-            private int CompareAnonymouseStructureFrom(object expected, object actual, Stack stack)
+            private int CompareAnonymousStructureFrom(object expected, object actual, Stack stack)
             {
                 if (expected == JsonExpectedData.Any) {
                     return 0;
@@ -182,7 +182,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                     // Actual is converted only after the null checks, because those markers work
                     // on the raw value. Empty, NotEmpty, NotZero and constraints then see the
                     // converted structure.
-                    actual = ConvertAnonymouseStructureIfJsonBeanFrom(actual);
+                    actual = ConvertAnonymousStructureIfJsonBeanFrom(actual);
 
                     if (expected == JsonExpectedData.Empty) {
                         return CompareForEmptyFrom(actual, stack);
@@ -201,15 +201,15 @@ namespace EvvaVik.ZalriNia.Framework.Test
                             return CompareUsingConstraintFrom(expectedConstraint, actual, stack);
 
                         } else {
-                            expected = ConvertAnonymouseStructureIfJsonBeanFrom(expected);
+                            expected = ConvertAnonymousStructureIfJsonBeanFrom(expected);
 
                             IDictionary expectedAsDictionary = expected as IDictionary;
                             if (expectedAsDictionary != null) {
-                                return CompareAnonymouseStructureFrom(expectedAsDictionary, actual, stack);
+                                return CompareAnonymousStructureFrom(expectedAsDictionary, actual, stack);
                             } else {
                                 IList expectedAsList = expected as IList;
                                 if (expectedAsList != null) {
-                                    return CompareAnonymouseStructureFrom(expectedAsList, actual, stack);
+                                    return CompareAnonymousStructureFrom(expectedAsList, actual, stack);
                                 } else {
                                     return CompareForEqualityFrom(expected, actual, stack);
                                 }
@@ -219,7 +219,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                 }
             }
 
-            private int CompareAnonymouseStructureFrom(IDictionary expected, object actual, Stack stack)
+            private int CompareAnonymousStructureFrom(IDictionary expected, object actual, Stack stack)
             {
                 // A non-dictionary actual value, or a null one, fails here, and the constraint
                 // message is kept as the result.
@@ -227,14 +227,14 @@ namespace EvvaVik.ZalriNia.Framework.Test
                     return -1;
                 }
 
-                return CompareAnonymouseStructureFrom(expected, (IDictionary)actual, stack);
+                return CompareAnonymousStructureFrom(expected, (IDictionary)actual, stack);
             }
 
             /// <summary>
             /// Values are compared key by key in expected order, and the first nested mismatch
             /// wins. Key-set differences are reported only when every shared key matched.
             /// </summary>
-            private int CompareAnonymouseStructureFrom(IDictionary expected, IDictionary actual, Stack stack)
+            private int CompareAnonymousStructureFrom(IDictionary expected, IDictionary actual, Stack stack)
             {
                 IList missingKeys = null;
 
@@ -249,7 +249,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                         stack.Push(key);
 
                         try {
-                            int compareResult = CompareAnonymouseStructureFrom(expectedEntry.Value, actual[key], stack);
+                            int compareResult = CompareAnonymousStructureFrom(expectedEntry.Value, actual[key], stack);
                             if (compareResult != 0) {
                                 return compareResult;
                             }
@@ -282,20 +282,20 @@ namespace EvvaVik.ZalriNia.Framework.Test
                 return -1;
             }
 
-            private int CompareAnonymouseStructureFrom(IList expected, object actual, Stack stack)
+            private int CompareAnonymousStructureFrom(IList expected, object actual, Stack stack)
             {
                 if (CompareUsingConstraintFrom(Is.Not.Null.And.InstanceOf<IList>(), actual, stack) != 0) {
                     return -1;
                 }
 
-                return CompareAnonymouseStructureFrom(expected, (IList)actual, stack);
+                return CompareAnonymousStructureFrom(expected, (IList)actual, stack);
             }
 
             /// <summary>
             /// Arrays must have equal length and match element by element in order. There is no
             /// wildcard for length, and the count difference is returned as the sign.
             /// </summary>
-            private int CompareAnonymouseStructureFrom(IList expected, IList actual, Stack stack)
+            private int CompareAnonymousStructureFrom(IList expected, IList actual, Stack stack)
             {
                 int expectedCount = expected.Count;
                 if (expectedCount != actual.Count) {
@@ -308,7 +308,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                     stack.Push(i);
 
                     try {
-                        int compareResult = CompareAnonymouseStructureFrom(expected[i], actual[i], stack);
+                        int compareResult = CompareAnonymousStructureFrom(expected[i], actual[i], stack);
                         if (compareResult != 0) {
                             return compareResult;
                         }

@@ -146,17 +146,17 @@ namespace EvvaVik.ZalriNia.Framework.Test
 
             // The order matters when an object implements several of these interfaces: transaction
             // first, then connection, reader and command.
-            var transaction = (object)actual as ICommonDbTransaction;
+            var transaction = actual as ICommonDbTransaction;
             ICommonDbConnection connection = null;
             ICommonDbDataReader reader = null;
             ICommonDbCommand command = null;
-            if ((object)transaction == null) {
-                connection = (object)actual as ICommonDbConnection;
-                if ((object)connection == null) {
-                    reader = (object)actual as ICommonDbDataReader;
-                    if ((object)reader == null) {
-                        command = (object)actual as ICommonDbCommand;
-                        if ((object)command == null) {
+            if (transaction == null) {
+                connection = actual as ICommonDbConnection;
+                if (connection == null) {
+                    reader = actual as ICommonDbDataReader;
+                    if (reader == null) {
+                        command = actual as ICommonDbCommand;
+                        if (command == null) {
                             throw new ArgumentException(Resources.Argument_SameDataStoresConstraint_MustBeDbObject, "actual");
                         }
                     }

@@ -71,11 +71,11 @@ namespace EvvaVik.ZalriNia.Framework.Test
             object result = null;
             if (capabilities.ContainsKey(capability)) {
                 result = capabilities[capability];
-                var temp = result as string;
+                var platformName = result as string;
                 // The platform comes back as a Platform object even if a raw string was stored
                 // through the constructor.
-                if (capability == CapabilityType.Platform && temp != null) {
-                    result = ConvertPlatformFromString(result.ToString());
+                if (capability == CapabilityType.Platform && platformName != null) {
+                    result = ConvertPlatformFromString(platformName);
                 }
             }
 

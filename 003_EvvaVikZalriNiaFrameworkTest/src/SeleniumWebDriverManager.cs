@@ -84,7 +84,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
         /// <see cref="IWebDriver"/>型と<see cref="WebBrowserType"/>の情報。
         /// <para>Keyをキーとする、Valueを返すディクショナリ。</para>
         /// </summary>
-        private static readonly ListDictionary WebDriveTypes = new ListDictionary
+        private static readonly ListDictionary WebDriverTypes = new ListDictionary
         {
             {typeof(InternetExplorerDriver), WebBrowserType.InternetExplorer},
             {typeof(FirefoxDriver), WebBrowserType.Firefox},
@@ -284,7 +284,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
                 // Selenium 4 opens a remote session only with capabilities that its own options
                 // build: those of the named browser's local driver, made from the same settings.
                 var remoteBrowserType = DetectWebBrowserType(webDriverType, capabilities);
-                foreach (DictionaryEntry pair in WebDriveTypes)
+                foreach (DictionaryEntry pair in WebDriverTypes)
                 {
                     if ((WebBrowserType)pair.Value == remoteBrowserType)
                     {
@@ -479,9 +479,9 @@ namespace EvvaVik.ZalriNia.Framework.Test
                 }
             }
             // The presence of AddAdditionalOption gates the loop; values are added through it.
-            var addAdditionalCapabilityMethod = driverOptions.GetType().GetMethod("AddAdditionalOption",
+            var addAdditionalOptionMethod = driverOptions.GetType().GetMethod("AddAdditionalOption",
                 BindingFlags.Instance | BindingFlags.Public, null, new[] {typeof(string), typeof(object)}, null);
-            if (addAdditionalCapabilityMethod != null)
+            if (addAdditionalOptionMethod != null)
             {
                 foreach (var driverOptionsCapability in GetAppSettingsEnumerable(WebDriverCapabilitiesPrefixAppSettingKey))
                 {
@@ -557,7 +557,7 @@ namespace EvvaVik.ZalriNia.Framework.Test
 
         private static WebBrowserType DetectWebBrowserType(Type webDriverType, ICapabilities capabilities)
         {
-            foreach (DictionaryEntry pair in WebDriveTypes)
+            foreach (DictionaryEntry pair in WebDriverTypes)
             {
                 // The configured type matches an entry that is the same type or a base of it.
                 // Entries are tried in insertion order, and ChromiumDriver, the base of ChromeDriver

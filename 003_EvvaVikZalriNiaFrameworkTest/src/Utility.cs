@@ -55,27 +55,27 @@ namespace EvvaVik.ZalriNia.Framework.Test {
 
 			// create test output file path
 			string testOutputFilePath = null;
-			string indent;
+			string testName;
 			if (test.MethodName == null) {
 				// With no test method, the name comes from the local time to the tenth of a
 				// microsecond plus the thread id, so parallel runs outside a method still get
 				// different names.
-				indent = DateTime.Now.ToString("yyyyMMdd-HHmmss-fffffff", CultureInfo.InvariantCulture);
-				indent += Thread.CurrentThread.ManagedThreadId.ToString("0", CultureInfo.InvariantCulture);
+				testName = DateTime.Now.ToString("yyyyMMdd-HHmmss-fffffff", CultureInfo.InvariantCulture);
+				testName += Thread.CurrentThread.ManagedThreadId.ToString("0", CultureInfo.InvariantCulture);
 			} else {
 				// Inside a test the full name is tried first; it includes parameter values, so
 				// each test case of a parameterized test gets its own file.
-				indent = test.FullName;
+				testName = test.FullName;
 				// Check if the full name is a valid file path
-				if (indent.IndexOfAny(Path.GetInvalidFileNameChars()) == -1) {
+				if (testName.IndexOfAny(Path.GetInvalidFileNameChars()) == -1) {
 					// Calculate the maximal output file path length; 
 					// Max path = 260; minus the base directory length, minus extra slash;
-					int avaliable = 260 - baseDirectory.Length - 1;
+					int availableLength = 260 - baseDirectory.Length - 1;
 					// The check below measures only the formatted name, not the combined path, so
 					// a name that fits here can still lead to a long full path.
-					string fileName = String.Format(CultureInfo.InvariantCulture, fileNameFormat, indent);
+					string fileName = String.Format(CultureInfo.InvariantCulture, fileNameFormat, testName);
 					// Check if the output file path is valid
-					if (avaliable > fileName.Length) {
+					if (availableLength > fileName.Length) {
 						testOutputFilePath = fileName;
 					}
 				}
@@ -84,14 +84,14 @@ namespace EvvaVik.ZalriNia.Framework.Test {
 				// name without "(" becomes "Test_#" plus the hash.
 				if (testOutputFilePath == null) {
 					// Fix output file path
-					int left = indent.IndexOf('(');
+					int left = testName.IndexOf('(');
 					// String hash codes are not stable across runtimes or processes, so the same
 					// test may get a different fallback name on another run.
-					indent = (left != -1 ? indent.Substring(0, left) : "Test") + "_#" + indent.GetHashCode().ToString("X8", CultureInfo.InvariantCulture);
+					testName = (left != -1 ? testName.Substring(0, left) : "Test") + "_#" + testName.GetHashCode().ToString("X8", CultureInfo.InvariantCulture);
 				}
 			}
 			if (testOutputFilePath == null) {
-				testOutputFilePath = String.Format(CultureInfo.InvariantCulture, fileNameFormat, indent);
+				testOutputFilePath = String.Format(CultureInfo.InvariantCulture, fileNameFormat, testName);
 			}
 			string withBase = Path.Combine(baseDirectory, testOutputFilePath);
 			// create necessary directories

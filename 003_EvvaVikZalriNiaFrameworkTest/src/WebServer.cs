@@ -104,15 +104,15 @@ namespace EvvaVik.ZalriNia.Framework.Test
                     throw new ConfigurationErrorsException(Resources.ConfigurationErrors_WebServer_CannotResolveDeployPath);
                 }
 
-                string value = Utility.Configuration[WebApplicationNameTestSettingKey];
-                if (value == null)
+                string webApplicationName = Utility.Configuration[WebApplicationNameTestSettingKey];
+                if (webApplicationName == null)
                 {
-                    throw new ConfigurationErrorsException(string.Format(CultureInfo.CurrentCulture, Resources.ConfigurationErrors_TestSettings_NotFound, "UnitTest.WebApplication.Name"));
+                    throw new ConfigurationErrorsException(string.Format(CultureInfo.CurrentCulture, Resources.ConfigurationErrors_TestSettings_NotFound, WebApplicationNameTestSettingKey));
                 }
 
                 // With module folder "C:\src\Web.Test\bin" and name "Web", this yields
                 // "C:\src\Web".
-                return Path.Combine(match.Groups["path"].Value, value);
+                return Path.Combine(match.Groups["path"].Value, webApplicationName);
             }
         }
 
