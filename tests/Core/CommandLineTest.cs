@@ -26,7 +26,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     [TestFixture]
     public class CommandLineTest
     {
-        // Job 14: Parse from an argument array and from a raw command line; CreateUsage with and without a width.
+        // Parse from an argument array and from a raw command line; CreateUsage with and without a width.
         [Test]
         public void ParseAndUsage()
         {
@@ -41,7 +41,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.IsFalse(parsed.Verbose);
             CollectionAssert.AreEqual(new[] { "x\"y", "c d" }, parsed.Files);
 
-            // Slip CommandLineArgumentTypeInfo.cs:208: the unnamed argument is not listed as "--[=VALUE]".
+            // The unnamed argument is not listed as "--[=VALUE]".
             var nl = Environment.NewLine;
             Assert.AreEqual("Copies files." + nl + "  -o, --output=VALUE" + nl + "\t(Required) Output file." + nl + "  -v, --verbose" + nl + "  --retry-count[=VALUE]" + nl,
                 CommandLineArgumentParser.CreateUsage(typeof(CopyArguments)));

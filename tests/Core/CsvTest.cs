@@ -20,7 +20,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     [TestFixture]
     public class CsvTest
     {
-        // Job 1: header mapped through a label evaluator, trim, header evaluator, error event and special members.
+        // Header mapped through a label evaluator, trim, header evaluator, error event and special members.
         [Test]
         public void ReadAllMapsHeaderToBeans()
         {
@@ -53,7 +53,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             StringAssert.Contains("3", ex.Message);
         }
 
-        // Slip CsvBeanInfo.cs:298: without a header the special members are filled too (Read<T>, Create).
+        // Without a header the special members are filled too (Read<T>, Create).
         [Test]
         public void SpecialMembersFilledWithoutHeader()
         {
@@ -71,7 +71,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.AreEqual(4, created.Age);
         }
 
-        // Slip CsvBeanReader.cs:133-137: only unmapped slots are listed.
+        // Only unmapped slots are listed.
         [Test]
         public void HeaderIndicesListOnlyUnmappedSlots()
         {
@@ -85,7 +85,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             }
         }
 
-        // Job 2 and slip CsvReader.cs:526: quotes, "" escapes, newline inside quotes, empty field, a quote inside a field.
+        // Quotes, "" escapes, newline inside quotes, empty field, a quote inside a field.
         [Test]
         public void ReaderSplitsColumns()
         {
@@ -102,7 +102,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             }
         }
 
-        // Job 2 error path: a control character is reported with line and position.
+        // Error path: a control character is reported with line and position.
         [Test]
         public void ControlCharacterThrows()
         {
@@ -115,7 +115,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             }
         }
 
-        // Job 3: beans to CSV with and without a header, quoting where needed.
+        // Beans to CSV with and without a header, quoting where needed.
         [Test]
         public void WriteAllWritesHeaderAndQuotes()
         {

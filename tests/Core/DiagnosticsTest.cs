@@ -13,7 +13,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     [TestFixture]
     public class DiagnosticsTest
     {
-        // Job 11: the "tc5.log" logger of the diagnostics section writes to its TraceSource (switch Warning),
+        // The "tc5.log" logger of the diagnostics section writes to its TraceSource (switch Warning),
         // the event log and the console (warnings and errors to Out); CascadingLogger passes on; CollectPropertyValues.
         [Test]
         public void LoggingHelperFromSection()
@@ -64,8 +64,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             CollectionAssert.DoesNotContain(values, "Message[]=bad");
         }
 
-        // Job 12: the rolling listener of <system.diagnostics> (path from a variable, 100-byte threshold) goes on to trace-1.log, ...
-        // Job 13: its TraceIdFilter "1000:1999,!1500" drops 1500 and 2000.
+        // The rolling listener of <system.diagnostics> (path from a variable, 100-byte threshold) goes on to trace-1.log, ...
+        // Its TraceIdFilter "1000:1999,!1500" drops 1500 and 2000.
         [Test]
         public void RollingListenerFromConfiguration()
         {
@@ -96,7 +96,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             }
         }
 
-        // Job 13: a shared listener from configuration, a malformed id filter, and multi-line trace text.
+        // A shared listener from configuration, a malformed id filter, and multi-line trace text.
         [Test]
         public void SharedListenerFilterAndMultilineText()
         {

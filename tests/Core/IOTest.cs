@@ -12,7 +12,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     [TestFixture]
     public class IOTest
     {
-        // Job 6: the BOM picks the encoding, else the default; slip :354, DiscardBufferedData keeps the detected encoding.
+        // The BOM picks the encoding, else the default; DiscardBufferedData keeps the detected encoding.
         [Test]
         public void ReaderDetectsEncodingFromBom()
         {
@@ -33,7 +33,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             }
         }
 
-        // Job 7: the io section picks the monitor; slip IOManager.cs:49, without the section the basic one is used.
+        // The io section picks the monitor; without the section the basic one is used.
         [Test]
         public void FileStateMonitorFromSection()
         {
@@ -57,7 +57,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             AppDomain.CurrentDomain.SetData("result", IOManager.FileStateMonitor.GetType().Name);
         }
 
-        // Job 7: the callbacks (run on pool threads, so in no fixed order) report each state.
+        // The callbacks (run on pool threads, so in no fixed order) report each state.
         [Test]
         public void FileStateMonitorReportsChanges()
         {
@@ -95,7 +95,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             } while (state != expected);
         }
 
-        // Job 8: the stream and reader wrappers.
+        // The stream and reader wrappers.
         [Test]
         public void StreamWrappers()
         {
@@ -164,7 +164,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.AreEqual(3, lineReader.LineNumber);
         }
 
-        // Slip LimitedLengthStream.cs:124: Length stays position + remaining limit while reading.
+        // Length stays position + remaining limit while reading.
         [Test]
         public void LimitedLengthStreamKeepsLength()
         {
@@ -179,7 +179,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.Throws<ArgumentOutOfRangeException>(() => limited.Write(buffer, 0, 1));
         }
 
-        // Job 8 and slip TextFileString.cs:293: positions after a SetPosition mark and a newline.
+        // Positions after a SetPosition mark and a newline.
         [Test]
         public void TextFileStringKeepsSourcePositions()
         {
@@ -194,7 +194,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.AreEqual(new TextFilePosition(6, 2), text.GetPosition(6));
         }
 
-        // Job 9: unique paths from a folder and a prefix, deleted on Dispose.
+        // Unique paths from a folder and a prefix, deleted on Dispose.
         [Test]
         public void TemporaryFileAndDirectory()
         {

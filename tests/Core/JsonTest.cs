@@ -45,7 +45,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             };
         }
 
-        // Job 4: beans, dictionaries, enumerables, primitives, DateTime, raw values, indent and big numbers.
+        // Beans, dictionaries, enumerables, primitives, DateTime, raw values, indent and big numbers.
         [Test]
         public void ObjectToJson()
         {
@@ -64,7 +64,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.AreEqual("[\n  1,\n  2\n]", writer.ToString());
         }
 
-        // Job 5: untyped tree, typed bean (raw member kept as text), typed collection, Fill.
+        // Untyped tree, typed bean (raw member kept as text), typed collection, Fill.
         [Test]
         public void JsonToObject()
         {
@@ -101,7 +101,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.Throws<FormatException>(() => JsonOperator.FromString("{\"a\":tru}"));
         }
 
-        // Slip JsonWriter.cs:608: an unsigned enum above long.MaxValue as a boolean.
+        // An unsigned enum above long.MaxValue as a boolean.
         [Test]
         public void UnsignedEnumAsBoolean()
         {

@@ -8,7 +8,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     [TestFixture]
     public class MultiPartTest
     {
-        // Job 10: string and stream fields; Length equals the bytes WriteTo writes.
+        // String and stream fields; Length equals the bytes WriteTo writes.
         [Test]
         public void LengthMatchesWrittenBytes()
         {

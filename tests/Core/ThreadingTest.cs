@@ -10,7 +10,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     [TestFixture]
     public class ThreadingTest
     {
-        // Job 15: WorkerThreadPool (and the general pool) as IThreadPool, passing messages to a handler through an EventQueue.
+        // WorkerThreadPool (and the general pool) as IThreadPool, passing messages to a handler through an EventQueue.
         [Test]
         public void ThreadPoolsRunQueuedItems()
         {
@@ -36,7 +36,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             }
         }
 
-        // Job 15 and error path: readers share the lock, a writer times out naming the lock, then gets it.
+        // Error path: readers share the lock, a writer times out naming the lock, then gets it.
         [Test]
         public void ReaderWriterLockTimesOut()
         {
@@ -52,7 +52,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Task.Run(() => rwLock.AcquireWriterLock().Dispose()).Wait();
         }
 
-        // Job 15 and error paths: EventQueue hands items over, Get times out, Dispose releases a waiting Get.
+        // Error paths: EventQueue hands items over, Get times out, Dispose releases a waiting Get.
         [Test]
         public void EventQueueTimeoutAndDispose()
         {

@@ -18,7 +18,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             "Names =\n    SELECT name FROM person ORDER BY id\n" +
             "Turned =\n    SELECT note, name, id FROM person ORDER BY id\n";
 
-        // Job 1: the data file as a resource (with variables) against a transaction, a file
+        // The data file as a resource (with variables) against a transaction, a file
         // against a connection and a command; a failure names line, table, row and field.
         [Test]
         public void StoresSameAsComparesTheDatabaseWithADataFile()
@@ -42,7 +42,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             }
         }
 
-        // Job 2: notify hears every difference while it returns true: a value, an extra row (as a
+        // Notify hears every difference while it returns true: a value, an extra row (as a
         // data line), a missing row; where, order by and comments; the result is false.
         [Test]
         public void CompareNotifiesEachDifference()
@@ -67,10 +67,10 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             }));
         }
 
-        // Slips: a provider error names the line and table; an unknown variable throws; in
+        // Error paths: a provider error names the line and table; an unknown variable throws; in
         // reader mode an extra row is reported in the header's columns.
         [Test]
-        public void ComparerSlips()
+        public void ComparerErrorPaths()
         {
             using (ICommonDbConnection connection = Open())
             {

@@ -15,7 +15,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
     [TestFixture]
     public class JsonConstraintTest
     {
-        // Job 3: JSON text against markers and constraints; text against text in another key
+        // JSON text against markers and constraints; text against text in another key
         // order; a bean written with the given settings.
         [Test]
         public void AsJsonComparesStructures()

@@ -17,7 +17,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             + "<section name=\"testSettings\" type=\"System.Configuration.NameValueSectionHandler, System, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089\" />"
             + "</configSections><appSettings>";
 
-        // Job 5 settings: appSettings before testSettings, the deploy path beside the folder
+        // Web server settings: appSettings before testSettings, the deploy path beside the folder
         // ending in "Test" (also with "/" separators), UnitTestUtility's testSettings; a remote
         // driver without a browser name is of an unknown browser.
         [Test]

@@ -9,7 +9,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
     [TestFixture]
     public class TraceListenerTest
     {
-        // Job 4: the source tt11.listeners (app.config) has an NUnitTraceListener to Error, a
+        // The source tt11.listeners (app.config) has an NUnitTraceListener to Error, a
         // CascadingTraceListener to the listener in the domain data, one to the shared listener
         // when no data names one, and a RedirectTraceListener to the Trace listeners.
         [Test]

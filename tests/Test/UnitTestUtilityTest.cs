@@ -7,7 +7,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
     [TestFixture]
     public class UnitTestUtilityTest
     {
-        // Job 7: the logger writes to its trace source, whose NUnitTraceListener (app.config)
+        // The logger writes to its trace source, whose NUnitTraceListener (app.config)
         // writes to the test's output; without a testSettings section the settings are empty.
         [Test]
         public void LoggerWritesToTheTestOutput()

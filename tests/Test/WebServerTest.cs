@@ -52,7 +52,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             server.Close();
         }
 
-        // Job 5: the environment copies files, resources and assemblies into the site; the tests
+        // The environment copies files, resources and assemblies into the site; the tests
         // assembly is not copied but resolved in the site's domain.
         [Test]
         public void InMemoryWebServerServesTheEnvironment()
@@ -93,7 +93,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             Assert.That(refused.Status, Is.EqualTo(WebExceptionStatus.ConnectFailure));
         }
 
-        // Job 6: headless Chromium (app.config) clicks on the page; a failed action leaves a
+        // Headless Chromium (app.config) clicks on the page; a failed action leaves a
         // screenshot and the page source, and traces the driver.
         [Test]
         public void SeleniumDrivesHeadlessChromium()

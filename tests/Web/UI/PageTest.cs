@@ -24,7 +24,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
             Assert.That(UISite.Get("Page.aspx?n=1&deny=1").Status, Is.EqualTo(403));
         }
 
-        // Job 2: the page derives from VerbosePage; with Trace="true" it renders the trace, and
+        // The page derives from VerbosePage; with Trace="true" it renders the trace, and
         // its view state (with the members of page and master page) goes through a postback.
         [Test]
         public void TracedPageKeepsViewStateMembersOnPostBack()
