@@ -18,29 +18,29 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         public void LoaderMergesSettingsFindsSectionsAndResolvesValuesAndPaths()
         {
             // siteSettings lies under appSettings; a key in both takes the appSettings value.
-            Assert.That(ConfigurationLoader.AppSettings["tc4.site"], Is.EqualTo("site"));
-            Assert.That(ConfigurationLoader.AppSettings["tc4.shared"], Is.EqualTo("fromApp"));
+            Assert.That(ConfigurationLoader.AppSettings["test.site"], Is.EqualTo("site"));
+            Assert.That(ConfigurationLoader.AppSettings["test.shared"], Is.EqualTo("fromApp"));
 
             var site = ConfigurationLoader.GetSection<NameValueCollection>(ConfigurationLoader.SiteSettingsSectionName);
-            Assert.That(site["tc4.shared"], Is.EqualTo("fromSite"));
+            Assert.That(site["test.shared"], Is.EqualTo("fromSite"));
 
-            Assert.That(ConfigurationLoader.ResolveValue("${appSettings:tc4.site}-$$1"), Is.EqualTo("site-$1"));
-            Assert.That(ConfigurationLoader.ResolveValue(new VariableString("${appSettings:tc4.dir}")), Is.EqualTo("logs"));
+            Assert.That(ConfigurationLoader.ResolveValue("${appSettings:test.site}-$$1"), Is.EqualTo("site-$1"));
+            Assert.That(ConfigurationLoader.ResolveValue(new VariableString("${appSettings:test.dir}")), Is.EqualTo("logs"));
 
             var section = new ElementsSection();
             string expected = Path.Combine(TestContext.CurrentContext.TestDirectory, "logs", "a.txt");
-            Assert.That(ConfigurationLoader.ResolvePath(section, "${appSettings:tc4.dir}/a.txt"), Is.EqualTo(expected));
+            Assert.That(ConfigurationLoader.ResolvePath(section, "${appSettings:test.dir}/a.txt"), Is.EqualTo(expected));
         }
 
         [Test]
         public void MissingOrMistypedSectionAndUnknownVariable()
         {
-            Assert.That(ConfigurationLoader.GetSection<NameValueCollection>("evvavik.zalrinia/tc4Missing", false), Is.Null);
-            Assert.Throws<ConfigurationErrorsException>(() => ConfigurationLoader.GetSection<NameValueCollection>("evvavik.zalrinia/tc4Missing"));
+            Assert.That(ConfigurationLoader.GetSection<NameValueCollection>("evvavik.zalrinia/testMissing", false), Is.Null);
+            Assert.Throws<ConfigurationErrorsException>(() => ConfigurationLoader.GetSection<NameValueCollection>("evvavik.zalrinia/testMissing"));
             Assert.Throws<ConfigurationErrorsException>(() => ConfigurationLoader.GetSection<ElementsSection>(ConfigurationLoader.SiteSettingsSectionName, false));
 
             // An unknown key or namespace leaves the value empty; the throwing form names the variable.
-            Assert.That(ConfigurationLoader.ResolveValue("a${appSettings:tc4.none}"), Is.Empty);
+            Assert.That(ConfigurationLoader.ResolveValue("a${appSettings:test.none}"), Is.Empty);
             VariableResolveDelegate resolver = AppSettingsVariableResolver.Default + EnvironmentVariableResolver.Default;
             var ex = Assert.Throws<VariableException>(() => new VariableString("${unknown:x}").Expand(resolver));
             Assert.That(ex.Variable, Is.EqualTo("unknown:x"));
@@ -52,9 +52,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             VariableResolveDelegate resolver = AppSettingsVariableResolver.Default + DateTimeVariableResolver.Default
                 + EnvironmentVariableResolver.Default + SpecialFolderVariableResolver.Default;
             resolver += (variable, culture, uiCulture) => variable == "who" ? "me" : null;
-            Environment.SetEnvironmentVariable("TC4_VAR", "env");
+            Environment.SetEnvironmentVariable("TEST_VAR", "env");
 
-            string text = "$who ${ appSettings:tc4.site} ${environment:TC4_VAR} ${dateTime:utc:yyyy} $$who ${specialFolder:MyDocuments}";
+            string text = "$who ${ appSettings:test.site} ${environment:TEST_VAR} ${dateTime:utc:yyyy} $$who ${specialFolder:MyDocuments}";
             string expected = "me site env " + DateTime.UtcNow.Year.ToString(CultureInfo.InvariantCulture) + " $who "
                 + Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             Assert.That(new VariableString(text).Expand(resolver), Is.EqualTo(expected));
@@ -74,13 +74,13 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         public void TypedElementsReadFromConfiguration()
         {
             ElementsSection section = ElementsSection.Read(
-                "<tc4>" +
+                "<test>" +
                 "<names><add name='a' extra='1' other='x' /><add name='b' /></names>" +
                 "<values><add value='v' /><add value='v' /><add value='w' /></values>" +
                 "<types><add type='System.ArgumentException' /></types>" +
                 "<paths basePath='data'><add path='x.txt' /></paths>" +
                 "<urls baseUrl='http://host/'><add url='p' /></urls>" +
-                "</tc4>");
+                "</test>");
 
             Assert.That(section.Names.Select(e => e.Name), Is.EqualTo(new[] { "a", "b" }));
             Assert.That(section.Names["a"].AdditionalParameters["extra"], Is.EqualTo("1"));

@@ -13,7 +13,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     [TestFixture]
     public class DiagnosticsTest
     {
-        // The "tc5.log" logger of the diagnostics section writes to its TraceSource (switch Warning),
+        // The "test.log" logger of the diagnostics section writes to its TraceSource (switch Warning),
         // the event log and the console (warnings and errors to Out); CascadingLogger passes on; CollectPropertyValues.
         [Test]
         public void LoggingHelperFromSection()
@@ -27,7 +27,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
                 Console.SetOut(console);
                 try
                 {
-                    var logger = new LoggingHelper("tc5.log");
+                    var logger = new LoggingHelper("test.log");
                     var trace = new StringWriter();
                     ((TraceSource)logger).Listeners.Add(new System.Diagnostics.TextWriterTraceListener(trace));
                     Assert.IsFalse(logger.DebugEnabled());
@@ -71,8 +71,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         {
             using (var folder = new TemporaryDirectory())
             {
-                Environment.SetEnvironmentVariable("TC5_TRACE_DIR", folder.Path);
-                var source = new TraceSource("tc5.trace");
+                Environment.SetEnvironmentVariable("TEST_TRACE_DIR", folder.Path);
+                var source = new TraceSource("test.trace");
                 try
                 {
                     foreach (var id in new[] { 1000, 1500, 1001, 2000, 1002, 1003 })
@@ -84,12 +84,12 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
                 finally
                 {
                     source.Close();
-                    Environment.SetEnvironmentVariable("TC5_TRACE_DIR", null);
+                    Environment.SetEnvironmentVariable("TEST_TRACE_DIR", null);
                 }
                 var files = Directory.GetFiles(folder.Path).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal).ToArray();
                 CollectionAssert.AreEqual(new[] { "trace-1.log", "trace-2.log", "trace-3.log", "trace.log" }, files);
                 var all = string.Concat(files.Select(f => File.ReadAllText(Path.Combine(folder.Path, f))));
-                StringAssert.Contains("tc5.trace Information: 1000 : ", all);
+                StringAssert.Contains("test.trace Information: 1000 : ", all);
                 StringAssert.Contains("x1003", all);
                 StringAssert.DoesNotContain("x1500", all);
                 StringAssert.DoesNotContain("x2000", all);
@@ -100,7 +100,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         [Test]
         public void SharedListenerFilterAndMultilineText()
         {
-            var listener = DiagnosticsUtility.GetSharedListener("tc5.rolling");
+            var listener = DiagnosticsUtility.GetSharedListener("test.rolling");
             Assert.IsInstanceOf<Framework.Diagnostics.TextWriterTraceListener>(listener);
             Assert.IsInstanceOf<TraceIdFilter>(listener.Filter);
             Assert.IsNull(DiagnosticsUtility.GetSharedListener("missing"));

@@ -15,7 +15,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         public void ThreadPoolsRunQueuedItems()
         {
             using (var results = new EventQueue<long>(8))
-            using (var pool = new WorkerThreadPool("tc5", 1, 0, 1, 2, 1000, 50))
+            using (var pool = new WorkerThreadPool("test", 1, 0, 1, 2, 1000, 50))
             {
                 MessageNotificationEventHandler<Message> handler = (sender, e) => results.Add(e.Message.SequenceNo);
                 IThreadPool[] pools = { pool, GeneralThreadPool.Default };
@@ -40,14 +40,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         [Test]
         public void ReaderWriterLockTimesOut()
         {
-            var rwLock = ThreadingUtility.CreateReaderWriterLock("tc5.lock", 100, 100);
+            var rwLock = ThreadingUtility.CreateReaderWriterLock("test.lock", 100, 100);
             using (rwLock.AcquireReaderLock())
             {
                 Assert.IsTrue(rwLock.IsReaderLockHeld);
                 Task.Run(() => rwLock.AcquireReaderLock().Dispose()).Wait();
                 var ex = Assert.Throws<AggregateException>(() => Task.Run(() => rwLock.AcquireWriterLock()).Wait()).InnerException;
                 Assert.IsInstanceOf<LockTimeoutException>(ex);
-                StringAssert.Contains("tc5.lock", ex.Message);
+                StringAssert.Contains("test.lock", ex.Message);
             }
             Task.Run(() => rwLock.AcquireWriterLock().Dispose()).Wait();
         }

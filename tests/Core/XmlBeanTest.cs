@@ -15,10 +15,10 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     [TestFixture]
     public class XmlBeanTest
     {
-        private const string Ns = "urn:tc4";
+        private const string Ns = "urn:test";
 
         private const string Schema =
-            "<xs:schema targetNamespace='urn:tc4' elementFormDefault='qualified' xmlns:xs='http://www.w3.org/2001/XMLSchema'>" +
+            "<xs:schema targetNamespace='urn:test' elementFormDefault='qualified' xmlns:xs='http://www.w3.org/2001/XMLSchema'>" +
             "<xs:element name='book'><xs:complexType><xs:sequence>" +
             "<xs:element name='title' type='xs:string'/>" +
             "<xs:element name='published' type='xs:dateTime'/>" +
@@ -51,7 +51,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             string path = Path.Combine(this.dir.Path, "book.xml");
             File.WriteAllText(path,
                 "<?xml version='1.0'?>\n" +
-                "<book xmlns='urn:tc4' id='7'>\n" +
+                "<book xmlns='urn:test' id='7'>\n" +
                 "  <title>T</title><published>2020-01-02T03:04:05</published>\n" +
                 "  <chapter pages='10'/>\n" +
                 "    <chapter pages='20'/>\n" +
@@ -75,7 +75,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         public void SchemaInvalidFileIsRefused()
         {
             string path = Path.Combine(this.dir.Path, "bad.xml");
-            File.WriteAllText(path, "<book xmlns='urn:tc4' id='x'><title>T</title><published>2020-01-02T03:04:05</published></book>");
+            File.WriteAllText(path, "<book xmlns='urn:test' id='x'><title>T</title><published>2020-01-02T03:04:05</published></book>");
             Assert.Catch<XmlSchemaException>(() => XmlBeanManager.Load<Book>(path, this.entries));
         }
 
@@ -92,11 +92,11 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
         {
             var resolver = new RecordingResolver();
             var settings = new XmlBeanReaderSettings { XmlResolver = resolver };
-            string xml = "<book xmlns='urn:tc4' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' " +
-                "xsi:schemaLocation='urn:tc4 file:///tc4-absent/book.xsd' id='3'><title>T</title><published>2020-01-02T03:04:05</published></book>";
+            string xml = "<book xmlns='urn:test' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' " +
+                "xsi:schemaLocation='urn:test file:///test-absent/book.xsd' id='3'><title>T</title><published>2020-01-02T03:04:05</published></book>";
             Book book = XmlBeanManager.Load<Book>(new MemoryStream(Encoding.UTF8.GetBytes(xml)), settings, null);
             Assert.That(book.Id, Is.EqualTo(3));
-            Assert.That(resolver.Requested, Does.Contain(new Uri("file:///tc4-absent/book.xsd")));
+            Assert.That(resolver.Requested, Does.Contain(new Uri("file:///test-absent/book.xsd")));
         }
 
         private static byte[] Save(Book book)

@@ -5,7 +5,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
     using System.Text;
 
     /// <summary>
-    /// Keeps what it is sent, by listener name (app.config shares one as "tt11.kept" and gives
+    /// Keeps what it is sent, by listener name (app.config shares one as "test.kept" and gives
     /// the data logger's source one as "dataLog").
     /// </summary>
     public class Kept : TraceListener

@@ -9,14 +9,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
     [TestFixture]
     public class TraceListenerTest
     {
-        // The source tt11.listeners (app.config) has an NUnitTraceListener to Error, a
+        // The source test.listeners (app.config) has an NUnitTraceListener to Error, a
         // CascadingTraceListener to the listener in the domain data, one to the shared listener
         // when no data names one, and a RedirectTraceListener to the Trace listeners.
         [Test]
         public void SourceListenersForwardTheEvent()
         {
-            const string Event = "tt11.listeners Warning: 3 : hello";
-            AppDomain.CurrentDomain.SetData("tt11.cascade", new Kept("data"));
+            const string Event = "test.listeners Warning: 3 : hello";
+            AppDomain.CurrentDomain.SetData("test.cascade", new Kept("data"));
             var trace = new Kept("trace");
             var error = new StringWriter();
             TextWriter testError = TestContext.Error;
@@ -24,7 +24,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             TestContext.Error = error;
             try
             {
-                new TraceSource("tt11.listeners").TraceEvent(TraceEventType.Warning, 3, "hello");
+                new TraceSource("test.listeners").TraceEvent(TraceEventType.Warning, 3, "hello");
             }
             finally
             {
@@ -33,7 +33,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             }
             Assert.That(error.ToString(), Is.EqualTo(Event + Environment.NewLine));
             Assert.That(Kept.Take("data"), Is.EqualTo(Event + "\n"));
-            Assert.That(Kept.Take("tt11.kept"), Is.EqualTo(Event + "\n"));
+            Assert.That(Kept.Take("test.kept"), Is.EqualTo(Event + "\n"));
             Assert.That(Kept.Take("trace"), Is.EqualTo(Event + "\r\n"));
         }
 

@@ -33,7 +33,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
     [TestFixture]
     public class WebServerTest
     {
-        private const string Page = "<html><head><title>tt11</title></head><body><p id=\"out\">ready</p>"
+        private const string Page = "<html><head><title>test</title></head><body><p id=\"out\">ready</p>"
             + "<button id=\"go\" onclick=\"document.getElementById('out').textContent='clicked'\">Go</button></body></html>";
 
         private ZalriNiaWebServer server;
@@ -105,7 +105,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
                 IWebElement body = driver.FindElement(By.TagName("body"));
                 body.FindElementById("go").Click();
                 Assert.That(body.FindElementByTagName("p").Text, Is.EqualTo("clicked"));
-                Assert.That(driver.Title, Is.EqualTo("tt11"));
+                Assert.That(driver.Title, Is.EqualTo("test"));
             });
 
             var trace = new Kept("selenium");
@@ -127,7 +127,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
             StringAssert.Contains("id=\"go\"", File.ReadAllText(saved + ".html"));
             StringAssert.Contains("Driver = {OpenQA.Selenium.Chrome.ChromeDriver", Kept.Take("selenium"));
             // The service property, the capability and the preference of app.config reach the driver.
-            Assert.That(File.ReadAllText("chromedriver.log"), Does.Contain("\"tt11:marker\": true").And.Contain("intl.accept_languages"));
+            Assert.That(File.ReadAllText("chromedriver.log"), Does.Contain("\"test:marker\": true").And.Contain("intl.accept_languages"));
         }
 
         // A RemoteWebDriver made from the settings (in a domain of its own) drives headless Chromium
@@ -154,9 +154,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
                         + "<add key=\"UnitTest.Selenium.WebDriver.RemoteAddress\" value=\"http://127.0.0.1:" + port + "/\" />"
                         + "<add key=\"UnitTest.Selenium.WebDriver.Capabilities.browserName\" value=\"chrome\" />"
                         + "<add key=\"UnitTest.Selenium.WebDriver.Options.Properties.BinaryLocation\" value=\"/usr/bin/chromium\" />"
-                        + arguments + "<add key=\"tt18.page\" value=\"" + server.BaseUri + "page.html\" />"
+                        + arguments + "<add key=\"test.page\" value=\"" + server.BaseUri + "page.html\" />"
                         + "</appSettings></configuration>", ReadRemotePage);
-                    Assert.That(result, Is.EqualTo("Chrome tt11 ready"));
+                    Assert.That(result, Is.EqualTo("Chrome test ready"));
                 }
                 finally
                 {
@@ -168,7 +168,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Test
         private static void ReadRemotePage()
         {
             string result = SeleniumWebDriverManager.WebBrowserType.ToString();
-            SeleniumWebDriverManager.Execute(new Uri(ConfigurationManager.AppSettings["tt18.page"]), driver =>
+            SeleniumWebDriverManager.Execute(new Uri(ConfigurationManager.AppSettings["test.page"]), driver =>
             {
                 driver.Navigate().GoToUrl(driver.BaseUri);
                 result += " " + driver.Title + " " + driver.FindElement(By.Id("out")).Text;
