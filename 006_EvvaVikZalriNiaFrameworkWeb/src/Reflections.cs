@@ -572,13 +572,13 @@ namespace EvvaVik.ZalriNia.Framework.Web
 
             static ListControl()
             {
-                var setControlToRepeatIdDelegate = typeof(System.Web.UI.WebControls.ListControl).GetMethod(
+                var setControlToRepeatIdMethod = typeof(System.Web.UI.WebControls.ListControl).GetMethod(
                     "SetControlToRepeatID", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(System.Web.UI.Control), typeof(System.Web.UI.Control), typeof(int) }, null);
-                if (setControlToRepeatIdDelegate != null)
+                if (setControlToRepeatIdMethod != null)
                 {
                     // Binds a direct delegate instead of using MethodInfo.Invoke, so exceptions
                     // reach the caller unwrapped.
-                    SetControlToRepeatIdDelegate = (Action<System.Web.UI.Control, System.Web.UI.Control, int>)Delegate.CreateDelegate(typeof(Action<System.Web.UI.Control, System.Web.UI.Control, int>), setControlToRepeatIdDelegate);
+                    SetControlToRepeatIdDelegate = (Action<System.Web.UI.Control, System.Web.UI.Control, int>)Delegate.CreateDelegate(typeof(Action<System.Web.UI.Control, System.Web.UI.Control, int>), setControlToRepeatIdMethod);
                 }
             }
 

@@ -135,11 +135,11 @@ namespace EvvaVik.ZalriNia.Framework.Web
                                 // 3004 also changes the HTTP code to 413.
                                 switch (GetWebEventCode(httpException))
                                 {
-                                    case 3001:
+                                    case System.Web.Management.WebEventCodes.RuntimeErrorRequestAbort:
                                         serviceErrorStatus = ServiceErrorStatus.RuntimeErrorRequestAbort;
                                         serviceErrorMessage = Resources.ServiceErrorStatus_RuntimeErrorRequestAbort;
                                         return;
-                                    case 3004:
+                                    case System.Web.Management.WebEventCodes.RuntimeErrorPostTooLarge:
                                         httpStatusCode = System.Net.HttpStatusCode.RequestEntityTooLarge;
                                         serviceErrorStatus = ServiceErrorStatus.RequestEntityTooLarge;
                                         serviceErrorMessage = Resources.ServiceErrorStatus_HttpRequestEntityTooLarge;
@@ -149,12 +149,12 @@ namespace EvvaVik.ZalriNia.Framework.Web
                         }
                         // A success or redirect code reaching this branch is never reported as an
                         // error status below 400; it becomes InternalServerError instead.
-                        if (serviceErrorStatus < (ServiceErrorStatus)400)
+                        if (serviceErrorStatus < ServiceErrorStatus.BadRequest)
                             serviceErrorStatus = ServiceErrorStatus.InternalServerError;
                         serviceErrorMessage = Resources.ServiceErrorStatus_HttpInternalServerError;
                         break;
                     default:
-                        if (serviceErrorStatus < (ServiceErrorStatus)400)
+                        if (serviceErrorStatus < ServiceErrorStatus.BadRequest)
                             serviceErrorStatus = ServiceErrorStatus.InternalServerError;
                         serviceErrorMessage = Resources.ServiceErrorStatus_HttpInternalServerError;
                         break;

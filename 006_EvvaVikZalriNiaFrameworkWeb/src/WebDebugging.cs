@@ -121,7 +121,7 @@ namespace EvvaVik.ZalriNia.Framework.Web
         /// True for the thread abort that Response.End raises, found in the exception or in one
         /// of its inner exceptions.
         /// </summary>
-        public static bool IsResponseEndRegexException(Exception exception)
+        public static bool IsResponseEndException(Exception exception)
         {
             for (; exception != null; exception = exception.InnerException)
             {

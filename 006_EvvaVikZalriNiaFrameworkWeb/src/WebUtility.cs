@@ -453,14 +453,14 @@ namespace EvvaVik.ZalriNia.Framework.Web
 		/// </summary>
 		internal static T FindControl<T>(Control control, string id, bool throwsOnError) where T : Control
 		{
-			Control referedControl = FindControlById(control, id);
-			if (referedControl == null) {
+			Control referredControl = FindControlById(control, id);
+			if (referredControl == null) {
 				if (throwsOnError) {
 					throw new InvalidOperationException(Utility.Format(EvvaVik.ZalriNia.Framework.Web.Properties.Resources.InvalidOperation_CouldNotFindControl, id, control.ID));
 				}
 				return default(T);
 			}
-			T typedControl = referedControl as T;
+			T typedControl = referredControl as T;
 			if (typedControl == null) {
 				if (throwsOnError) {
 					throw new InvalidOperationException(Utility.Format(EvvaVik.ZalriNia.Framework.Web.Properties.Resources.InvalidOperation_ControlIdIsInvalidControl, typeof(T).Name, id, control.ID));
@@ -640,9 +640,9 @@ namespace EvvaVik.ZalriNia.Framework.Web
 				if (control == null) {
 					return null;
 				}
-				Control refered;
-					if ((refered = control.FindControl(id)) != null) {
-					return refered;
+				Control found;
+					if ((found = control.FindControl(id)) != null) {
+					return found;
 				}
 			} while (control != page);
 			return null;

@@ -145,7 +145,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Handlers {
         /// nor If-None-Match is present.
         /// </summary>
         protected static bool HasChanges(HttpRequest request, DateTime modifiedDateTime, string entityTag) {
-            bool notModified = true;
+            bool hasChanges = true;
             string modifiedSince = request.Headers["If-Modified-Since"];
             if (!string.IsNullOrEmpty(modifiedSince)) {
                 DateTime lastCachedTime;
@@ -157,7 +157,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Handlers {
                     if (lastCachedTime.Ticks / TicksOfOneSecond != modifiedDateTime.ToUniversalTime().Ticks / TicksOfOneSecond) {
                         return true;
                     }
-                    notModified = false;
+                    hasChanges = false;
                 }
             }
             // A null entity tag skips the If-None-Match check entirely.
@@ -168,10 +168,10 @@ namespace EvvaVik.ZalriNia.Framework.Web.Handlers {
                     if (otherEntityTag != entityTag) {
                         return true;
                     }
-                    notModified = false;
+                    hasChanges = false;
                 }
             }
-            return notModified;
+            return hasChanges;
         }
         #endregion
 
@@ -260,7 +260,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Handlers {
             catch (ThreadAbortException ex) {
                 // Returning does not end this abort: the runtime raises it again after the catch
                 // block, and the finally still logs the finish.
-                if (WebDebugging.IsResponseEndRegexException(ex)) {
+                if (WebDebugging.IsResponseEndException(ex)) {
                     return;
                 }
                 WebDebugging.LogAborted(logger, null, watch == null ? default(TimeSpan?) : watch.Elapsed);

@@ -158,7 +158,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Modules
                 if (lastException == null)
                     return;
                 // A Response.End exception is normal control flow, not a service error.
-                if (WebDebugging.IsResponseEndRegexException(lastException))
+                if (WebDebugging.IsResponseEndException(lastException))
                     return;
                 HttpResponse response = context.Response;
                 // With no client there is nobody to answer, and the error is left in place.

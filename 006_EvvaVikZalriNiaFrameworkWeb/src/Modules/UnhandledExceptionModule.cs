@@ -171,13 +171,13 @@ namespace EvvaVik.ZalriNia.Framework.Web.Modules
                     LoggingForHttpApplication(httpApplication.Context, exception);
                 }
             }
-            catch (Exception x)
+            catch (Exception loggingException)
             {
                 InvokeIgnoreException(
                     delegate()
                     {
                         Trace.WriteLine(DateTime.Now);
-                        Trace.WriteLine(x);
+                        Trace.WriteLine(loggingException);
                         Trace.WriteLine(exception);
                     });
             }
@@ -207,7 +207,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.Modules
         private static void LoggingForHttpApplication(HttpContext context, Exception exception)
         {
             // Exceptions caused by ending the response are filtered out first and never logged.
-            if (WebDebugging.IsResponseEndRegexException(exception))
+            if (WebDebugging.IsResponseEndException(exception))
             {
                 return;
             }

@@ -41,25 +41,25 @@ namespace EvvaVik.ZalriNia.Framework.Web.Process
             this.type = type;
             // For master pages roles and connections are not collected, so their fields stay null
             // and both role checks and connection injection are skipped.
-            bool needJudgeAppVersion = findTopType == typeof(MasterPage);
+            bool isMasterPage = findTopType == typeof(MasterPage);
             // Roles with empty names are dropped, so they never grant access.
-            if (!needJudgeAppVersion)
+            if (!isMasterPage)
                 roleAttributes = Array.FindAll(EvvaVik.ZalriNia.Framework.Collection.CollectionUtility.CastAll<Attribute, RoleAttribute>(Attribute.GetCustomAttributes(type, typeof(RoleAttribute), true)), (RoleAttribute roleAttribute) => { return !string.IsNullOrEmpty(roleAttribute.RoleName); });
 
             List<ParameterMemberInfo> parameterMemberInfoList = new List<ParameterMemberInfo>();
-            foreach (var memberInfo in (IEnumerable<MemberInfo>)EvvaVik.ZalriNia.Framework.Reflection.MemberFinder.FindAllByAttribute(type, findTopType, typeof(ParameterMemberAttribute), MemberTypes.Field | MemberTypes.Property))
+            foreach (var memberInfo in EvvaVik.ZalriNia.Framework.Reflection.MemberFinder.FindAllByAttribute(type, findTopType, typeof(ParameterMemberAttribute), MemberTypes.Field | MemberTypes.Property))
                 parameterMemberInfoList.Add(new ParameterMemberInfo(memberInfo));
             parameterMemberInfos = parameterMemberInfoList.AsReadOnly();
             List<ConnectionMemberInfo> connectionMemberInfoList;
-            if (!needJudgeAppVersion)
+            if (!isMasterPage)
             {
                 connectionMemberInfoList = new List<ConnectionMemberInfo>();
-                foreach (var memberInfo in (IEnumerable<MemberInfo>)EvvaVik.ZalriNia.Framework.Reflection.MemberFinder.FindAllByAttribute(type, findTopType, typeof(ConnectionMemberAttribute), MemberTypes.Field | MemberTypes.Property))
+                foreach (var memberInfo in EvvaVik.ZalriNia.Framework.Reflection.MemberFinder.FindAllByAttribute(type, findTopType, typeof(ConnectionMemberAttribute), MemberTypes.Field | MemberTypes.Property))
                     connectionMemberInfoList.Add(new ConnectionMemberInfo(memberInfo));
                 connectionMemberInfos = connectionMemberInfoList.AsReadOnly();
             }
             List<ViewStateMemberInfo> viewStateMemberInfoList = new List<ViewStateMemberInfo>();
-            foreach (var memberInfo in (IEnumerable<MemberInfo>)EvvaVik.ZalriNia.Framework.Reflection.MemberFinder.FindAllByAttribute(type, findTopType, typeof(ViewStateMemberAttribute), MemberTypes.Field | MemberTypes.Property))
+            foreach (var memberInfo in EvvaVik.ZalriNia.Framework.Reflection.MemberFinder.FindAllByAttribute(type, findTopType, typeof(ViewStateMemberAttribute), MemberTypes.Field | MemberTypes.Property))
                 viewStateMemberInfoList.Add(new ViewStateMemberInfo(memberInfo));
             viewStateMemberInfos = viewStateMemberInfoList.AsReadOnly();
         }

@@ -94,9 +94,9 @@ namespace EvvaVik.ZalriNia.Framework.Web.Security
             if (ticket.IsPersistent)
             {
                 // 计算过期时间
-                DateTime temp = DateTime.Now.AddMonths(3);
+                DateTime minimumExpiration = DateTime.Now.AddMonths(3);
                 // 设置 Cookie 过期时间
-                cookie.Expires = (temp < ticket.Expiration) ? ticket.Expiration : temp;
+                cookie.Expires = (minimumExpiration < ticket.Expiration) ? ticket.Expiration : minimumExpiration;
             }
             return cookie;
         }

@@ -121,16 +121,16 @@ namespace EvvaVik.ZalriNia.Framework.Web.Services
         /// <returns>实现 System.Globalization.CultureInfo 的对象，它表示当前线程在运行所有区域设置的默认区域。</returns>
         public string Culture
         {
-            get { return ((HttpHandlerBase)(IHttpHandler)Context.Handler).Culture; }
-            set { ((HttpHandlerBase)(IHttpHandler)Context.Handler).Culture = value; }
+            get { return ((HttpHandlerBase)Context.Handler).Culture; }
+            set { ((HttpHandlerBase)Context.Handler).Culture = value; }
         }
 
         /// <summary>获取或设置当前线程的当前用户界面区域性。</summary>
         /// <returns>System.Globalization.CultureInfo，用于为当前线程定义当前的区域性和当前用户界面区域性。</returns>
         public string UICulture
         {
-            get { return ((HttpHandlerBase)(IHttpHandler)Context.Handler).UICulture; }
-            set { ((HttpHandlerBase)(IHttpHandler)Context.Handler).UICulture = value; }
+            get { return ((HttpHandlerBase)Context.Handler).UICulture; }
+            set { ((HttpHandlerBase)Context.Handler).UICulture = value; }
         }
 
         /// <summary>当前的请求上下文。</summary>
@@ -424,10 +424,10 @@ namespace EvvaVik.ZalriNia.Framework.Web.Services
             {
                 throw;
             }
-            catch (Exception exception2)
+            catch (Exception setErrorException)
             {
                 // 记录异常 To Log System
-                serviceLogger.Debug(5311, Utility.Format(Resources.Log_CannotSetHttpContextTempErrorProperty, (exception != null) ? exception.Message : null), exception2);
+                serviceLogger.Debug(5311, Utility.Format(Resources.Log_CannotSetHttpContextTempErrorProperty, (exception != null) ? exception.Message : null), setErrorException);
             }
         }
         #endregion

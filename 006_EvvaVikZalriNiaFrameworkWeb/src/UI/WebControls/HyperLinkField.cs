@@ -141,18 +141,18 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
         /// <summary>将该类的属性复制到参数对象。</summary>
         /// <param name="newField">控件的克隆副本。</param>
         protected override void CopyProperties(DataControlField newField) {
-            HyperLinkField newNameField = (HyperLinkField)newField;
-            newNameField.KeepSpace = KeepSpace;
-            newNameField.KeepBreak = KeepBreak;
-            newNameField.HtmlEncode = HtmlEncode;
-            newNameField.NavigateMethod = NavigateMethod;
-            newNameField.DialogControl = DialogControl;
+            HyperLinkField field = (HyperLinkField)newField;
+            field.KeepSpace = KeepSpace;
+            field.KeepBreak = KeepBreak;
+            field.HtmlEncode = HtmlEncode;
+            field.NavigateMethod = NavigateMethod;
+            field.DialogControl = DialogControl;
 
             // The parameter collection is deep-cloned so that edits to the copy's parameters never
             // reach the original field.
-            newNameField.navigateParameters = WebUtility.DeepClone(navigateParameters);
+            field.navigateParameters = WebUtility.DeepClone(navigateParameters);
             // The base copy runs last, after this class's own settings have been set on the clone.
-            base.CopyProperties(newNameField);
+            base.CopyProperties(field);
         }
 
         /// <summary>保存已更改的 Web 控件状态值</summary>
@@ -171,12 +171,12 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
             }
             // Saved state is always a Pair: First holds the base state, Second holds the parameter
             // state.
-            Pair baseState = (Pair)savedState;
-            base.LoadViewState(baseState.First);
+            Pair pair = (Pair)savedState;
+            base.LoadViewState(pair.First);
             // The property getter is used here rather than the field, so the collection is created
             // if it is missing before state is loaded.
-            if (baseState.Second != null) {
-                ((IStateManager)NavigateParameters).LoadViewState(baseState.Second);
+            if (pair.Second != null) {
+                ((IStateManager)NavigateParameters).LoadViewState(pair.Second);
             }
         }
 

@@ -5,7 +5,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
     using System.Web;
     using System.Web.UI;
     using System.Web.UI.WebControls;
-    using UIUtility = EvvaVik.ZalriNia.Framework.Web.ResourceUtility;
     using WebProperties = EvvaVik.ZalriNia.Framework.Web.Properties;
 
     /// <summary>

@@ -5,7 +5,6 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls {
     using System.Web.UI;
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
-    using Stylesheet = System.Web.UI.WebControls.Style;
 
     /// <summary>
     /// メニューのオブジェクトを支援するクラスです。

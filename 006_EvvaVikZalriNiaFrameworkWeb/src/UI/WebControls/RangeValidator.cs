@@ -241,10 +241,10 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 		/// </remarks>
 		protected virtual void BuildErrorMessage()
 		{
-			string errorMessage = ErrorMessageFormatString;
+			string format = ErrorMessageFormatString;
 			
 			// With no format string, ErrorMessage is left unchanged and the flag stays set.
-			if (string.IsNullOrEmpty(errorMessage))
+			if (string.IsNullOrEmpty(format))
 			{
 				return;
 			}
@@ -253,7 +253,7 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 			string currentMaximumValue = this.MaximumValue;
 			// For example the format "{0} must be between {1} and {2}" with name Age and bounds 1
 			// and 99 gives "Age must be between 1 and 99".
-			this.ErrorMessage = Utility.Format(errorMessage, this.ControlNameToValidate, currentMinimumValue, currentMaximumValue);
+			this.ErrorMessage = Utility.Format(format, this.ControlNameToValidate, currentMinimumValue, currentMaximumValue);
 			
 			// Cleared only after a successful build, so a failed format leaves the rebuild
 			// pending.

@@ -329,17 +329,17 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 		/// </remarks>
 		protected virtual void BuildErrorMessage()
 		{
-			string errorMessage = ErrorMessageFormatString;
+			string format = ErrorMessageFormatString;
 			
 			// With no format string, ErrorMessage is left unchanged and the flag stays set.
-			if (string.IsNullOrEmpty(errorMessage))
+			if (string.IsNullOrEmpty(format))
 			{
 				return;
 			}
 			
 			// For example the format "{0} is required" with the display name Email gives "Email is
 			// required".
-			this.ErrorMessage = Utility.Format(errorMessage, this.ControlNameToValidate);
+			this.ErrorMessage = Utility.Format(format, this.ControlNameToValidate);
 			
 			RequiresErrorMessage = false;
 		}
