@@ -94,7 +94,7 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 						if (infos[i].Index != index) {
 							break;
 						}
-						Logging.Csv.Warning(Diagnostics.LoggingTargets.Trace, 1401, Resources.Log_Csv_CsvBeanInfo_DuplicateIndex, index, type.FullName);
+						Logging.Csv.Warning(Diagnostics.LoggingTargets.Trace, Logging.CsvCsvBeanInfoDuplicateIndex, Resources.Log_Csv_CsvBeanInfo_DuplicateIndex, index, type.FullName);
 						duplicated = true;
 						break;
 					}

@@ -541,7 +541,7 @@ namespace EvvaVik.ZalriNia.Framework.Csv
                     var match = (isSub ? InnerDoubleQuotationRegex : OuterDoubleQuotationRegex).Match(line, index);
                     if (!match.Success)
                     {
-                        Logging.Csv.Warning(LoggingTargets.Trace, 1402, Resources.Log_Csv_CsvReader_CannotMatch, line, index);
+                        Logging.Csv.Warning(LoggingTargets.Trace, Logging.CsvCsvReaderCannotMatch, Resources.Log_Csv_CsvReader_CannotMatch, line, index);
                         line = null;
                         break; //while (true)
                     }

@@ -250,10 +250,10 @@ namespace EvvaVik.ZalriNia.Framework.Data {
 				if (!success && commitable) {
 					commitable = false;
 					if (Logging.Data.DebugEnabled()) {
-						Logging.Data.Information(LoggingTargets.Trace, 1161, Resources.Log_Data_DataModelManager_HasNotBeenCommittedWithStackTrace, manager.GetType().Name, new StackTrace(3, true).ToString().TrimEnd());
+						Logging.Data.Information(LoggingTargets.Trace, Logging.DataDataModelManagerCannotCommit, Resources.Log_Data_DataModelManager_HasNotBeenCommittedWithStackTrace, manager.GetType().Name, new StackTrace(3, true).ToString().TrimEnd());
 					}
 					else {
-						Logging.Data.Information(LoggingTargets.Trace, 1161, Resources.Log_Data_DataModelManager_HasNotBeenCommitted, manager.GetType().Name);
+						Logging.Data.Information(LoggingTargets.Trace, Logging.DataDataModelManagerCannotCommit, Resources.Log_Data_DataModelManager_HasNotBeenCommitted, manager.GetType().Name);
 					}
 				}
 				// Ignoring is sticky: one scope asking to ignore suppresses the commit for all of

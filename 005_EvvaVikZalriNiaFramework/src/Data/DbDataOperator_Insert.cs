@@ -166,7 +166,7 @@ namespace EvvaVik.ZalriNia.Framework.Data {
             throw new MissingDataException(tableInfo.IdentityFieldInfo.Name);
           }
 
-          Logging.Data.Debug(1171, Properties.Resources.Log_Data_DbTableManager_IdentityByInsert, lastId);
+          Logging.Data.Debug(Logging.DataDbDataOperatorIdentityByInsert, Properties.Resources.Log_Data_DbTableManager_IdentityByInsert, lastId);
           // Writes the generated key back into the bean so the caller sees the new identity value.
           tableInfo.IdentityFieldInfo.SetValue(bean, lastId, false);
           return;
@@ -198,7 +198,7 @@ namespace EvvaVik.ZalriNia.Framework.Data {
           throw new MissingDataException(tableInfo.IdentityFieldInfo.Name);
         }
 
-        Logging.Data.Debug(1171, Properties.Resources.Log_Data_DbTableManager_IdentityByInsert, lastId);
+        Logging.Data.Debug(Logging.DataDbDataOperatorIdentityByInsert, Properties.Resources.Log_Data_DbTableManager_IdentityByInsert, lastId);
         tableInfo.IdentityFieldInfo.SetValue(bean, lastId, false);
       }
       #endregion

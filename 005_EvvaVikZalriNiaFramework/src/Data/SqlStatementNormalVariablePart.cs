@@ -52,7 +52,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
             // rather than failing.
             if (writer.AppendVariable(Name, OneTimeExpansion, true) == SqlStatementAppendResult.NotFound)
             {
-                Logging.Data.Warning(LoggingTargets.Trace, 0x47F, Resources.Log_Data_SqlStatementNormalVariablePart_Warning, Name);
+                Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlStatementNormalVariablePartWarning, Resources.Log_Data_SqlStatementNormalVariablePart_Warning, Name);
             }
         }
 

@@ -26,7 +26,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
     {
       if (!builder.Exists(Name))
       {
-        Logging.Data.Warning(LoggingTargets.Trace, 1153, EvvaVik.ZalriNia.Framework.Properties.Resources.Log_Data_SqlStatementParameterVariablePart_Warning, Name);
+        Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlStatementParameterVariablePartWarning, EvvaVik.ZalriNia.Framework.Properties.Resources.Log_Data_SqlStatementParameterVariablePart_Warning, Name);
         return;
       }
       String rawOption = Option;
@@ -70,7 +70,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
         MatchCollection parameterNames = ParameterRegex.Matches(builder.Resolve(this.Name, this.OneTimeExpansion, false, true));
         if (parameterNames.Count == 0)
         {
-          Logging.Data.Warning(LoggingTargets.Trace, 1152, EvvaVik.ZalriNia.Framework.Properties.Resources.Log_Data_SqlStatementParameterVariablePart_ParameterNotFound, Name);
+          Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlStatementParameterVariablePartParameterNotFound, EvvaVik.ZalriNia.Framework.Properties.Resources.Log_Data_SqlStatementParameterVariablePart_ParameterNotFound, Name);
           return;
         }
         switches = new String[parameterNames.Count];
@@ -107,7 +107,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
       {
         if (writer.AppendVariable(Name, OneTimeExpansion, true) == SqlStatementAppendResult.NotFound)
         {
-          Logging.Data.Warning(LoggingTargets.Trace, 1151, EvvaVik.ZalriNia.Framework.Properties.Resources.Log_Data_SqlStatementNormalVariablePart_Warning, Name);
+          Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlStatementNormalVariablePartWarning, EvvaVik.ZalriNia.Framework.Properties.Resources.Log_Data_SqlStatementNormalVariablePart_Warning, Name);
         }
       }
       else if (!String.IsNullOrEmpty(alternative))

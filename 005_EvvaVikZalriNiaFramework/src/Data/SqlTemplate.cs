@@ -145,7 +145,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
         {
             // Build failures never escape from here, whatever throwOnError says. They are logged
             // and reported as false, and the change event is not raised.
-            Logging.Data.Debug(1121, Properties.Resources.Log_Data_SqlTemplate_BeginLoad, Path);
+            Logging.Data.Debug(Logging.DataSqlTemplateBeginLoad, Properties.Resources.Log_Data_SqlTemplate_BeginLoad, Path);
 
             try
             {
@@ -155,23 +155,23 @@ namespace EvvaVik.ZalriNia.Framework.Data
                 }
                 catch (FileFormatException e)
                 {
-                    Logging.Data.Warning(LoggingTargets.Trace, 1126, Properties.Resources.Log_Data_SqlTemplate_CatchFileFormatException, this.Path, e.GetType().FullName, e.Message);
+                    Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlTemplateCatchFileFormatException, Properties.Resources.Log_Data_SqlTemplate_CatchFileFormatException, this.Path, e.GetType().FullName, e.Message);
                     return false;
                 }
                 catch (IOException e)
                 {
-                    Logging.Data.Warning(LoggingTargets.Trace, 1127, Properties.Resources.Log_Data_SqlTemplate_CatchIOException, this.Path, e.GetType().FullName, e.Message);
+                    Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlTemplateCatchIOException, Properties.Resources.Log_Data_SqlTemplate_CatchIOException, this.Path, e.GetType().FullName, e.Message);
                     return false;
                 }
                 catch (Exception e)
                 {
-                    Logging.Data.Warning(LoggingTargets.Trace, 1125, Properties.Resources.Log_Data_SqlTemplate_CatchException, this.Path, e.GetType().FullName, e);
+                    Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlTemplateCatchException, Properties.Resources.Log_Data_SqlTemplate_CatchException, this.Path, e.GetType().FullName, e);
                     return false;
                 }
             }
             finally
             {
-                Logging.Data.Debug(1122, Properties.Resources.Log_Data_SqlTemplate_EndLoad, Path);
+                Logging.Data.Debug(Logging.DataSqlTemplateEndLoad, Properties.Resources.Log_Data_SqlTemplate_EndLoad, Path);
             }
 
             // Reached only when Build succeeded. When called through EnsureLoad, the writer lock
@@ -353,7 +353,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
             finally
             {
                 // Logged even when unsubscribing or disposing the blocks throws.
-                Logging.Data.Debug(1123, Properties.Resources.Log_Data_SqlTemplate_Disposed, Path);
+                Logging.Data.Debug(Logging.DataSqlTemplateDisposed, Properties.Resources.Log_Data_SqlTemplate_Disposed, Path);
             }
         }
 

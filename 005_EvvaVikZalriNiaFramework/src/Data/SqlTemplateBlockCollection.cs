@@ -193,7 +193,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
                 this.statementBlockMap = statementBlockMap;
             }
 
-            Logging.Data.Debug(1124, Resources.Log_Data_SqlTemplateBlockCollection_Rebuild, this.path);
+            Logging.Data.Debug(Logging.DataSqlTemplateBlockCollectionRebuild, Resources.Log_Data_SqlTemplateBlockCollection_Rebuild, this.path);
         }
 
         #region Explicit Implementations

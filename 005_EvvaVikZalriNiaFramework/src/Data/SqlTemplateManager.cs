@@ -209,11 +209,11 @@ namespace EvvaVik.ZalriNia.Framework.Data
                 {
                     Templates.Add(path, template);
 
-                    Logging.Data.Debug(1131, Resources.Log_Data_SqlTemplateManager_Add, path);
+                    Logging.Data.Debug(Logging.DataSqlTemplateManagerAdd, Resources.Log_Data_SqlTemplateManager_Add, path);
                 }
                 else
                 {
-                    Logging.Data.Warning(LoggingTargets.Trace, 1132, Resources.Log_Data_SqlTemplateManager_NotSamePath, template.Path, path);
+                    Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlTemplateManagerNotSamePath, Resources.Log_Data_SqlTemplateManager_NotSamePath, template.Path, path);
                 }
 
                 return template;

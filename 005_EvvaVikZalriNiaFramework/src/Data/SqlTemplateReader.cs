@@ -273,7 +273,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
                 }
                 catch (FileFormatException ex)
                 {
-                    Logging.Data.Error(LoggingTargets.Trace, 0x476, ex.Message);
+                    Logging.Data.Error(LoggingTargets.Trace, Logging.DataSqlTemplateReaderFileFormatException, ex.Message);
                     continue;
                 }
             }
@@ -399,7 +399,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
                             else
                             {
                                 // = が無い場合はKeyが無いままで残っている文字全てを対象とするように調整
-                                Logging.Data.Warning(LoggingTargets.Trace, 0x475,
+                                Logging.Data.Warning(LoggingTargets.Trace, Logging.DataSqlTemplateReaderEqualNotFound,
                                     Resources.Log_Data_SqlTemplateReader_EqualNotFound, path, lineNumber);
                                 property = new TextFileString(line.TrimEnd(), lineNumber, 1);
                                 index = length;
@@ -643,7 +643,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
             }
             reader.Dispose();
             stream.Reset(MarkTarget.Read);
-            Logging.Data.Debug(0x478, Resources.Log_Data_SqlTemplateReader_ResetEncoding, path, result.WebName);
+            Logging.Data.Debug(Logging.DataSqlTemplateReaderResetEncoding, Resources.Log_Data_SqlTemplateReader_ResetEncoding, path, result.WebName);
             reader = new StreamReader(stream, result, false); // 最初の StreamReader のコンストラクタで detectEncodingFromByteOrderMarks 引数に true を指定しているので、ここではダミー引数
             // Reading restarts at the mark, so the lookahead is dropped and numbering begins again
             // at 1 on the next read.
@@ -657,7 +657,7 @@ namespace EvvaVik.ZalriNia.Framework.Data
         /// <param name="includePath">参照先のパス</param>
         private void Include(string includePath)
         {
-            Logging.Data.Debug(0x477, Resources.Log_Data_SqlTemplateReader_Include, includePath);
+            Logging.Data.Debug(Logging.DataSqlTemplateReaderInclude, Resources.Log_Data_SqlTemplateReader_Include, includePath);
             SqlTemplate sqlTemplate = resolver(includePath);
             // A null result is an error, not a skipped include.
             if (sqlTemplate == null)

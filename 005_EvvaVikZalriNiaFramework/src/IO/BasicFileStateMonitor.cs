@@ -88,7 +88,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
                 Justification = "OK.")]
             internal MonitoredFolder(BasicFileStateMonitor monitor, string folder)
             {
-                Logging.IO.Debug(1301, Current.Log_IO_BasicFileStateMonitor_CreateFileSystemWatcher, folder);
+                Logging.IO.Debug(Logging.IOBasicFileStateMonitorCreateFileSystemWatcher, Current.Log_IO_BasicFileStateMonitor_CreateFileSystemWatcher, folder);
 
                 this.monitor = monitor;
                 // The watcher covers every file in the folder, and events are then filtered by
@@ -110,7 +110,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
                 Justification = "OK, Safe FileSystemWatcher.Dispose().")]
             public void Dispose()
             {
-                Logging.IO.Debug(1302, Current.Log_IO_BasicFileStateMonitor_DisposeFileSystemWatcher, watcher.Path);
+                Logging.IO.Debug(Logging.IOBasicFileStateMonitorDisposeFileSystemWatcher, Current.Log_IO_BasicFileStateMonitor_DisposeFileSystemWatcher, watcher.Path);
                 watcher.Dispose();
             }
 

@@ -44,7 +44,7 @@ namespace EvvaVik.ZalriNia.Framework.IO {
         /// <param name="callback">Callback that will be raised on not-null path state change.</param>
         [SecurityPermission(SecurityAction.LinkDemand, Unrestricted = true)]
         public void Register(string path, MonitoredFileCallback callback) {
-            Logging.IO.Debug(1303, Resources.Log_IO_FileStateMonitor_Register, path, callback.Method.ReflectedType.FullName, callback.Method.Name);
+            Logging.IO.Debug(Logging.IOFileStateMonitorRegister, Resources.Log_IO_FileStateMonitor_Register, path, callback.Method.ReflectedType.FullName, callback.Method.Name);
             
             IList<MonitoredFileCallback> registeredCallback;
             bool callbacksExist;
@@ -81,7 +81,7 @@ namespace EvvaVik.ZalriNia.Framework.IO {
         /// <param name="path">Path that is being monitored.</param>
         /// <param name="callback">State change callback.</param>
         public void Unregister(string path, MonitoredFileCallback callback) {
-            Logging.IO.Debug(1304, Resources.Log_IO_FileStateMonitor_Unregister, path, callback.Method.ReflectedType.FullName, callback.Method.Name);
+            Logging.IO.Debug(Logging.IOFileStateMonitorUnregister, Resources.Log_IO_FileStateMonitor_Unregister, path, callback.Method.ReflectedType.FullName, callback.Method.Name);
 
             IList<MonitoredFileCallback> registeredCallback;
             using (IDisposable writeLock = syncRoot.AcquireWriterLock()) {    //  Lock for writing.
@@ -114,7 +114,7 @@ namespace EvvaVik.ZalriNia.Framework.IO {
         /// <param name="path">Path that has been monitored.</param>
         /// <param name="state">File state of monitored path to be raised as callback parameter.</param>
         protected void Notify(string path, MonitoredFileState state) {
-            Logging.IO.Debug(1305, Resources.Log_IO_FileStateMonitor_Notify, path, state);
+            Logging.IO.Debug(Logging.IOFileStateMonitorNotify, Resources.Log_IO_FileStateMonitor_Notify, path, state);
             
             if (path == null) throw new ArgumentNullException("path");
             // Zero and Unregistered are rejected here; Unregistered comes only from Unregister.
@@ -128,7 +128,7 @@ namespace EvvaVik.ZalriNia.Framework.IO {
             using (IDisposable readLock = syncRoot.AcquireReaderLock()) {    //  Lock for reading.
                 if (registeredCallbacks.TryGetValue(path, out registeredCallback)) {
                     foreach (MonitoredFileCallback monitoredFileCallback in registeredCallback) {
-                        Logging.IO.Debug(1306, Resources.Log_IO_FileStateMonitor_Callback, path, state, monitoredFileCallback.Method.ReflectedType.FullName, monitoredFileCallback.Method.Name);
+                        Logging.IO.Debug(Logging.IOFileStateMonitorCallback, Resources.Log_IO_FileStateMonitor_Callback, path, state, monitoredFileCallback.Method.ReflectedType.FullName, monitoredFileCallback.Method.Name);
                         monitoredFileCallback.BeginInvoke(path, state, null, null);
                     }
                 }

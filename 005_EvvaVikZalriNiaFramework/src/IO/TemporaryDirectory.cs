@@ -153,7 +153,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
                     {
                         Logging.IO.Warning(
                             LoggingTargets.Trace,
-                            1311,
+                            Logging.IOTemporaryDirectoryCannotDispose,
                             Resources.Log_IO_TemporaryDirectory_CannotDispose,
                             this.path,
                             exception.GetType().Name,

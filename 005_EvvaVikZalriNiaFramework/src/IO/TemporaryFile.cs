@@ -129,7 +129,7 @@ namespace EvvaVik.ZalriNia.Framework.IO {
 						File.Delete( this.path );
 					}
 					catch ( Exception ex ) {
-						Logging.IO.Warning( LoggingTargets.Trace, 0x520, Resources.Log_IO_TemporaryFile_CannotDispose, this.path, ex.GetType().Name, ex.Message, ex.StackTrace );
+						Logging.IO.Warning( LoggingTargets.Trace, Logging.IOTemporaryFileCannotDispose, Resources.Log_IO_TemporaryFile_CannotDispose, this.path, ex.GetType().Name, ex.Message, ex.StackTrace );
 					}
 				}
 

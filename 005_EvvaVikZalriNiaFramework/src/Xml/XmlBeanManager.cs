@@ -558,7 +558,7 @@ namespace EvvaVik.ZalriNia.Framework.Xml
             else
             {
                 // warn log
-                Logging.Xml.Warning(LoggingTargets.Trace, 1512, e.Message);
+                Logging.Xml.Warning(LoggingTargets.Trace, Logging.XmlXmlBeanManagerValidationWarningEvent, e.Message);
             }
         }
     }

@@ -536,14 +536,14 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
                 if (DataManager.DiagnosticMode)
                 {
                     Logging.Data.Warning(LoggingTargets.Trace,
-                        1102,
+                        Logging.DataCommonCommonDbConnectionCannotOpenWithDetail,
                         Resources.Log_Data_CommonDbConnection_CannotOpenWithDetail,
                         this.ConnectionSetting.Name, err.Message, RemovePassword(this.ConnectionSetting.ConnectionString));
                 }
                 else
                 {
                     Logging.Data.Warning(LoggingTargets.Trace,
-                        1101,
+                        Logging.DataCommonCommonDbConnectionCannotOpen,
                         Resources.Log_Data_CommonDbConnection_CannotOpen,
                         this.ConnectionSetting.Name, err.Message);
                 }

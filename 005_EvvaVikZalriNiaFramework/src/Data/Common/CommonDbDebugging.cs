@@ -57,7 +57,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common {
             }
             builder.Append(Resources.Log_Data_CommonDbDebugging_CommandTraceTimeKey, time);
 
-            Logging.Data.Debug(1113, builder.ToString());
+            Logging.Data.Debug(Logging.DataCommonDbDebuggingLogTimeSpan, builder.ToString());
         }
 
         public static IDictionary<string, string> GetParameterLiterals(ICommonDbUtility utility, ICommonDbCommand command) {
@@ -80,11 +80,11 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common {
             // otherwise the raw command text with its placeholders is logged.
             builder.Append(Resources.Log_Data_CommonDbDebugging_CommandTextKey, ExpandParameter ? utility.GetSqlStatement(command) : command.CommandText);
 
-            Logging.Data.Debug(1111, builder.ToString());
+            Logging.Data.Debug(Logging.DataCommonDbDebuggingLogCommand, builder.ToString());
         }
 
         private static void LogException(Exception ex) {
-            Logging.Data.Warning(LoggingTargets.Trace, 1112, Resources.Log_Data_CommonDbDebugging_ErrorOccurred, ex);
+            Logging.Data.Warning(LoggingTargets.Trace, Logging.DataCommonDbDebuggingLogException, Resources.Log_Data_CommonDbDebugging_ErrorOccurred, ex);
         }
 
         /// <summary>
