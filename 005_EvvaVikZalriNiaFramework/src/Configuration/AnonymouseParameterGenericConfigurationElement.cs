@@ -124,29 +124,29 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
                     }
                 }
 
-                ConfigurationPropertyCollection modifiedAdditionalParamters = null;
+                ConfigurationPropertyCollection modifiedAdditionalParameters = null;
 
                 if (removedPropertyNames != null) {
                     // Changes go to a clone, and the field is replaced in one step, so a reader
                     // never sees a half-edited collection.
-                    modifiedAdditionalParamters = this.CloneProperties();
+                    modifiedAdditionalParameters = this.CloneProperties();
 
                     foreach (var propertyName in removedPropertyNames) {
-                        modifiedAdditionalParamters.Remove(propertyName);
+                        modifiedAdditionalParameters.Remove(propertyName);
                     }
                 }
 
                 foreach (String propertyName in this.additionalParameters) {
                     var propertyValue = this.additionalParameters[propertyName];
-                    var currentPropertyValue = GetPropertyValueDirect(modifiedAdditionalParamters ?? this.properties, propertyName);
+                    var currentPropertyValue = GetPropertyValueDirect(modifiedAdditionalParameters ?? this.properties, propertyName);
                     // A null current value counts as changed, so a property that was just removed
                     // or is new gets written.
                     if ((currentPropertyValue == null) || (propertyValue != currentPropertyValue)) {
-                        if (modifiedAdditionalParamters == null) {
-                            modifiedAdditionalParamters = this.CloneProperties();
+                        if (modifiedAdditionalParameters == null) {
+                            modifiedAdditionalParameters = this.CloneProperties();
                         }
 
-                        SetPropertyValueDirect(modifiedAdditionalParamters, propertyName, propertyValue);
+                        SetPropertyValueDirect(modifiedAdditionalParameters, propertyName, propertyValue);
                     }
                 }
 
@@ -154,11 +154,11 @@ namespace EvvaVik.ZalriNia.Framework.Configuration {
                 // the updated properties.
                 this.additionalParameters = null;
 
-                if (modifiedAdditionalParamters == null) {
+                if (modifiedAdditionalParameters == null) {
                     modified = false;
                 }
                 else {
-                    this.properties = modifiedAdditionalParamters;
+                    this.properties = modifiedAdditionalParameters;
                     modified = true;
                 }
             }

@@ -341,11 +341,11 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 					}
 				} catch (ArgumentException ex) {
 					string message = string.Format(CultureInfo.CurrentCulture, Resources.CsvFormat_InvalidCsvDataFormat, value, columnInfo.MemberInfo.Name);
-					var x = new CsvFormatException(message, lineNumber.GetValueOrDefault(), 0, value != null ? value.ToString() : null, ex);
+					var formatException = new CsvFormatException(message, lineNumber.GetValueOrDefault(), 0, value != null ? value.ToString() : null, ex);
 					if (errorCallback == null) {
-						throw x;
+						throw formatException;
 					}
-					errorCallback(bean, columnInfo, index, value, x);
+					errorCallback(bean, columnInfo, index, value, formatException);
 				}
 			}
 			return index + 1;

@@ -207,8 +207,8 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 			if (beans == null)
 				return 0;
 			// The enumerator is disposed even when the sequence is empty.
-			using (var enunmerator = beans.GetEnumerator()) {
-				if (!enunmerator.MoveNext())
+			using (var enumerator = beans.GetEnumerator()) {
+				if (!enumerator.MoveNext())
 					return 0;
 				using (var beanWriter = new CsvBeanWriter<T>(writer, settings, true)) {
 					if (outputHeader) {
@@ -216,7 +216,7 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 					}
 					var count = 0;
 					do {
-						var bean = enunmerator.Current;
+						var bean = enumerator.Current;
 						// For value types the boxed comparison is never equal, so every element is
 						// written. Only null references become empty lines.
 						if (Object.ReferenceEquals(bean, default(T))) {
@@ -226,7 +226,7 @@ namespace EvvaVik.ZalriNia.Framework.Csv {
 						count++;
 						beanWriter.WriteColumns(bean);
 						beanWriter.WriteLine();
-					} while (enunmerator.MoveNext());
+					} while (enumerator.MoveNext());
 					return count;
 				}
 			}

@@ -500,41 +500,41 @@ namespace EvvaVik.ZalriNia.Framework.Data {
 
     private static string BuildWhereForAllFields<T>(DbTableInfo tableInfo, ICommonDbUtility utility, T bean, IDictionary<string, object> parameterValues, bool forChange) {
       StringBuilder whereClause = new StringBuilder();
-      foreach (DbFieldInfo primaryFieldInfo in tableInfo.FieldInfos) {
-        if (!primaryFieldInfo.CanRead) {
+      foreach (DbFieldInfo fieldInfo in tableInfo.FieldInfos) {
+        if (!fieldInfo.CanRead) {
           continue;
         }
 
         // For change operations, nested beans are excluded and only fields targeted for change on
         // T take part.
-        if (forChange && !(primaryFieldInfo.TableInfo == null && primaryFieldInfo.IsTargetForChange(typeof(T)))) {
+        if (forChange && !(fieldInfo.TableInfo == null && fieldInfo.IsTargetForChange(typeof(T)))) {
           continue;
         }
 
-        object newValue = primaryFieldInfo.GetValue(bean);
+        object newValue = fieldInfo.GetValue(bean);
 
         // Only fields holding a set value become conditions, so an example bean with nothing set
         // gives an empty WHERE text.
-        if (!primaryFieldInfo.IsEffective(newValue)) {
+        if (!fieldInfo.IsEffective(newValue)) {
           continue;
         }
 
-        if (primaryFieldInfo.IsDbDefault(newValue)) {
-          throw new ArgumentException(Utility.Format(Properties.Resources.Argument_DbTableManager_DbPrimaryFieldIsDefault, bean.GetType().FullName, primaryFieldInfo.MemberInfo.Name), "bean");
+        if (fieldInfo.IsDbDefault(newValue)) {
+          throw new ArgumentException(Utility.Format(Properties.Resources.Argument_DbTableManager_DbPrimaryFieldIsDefault, bean.GetType().FullName, fieldInfo.MemberInfo.Name), "bean");
         }
 
-        string parameterName = "C_" + utility.EscapeParameterName(primaryFieldInfo.Name);
+        string parameterName = "C_" + utility.EscapeParameterName(fieldInfo.Name);
 
         if (whereClause.Length > 0) {
           whereClause.Append(" AND ");
         }
 
         whereClause
-          .Append(utility.EscapeFieldName(primaryFieldInfo.Name))
+          .Append(utility.EscapeFieldName(fieldInfo.Name))
           .Append(" = ")
           .Append(utility.CreateParameterMarker(parameterName));
 
-        parameterValues.Add(parameterName, !primaryFieldInfo.IsDbNull(newValue) ? primaryFieldInfo.CorrectValue(newValue) : DBNull.Value);
+        parameterValues.Add(parameterName, !fieldInfo.IsDbNull(newValue) ? fieldInfo.CorrectValue(newValue) : DBNull.Value);
       }
       return whereClause.ToString();
     }

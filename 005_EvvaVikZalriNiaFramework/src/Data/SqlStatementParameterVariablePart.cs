@@ -87,23 +87,23 @@ namespace EvvaVik.ZalriNia.Framework.Data
       }
       SqlStatementParameterValueDictionary sqlStatementParameterValues =
           builder.SqlStatementBuildOption.SqlStatementParameterValues;
-      Object invoked;
-      Boolean parameterSetted = false;
-      foreach (String skip in switches)
+      Object parameterValue;
+      Boolean anyParameterSet = false;
+      foreach (String parameterName in switches)
       {
-        if (sqlStatementParameterValues.TryGetValue(skip, out invoked))
+        if (sqlStatementParameterValues.TryGetValue(parameterName, out parameterValue))
         {
           // Unless "+" was given, a null or DBNull value counts as not set.
-          if (!needValueCheck || (invoked != null && invoked != DBNull.Value))
+          if (!needValueCheck || (parameterValue != null && parameterValue != DBNull.Value))
           {
-            parameterSetted = true;
+            anyParameterSet = true;
             break;
           }
         }
       }
       // E.g. "!@a" writes the variable only when no listed parameter is set; otherwise the
       // alternative, if any, is written.
-      if (parameterSetted == requiredSet)
+      if (anyParameterSet == requiredSet)
       {
         if (writer.AppendVariable(Name, OneTimeExpansion, true) == SqlStatementAppendResult.NotFound)
         {

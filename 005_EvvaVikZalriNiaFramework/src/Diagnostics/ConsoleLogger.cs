@@ -34,12 +34,12 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
 		}
 
 		[SuppressMessage("Microsoft.Security", "CA2122:DoNotIndirectlyExposeMethodsWithLinkDemands", Justification = "OK, Safe.")]
-		public ConsoleLogger(ConsoleStreamTarget verboaseTarget, ConsoleStreamTarget informationTarget, ConsoleStreamTarget warningTarget, ConsoleStreamTarget errorTarget)
+		public ConsoleLogger(ConsoleStreamTarget verboseTarget, ConsoleStreamTarget informationTarget, ConsoleStreamTarget warningTarget, ConsoleStreamTarget errorTarget)
 		{
 			targets[(int)TraceEventType.Error] = errorTarget;
 			targets[(int)TraceEventType.Warning] = warningTarget;
 			targets[(int)TraceEventType.Information] = informationTarget;
-			targets[(int)TraceEventType.Verbose] = verboaseTarget;
+			targets[(int)TraceEventType.Verbose] = verboseTarget;
 
 			foregroundColors[(int)TraceEventType.Error] = ConsoleColor.Red;
 			foregroundColors[(int)TraceEventType.Warning] = ConsoleColor.Yellow;

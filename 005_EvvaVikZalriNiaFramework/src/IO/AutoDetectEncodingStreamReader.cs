@@ -608,11 +608,11 @@ namespace EvvaVik.ZalriNia.Framework.IO
         {
             int length = 0;
             int preambleLength;
-            int readedBytes;
+            int bytesRead;
             // Reads until the detection buffer is full or the stream ends, so a slow source delays
             // the first character until then.
-            while ((readedBytes = stream.Read(byteBuffer, length, byteBuffer.Length - length)) > 0)
-                length += readedBytes;
+            while ((bytesRead = stream.Read(byteBuffer, length, byteBuffer.Length - length)) > 0)
+                length += bytesRead;
 
             if (length == 0)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Current = EvvaVik.ZalriNia.Framework.Properties.Resources;
+using Resources = EvvaVik.ZalriNia.Framework.Properties.Resources;
 using System.Security.Permissions;
 using EvvaVik.ZalriNia.Framework.Threading;
 using System.Diagnostics.CodeAnalysis;
@@ -88,7 +88,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
                 Justification = "OK.")]
             internal MonitoredFolder(BasicFileStateMonitor monitor, string folder)
             {
-                Logging.IO.Debug(Logging.IOBasicFileStateMonitorCreateFileSystemWatcher, Current.Log_IO_BasicFileStateMonitor_CreateFileSystemWatcher, folder);
+                Logging.IO.Debug(Logging.IOBasicFileStateMonitorCreateFileSystemWatcher, Resources.Log_IO_BasicFileStateMonitor_CreateFileSystemWatcher, folder);
 
                 this.monitor = monitor;
                 // The watcher covers every file in the folder, and events are then filtered by
@@ -110,7 +110,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
                 Justification = "OK, Safe FileSystemWatcher.Dispose().")]
             public void Dispose()
             {
-                Logging.IO.Debug(Logging.IOBasicFileStateMonitorDisposeFileSystemWatcher, Current.Log_IO_BasicFileStateMonitor_DisposeFileSystemWatcher, watcher.Path);
+                Logging.IO.Debug(Logging.IOBasicFileStateMonitorDisposeFileSystemWatcher, Resources.Log_IO_BasicFileStateMonitor_DisposeFileSystemWatcher, watcher.Path);
                 watcher.Dispose();
             }
 

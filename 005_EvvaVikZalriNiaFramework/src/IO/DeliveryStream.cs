@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
-using F = EvvaVik.ZalriNia.Framework.Properties.Resources;
+using Resources = EvvaVik.ZalriNia.Framework.Properties.Resources;
 
 namespace EvvaVik.ZalriNia.Framework.IO
 {
@@ -112,7 +112,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
             // Shrinking is refused because readers may already be past the new end. Growing is
             // allowed and wakes readers.
             if ((value >= 0) && (value < this.Length))
-            { throw new NotSupportedException(F.NotSupported_DeliveryStream_CannotTruncate); }
+            { throw new NotSupportedException(Resources.NotSupported_DeliveryStream_CannotTruncate); }
 
             base.SetLength(value);
             this.length = value;
@@ -350,7 +350,7 @@ namespace EvvaVik.ZalriNia.Framework.IO
                     // Only a positive number of milliseconds or Timeout.Infinite (-1) is accepted;
                     // zero is rejected.
                     if (value <= 0 && value != Timeout.Infinite)
-                    { throw new ArgumentOutOfRangeException("value", value, F.ArgumentOutOfRange_NeedNonNegOrNegative1); }
+                    { throw new ArgumentOutOfRangeException("value", value, Resources.ArgumentOutOfRange_NeedNonNegOrNegative1); }
                     this.readTimeout = value;
                 }
             }

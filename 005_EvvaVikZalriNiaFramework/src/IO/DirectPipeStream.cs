@@ -21,8 +21,8 @@ namespace EvvaVik.ZalriNia.Framework.IO
         private readonly ManualResetEvent emptyEvent = new ManualResetEvent(false);
         private readonly object syncRoot = new object();
 
-        private int readTimeout = -1;
-        private int writeTimeout = -1;
+        private int readTimeout = Timeout.Infinite;
+        private int writeTimeout = Timeout.Infinite;
 
         /// <summary>
         /// The writer's own array. currentOffset and currentCount mark the part not yet read.

@@ -72,10 +72,10 @@ namespace EvvaVik.ZalriNia.Framework.IO
                 return;
             }
 
-            var adesr = reader as AutoDetectEncodingStreamReader;
-            if (adesr != null)
+            var autoDetectReader = reader as AutoDetectEncodingStreamReader;
+            if (autoDetectReader != null)
             {
-                this.peekCheck = () => !adesr.EndOfStream;
+                this.peekCheck = () => !autoDetectReader.EndOfStream;
                 return;
             }
 

@@ -79,24 +79,24 @@ namespace EvvaVik.ZalriNia.Framework.IO {
 					break;
 				}
 
-				var f = builder.ToString();
+				var tempPath = builder.ToString();
 
 				// GetTempFileName always produces the default extension, so only other extensions
 				// need a rename.
 				if ( extension != DefaultExtension ) {
-					var f2 = System.IO.Path.ChangeExtension( f, extension );
+					var renamedPath = System.IO.Path.ChangeExtension( tempPath, extension );
 
 					try {
-						File.Move( f, f2 );
+						File.Move( tempPath, renamedPath );
 					}
 					catch ( IOException ) {
 						continue;
 					}
 
-					f = f2;
+					tempPath = renamedPath;
 				}
 
-				this.path = f;
+				this.path = tempPath;
 				break;
 			}
 		}

@@ -102,11 +102,11 @@ namespace EvvaVik.ZalriNia.Framework.Json
 		public virtual void Save(JsonWriter jsonWriter, object bean)
 		{
 			jsonWriter.WriteBeginObjectLiteral();
-			foreach (var propertyInfo in this.memberInfos.Values)
+			foreach (var memberInfo in this.memberInfos.Values)
 			{
 				// Every member writes through the same writer inside one object literal; an
 				// exception from any member leaves the object unclosed.
-				propertyInfo.Save(jsonWriter, bean);
+				memberInfo.Save(jsonWriter, bean);
 			}
 			jsonWriter.WriteEndObjectLiteral();
 		}

@@ -614,7 +614,7 @@ namespace EvvaVik.ZalriNia.Framework.Threading
 				UserWorkItem item;
 				// This waits without a limit. Disposing the queue is the only way the thread
 				// leaves Run.
-				var result = this.queue.Get(-1, out item);
+				var result = this.queue.Get(Timeout.Infinite, out item);
 				if (result == EventQueueResult.Disposed)
 				{
 					return false;
