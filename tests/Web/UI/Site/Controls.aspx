@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="EvvaVik.ZalriNia.Framework.Tests.Web.UI.ControlsPage" ValidateRequest="false" UICulture="en-US" %>
 <%@ Register TagPrefix="zu" Namespace="EvvaVik.ZalriNia.Framework.Web.UI" Assembly="EvvaVik.ZalriNia.Framework.Web" %>
-<%-- Job 7: form controls, parameters, validators, setters, TinyMCE and the configured-default wrappers. --%>
+<%-- Form controls, parameters, validators, setters, TinyMCE and the configured-default wrappers. --%>
 <script runat="server">
     protected void Page_Load(object sender, EventArgs e) {
         Session["s"] = "session";

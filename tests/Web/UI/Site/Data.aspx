@@ -3,7 +3,7 @@
 <%@ Import Namespace="EvvaVik.ZalriNia.Framework.Web" %>
 <%@ Import Namespace="EvvaVik.ZalriNia.Framework.Web.UI" %>
 <%@ Import Namespace="EvvaVik.ZalriNia.Framework.Web.UI.WebControls" %>
-<%-- Job 8: CommonDbDataSource over the Item table of App_Data/Items.st. --%>
+<%-- CommonDbDataSource over the Item table of App_Data/Items.st. --%>
 <script runat="server">
     [ParameterMember, ViewStateMember] public string mode;
 

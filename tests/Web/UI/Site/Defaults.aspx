@@ -1,5 +1,5 @@
 <%@ Page Language="C#" Inherits="EvvaVik.ZalriNia.Framework.Web.UI.Page" %>
-<%-- Job 4: defaults per control type from the site's evvavik.zalrinia/web controls. --%>
+<%-- Defaults per control type from the site's evvavik.zalrinia/web controls. --%>
 <html><head runat="server"><title>defaults</title></head>
 <body><form id="f" runat="server">
 <zn:Panel ID="Configured" runat="server">a</zn:Panel>

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="EvvaVik.ZalriNia.Framework.Web.UI.Page" %>
 <%@ Import Namespace="System.Data" %>
-<%-- Job 7: grid fields, the dialog opener, the repeater and the spin boxes. --%>
+<%-- Grid fields, the dialog opener, the repeater and the spin boxes. --%>
 <script runat="server">
     protected void Page_Load(object sender, EventArgs e) {
         if (IsPostBack)

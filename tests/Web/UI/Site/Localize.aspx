@@ -1,5 +1,5 @@
 <%@ Page Language="C#" Inherits="EvvaVik.ZalriNia.Framework.Web.UI.Page" %>
-<%-- Job 3: Localize and LocalizedMessage with local and global resources. --%>
+<%-- Localize and LocalizedMessage with local and global resources. --%>
 <script runat="server">
     protected void Page_Load(object sender, EventArgs e) {
         DataBind();

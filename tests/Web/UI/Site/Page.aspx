@@ -4,7 +4,7 @@
 <%@ Import Namespace="EvvaVik.ZalriNia.Framework.Validator" %>
 <%@ Import Namespace="EvvaVik.ZalriNia.Framework.Web" %>
 <%@ Import Namespace="EvvaVik.ZalriNia.Framework.Web.UI" %>
-<%-- Job 1 and 2: members set from the request and the configuration, 400 and 403, view state, local resources, trace. --%>
+<%-- Members set from the request and the configuration, 400 and 403, view state, local resources, trace. --%>
 <script runat="server">
     [ParameterMember("n", IsRequired = true)] public int Number;
     [ParameterMember] public string[] tag;

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="EvvaVik.ZalriNia.Framework.Web.UI.Page" %>
 <%@ Import Namespace="EvvaVik.ZalriNia.Framework.Web.UI" %>
-<%-- Job 5: scripts and styles registered through ClientScriptUtility and StyleUtility. --%>
+<%-- Scripts and styles registered through ClientScriptUtility and StyleUtility. --%>
 <script runat="server">
     protected void Page_Load(object sender, EventArgs e) {
         StyleUtility.RegisterClientStyleBlock(this, null, ".late { }", false);
