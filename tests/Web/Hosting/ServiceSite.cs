@@ -12,7 +12,7 @@ using EvvaVik.ZalriNia.Framework.Web.Services.Implement;
 
 namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
 {
-    // The part-004 site as part 003's WebApplicationEnvironment deploys it: a Web.config, the
+    // The web-service site as the test helpers' WebApplicationEnvironment deploys it: a Web.config, the
     // site's Service.jsvc and, in Bin, the site's and the framework's assemblies.
     internal static class ServiceSite
     {

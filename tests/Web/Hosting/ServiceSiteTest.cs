@@ -13,8 +13,8 @@ using NUnit.Framework;
 
 namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
 {
-    // The part-004 site with the test additions (Resources/Web/Hosting: Web.config, Test.jsvc),
-    // hosted in memory by part 003's InMemoryWebServer.
+    // The web-service site with the test additions (Resources/Web/Hosting: Web.config, Test.jsvc),
+    // hosted in memory by the test helpers' InMemoryWebServer.
     [TestFixture]
     public class ServiceSiteTest
     {

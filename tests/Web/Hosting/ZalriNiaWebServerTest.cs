@@ -14,7 +14,7 @@ using NUnit.Framework;
 
 namespace EvvaVik.ZalriNia.Framework.Tests.Web.Hosting
 {
-    // The part-004 site, unchanged, served over sockets by part 003's ZalriNiaWebServer: a
+    // The web-service site, unchanged, served over sockets by the test helpers' ZalriNiaWebServer: a
     // WebApplicationServer with a WebApplicationHost at the deploy path of the test settings.
     [TestFixture]
     public class ZalriNiaWebServerTest

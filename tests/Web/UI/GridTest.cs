@@ -9,7 +9,7 @@ using OpenQA.Selenium;
 namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
 {
     // Grid.aspx of the test site: grid fields, a dialog, repeaters and spin boxes; its scripts
-    // run in headless Chromium through part 003's SeleniumWebDriverManager.
+    // run in headless Chromium through the test helpers' SeleniumWebDriverManager.
     [TestFixture]
     public class GridTest
     {

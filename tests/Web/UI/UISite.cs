@@ -18,7 +18,7 @@ using NUnit.Framework;
 
 namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
 {
-    // The test site of the UI tests (Web/UI/Site), deployed once for all of them by part 003's
+    // The test site of the UI tests (Web/UI/Site), deployed once for all of them by the test helpers'
     // WebApplicationEnvironment: its pages, in Bin the framework, this assembly (the site's helper
     // types) and SQLite, in lib/ jQuery, jQuery UI and TinyMCE from the npm registry. Requests go
     // to an InMemoryWebServer; the browser tests reach the same host through a WebApplicationServer.
