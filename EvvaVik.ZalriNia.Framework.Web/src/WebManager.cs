@@ -70,7 +70,7 @@ namespace EvvaVik.ZalriNia.Framework.Web
         {
             // A missing configuration section yields a default WebSection, so Configuration is
             // never null.
-            return ConfigurationLoader.GetSection<WebSection>("evvavik.zalrinia/web", false) ?? new WebSection();
+            return ConfigurationLoader.GetSection<WebSection>(WebSection.SectionName, false) ?? new WebSection();
         }
     }
 }

@@ -49,11 +49,11 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
 
         static readonly IScriptEntry JQueryBgiframeEntry = new ScriptIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQueryBgiframe", () => WebManager.Configuration.ExternalResource.JQueryBgiframeScriptUrl);
 
-        static readonly IScriptEntry JQuerySpineditEntry = new ScriptResourceEntry("EvvaVik.ZalriNia.Framework.Web.Resources.Script.UISpinedit.js");
+        static readonly IScriptEntry JQuerySpineditEntry = new ScriptResourceEntry(SpineditResourceName);
 
-        static readonly IScriptEntry JQueryIFrameDialogEntry = new ScriptResourceEntry("EvvaVik.ZalriNia.Framework.Web.Resources.Script.UIIFrameDialog.js");
+        static readonly IScriptEntry JQueryIFrameDialogEntry = new ScriptResourceEntry(InlineFrameDialogResourceName);
 
-        static readonly IScriptEntry JQueryConfirmEntry = new ScriptResourceEntry("EvvaVik.ZalriNia.Framework.Web.Resources.Script.UIConfirm.js");
+        static readonly IScriptEntry JQueryConfirmEntry = new ScriptResourceEntry(ConfirmResourceName);
 
         internal const string SpineditResourceName = "EvvaVik.ZalriNia.Framework.Web.Resources.Script.UISpinedit.js";
 

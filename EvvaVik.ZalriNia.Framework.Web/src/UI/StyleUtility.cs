@@ -33,15 +33,15 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI
         /// </summary>
         static readonly IStyleEntry JQueryUIEntry = new StyleIncludeEntry("EvvaVik.ZalriNia.Framework.Web.UI.JQueryUI", () => WebManager.Configuration.ExternalResource.JQueryUIStyleUrl);
 
-        static readonly IStyleEntry JQuerySpineditEntry = new StyleResourceEntry("EvvaVik.ZalriNia.Framework.Web.Resources.Style.UISpinedit.css");
+        static readonly IStyleEntry JQuerySpineditEntry = new StyleResourceEntry(SpineditResourceName);
 
-        static readonly IStyleEntry JQueryConfirmEntry = new StyleResourceEntry("EvvaVik.ZalriNia.Framework.Web.Resources.Style.UIConfirm.css");
+        static readonly IStyleEntry JQueryConfirmEntry = new StyleResourceEntry(ConfirmResourceName);
 
         /// <summary>
         /// The doubled braces are literal CSS braces; {0} is replaced with the image's web resource
         /// URL when it is registered.
         /// </summary>
-        static readonly IStyleEntry JQueryConfirmImageEntry = new ImageStyleBlockEntry(".ui-confirm .ui-confirm-icon {{ background: url({0}) 50% 50% no-repeat; }}", "EvvaVik.ZalriNia.Framework.Web.Resources.Image.UIConfirm.gif");
+        static readonly IStyleEntry JQueryConfirmImageEntry = new ImageStyleBlockEntry(".ui-confirm .ui-confirm-icon {{ background: url({0}) 50% 50% no-repeat; }}", ImageUtility.ConfirmIconResourceName);
 
         internal const string SpineditResourceName = "EvvaVik.ZalriNia.Framework.Web.Resources.Style.UISpinedit.css";
 
