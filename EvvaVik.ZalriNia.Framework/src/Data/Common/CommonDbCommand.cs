@@ -92,8 +92,8 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
 
 				this.connection = value;
 
-				// A null value throws here, after the field has already been changed.
-				this.command.Connection = value.NativeDbConnection;
+				// A null value clears the native command's connection as well.
+				this.command.Connection = value != null ? value.NativeDbConnection : null;
 
 				// The built text depends on connection settings such as Zone and StatementOption,
 				// so it must be rebuilt for a new connection.
