@@ -186,12 +186,12 @@ namespace EvvaVik.ZalriNia.Framework.Data {
       #region 書き込んだ値を取得する（つづき）
       // MULTI_STATEMENT非対応
       // 後から、シーケンシャルな値を取得するステートメントで値を取得する
-      SqlStatementOption option2 = new SqlStatementOption {
+      SqlStatementOption sequenceValueOption = new SqlStatementOption {
         { "GetSeqVal_Statement", utility.GetCurrentSequenceValueAfterInsert(tableInfo.SequenceName, schemaName) },
       };
       // Runs in the same transaction right after the INSERT, so the current sequence value read is
       // the one just used.
-      using (ICommonDbCommand command = transaction.CreateCommand(Template, "GetSeqVal", option2)) {
+      using (ICommonDbCommand command = transaction.CreateCommand(Template, "GetSeqVal", sequenceValueOption)) {
         object lastId = command.ExecuteScalar();
         if (lastId == null) {
           // 通常は発生しないが、STANDBYの場合とINSERT文から最終値を取得できない場合発生する

@@ -110,9 +110,9 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
             {
                 if (excludeList != null)
                 {
-                    foreach (Range range1 in excludeList)
+                    foreach (Range excludeRange in excludeList)
                     {
-                        if (range1.Contains(id))
+                        if (excludeRange.Contains(id))
                             return false;
                     }
                 }
@@ -122,15 +122,15 @@ namespace EvvaVik.ZalriNia.Framework.Diagnostics
 
             // When include entries exist, an id must fall in at least one of them and in none of
             // the exclude ranges; exclusion wins over inclusion.
-            foreach (Range range2 in includeList)
+            foreach (Range includeRange in includeList)
             {
-                if (range2.Contains(id))
+                if (includeRange.Contains(id))
                 {
                     if (excludeList != null)
                     {
-                        foreach (Range range1 in excludeList)
+                        foreach (Range excludeRange in excludeList)
                         {
-                            if (range1.Contains(id))
+                            if (excludeRange.Contains(id))
                                 return false;
                         }
                     }

@@ -281,8 +281,8 @@ namespace EvvaVik.ZalriNia.Framework.IO {
                 maxIndex--;
             }
 
-            string string2 = this.value.Substring(position.Offset, maxIndex);
-            MatchCollection newlinePositions = NewLineRegex.Matches(string2);
+            string scannedText = this.value.Substring(position.Offset, maxIndex);
+            MatchCollection newlinePositions = NewLineRegex.Matches(scannedText);
             if (newlinePositions.Count == 0) {
                 lineNumber = position.Position.LineNumber;
                 columnNumber = position.Position.ColumnNumber + (index - position.Offset);

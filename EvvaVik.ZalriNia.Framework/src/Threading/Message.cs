@@ -69,17 +69,17 @@ namespace EvvaVik.ZalriNia.Framework.Threading
         /// <para>使用中的訊息將防止標記為已刪除。</para></remarks>
         internal bool MarkUsed()
         {
-            int num = Environment.TickCount;
+            int tickCount = Environment.TickCount;
             // Zero is the "unmarked" value tested by CompareExchange, so a tick count that wraps
             // to exactly 0 is stored as -1 to still count as marked.
-            if (num == 0)
+            if (tickCount == 0)
             {
-                num = -1;
+                tickCount = -1;
             }
 
             // Only the first caller since the tick was zero wins; nothing shown resets markedTick,
             // so later calls return false.
-            return Interlocked.CompareExchange(ref this.markedTick, num, 0) == 0;
+            return Interlocked.CompareExchange(ref this.markedTick, tickCount, 0) == 0;
         }
 
         /// <summary>

@@ -773,14 +773,14 @@ namespace EvvaVik.ZalriNia.Framework.Threading
             // TotalMilliseconds is truncated toward zero, so 1.9 ms becomes 1 and -0.5 ms becomes
             // 0; only -1 (infinite) and 0 through int.MaxValue pass, matching what TryEnter*Lock
             // accepts.
-            long num = (long)value.TotalMilliseconds;
+            long milliseconds = (long)value.TotalMilliseconds;
             // A TimeSpan of -2 ms or 25 days (about 2,160,000,000 ms, above int.MaxValue) is
             // rejected here, at construction, rather than later on the first acquire.
-            if (num < -1L || num > int.MaxValue)
+            if (milliseconds < -1L || milliseconds > int.MaxValue)
             {
                 throw new ArgumentOutOfRangeException(paramName, Resources.ArgumentOutOfRange_NeedNonNegOrNegative1);
             }
-            return (int)num;
+            return (int)milliseconds;
         }
 
         /// <summary>
