@@ -52,12 +52,6 @@ namespace EvvaVik.ZalriNia.Framework.Build {
         private string options;
 
         /// <summary>
-        /// Gets jslint4java standard error text of the current run.
-        /// </summary>
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string standardErrorText;
-
-        /// <summary>
         /// Initializes a new instance of the <see cref="JSLint4Java" /> class.
         /// </summary>
         public JSLint4Java() {
@@ -192,7 +186,8 @@ namespace EvvaVik.ZalriNia.Framework.Build {
                 using (StreamWriter outputWriter = outputStream != null ? new StreamWriter(outputStream, Encoding.UTF8) : null) {
                     using (Process process = Process.Start(info)) {
                         // Stderr is collected on a separate thread while stdout is drained, and both before WaitForExit.
-                        Thread errorThread = new Thread(delegate() { this.standardErrorText = process.StandardError.ReadToEnd(); });
+                        string errorText = null;
+                        Thread errorThread = new Thread(delegate() { errorText = process.StandardError.ReadToEnd(); });
                         errorThread.Start();
                         bool outputCompleted = this.ReadAllFromStandardOutput(process, outputWriter, ref hasError);
                         if (!outputCompleted) {
@@ -202,7 +197,7 @@ namespace EvvaVik.ZalriNia.Framework.Build {
                         if (!outputCompleted) {
                             return false;
                         }
-                        if (!this.ReadAllFromStandardError(process, sourcePath, ref hasError)) {
+                        if (!this.ReadAllFromStandardError(errorText, sourcePath, ref hasError)) {
                             return false;
                         }
 
@@ -249,18 +244,18 @@ namespace EvvaVik.ZalriNia.Framework.Build {
         }
 
         /// <summary>
-        /// Reads a line of characters from jslint4java standard error stream.
+        /// Reads the lines of the jslint4java standard error text.
         /// </summary>
-        /// <param name="process">The jslint4java process.</param>
+        /// <param name="errorText">The standard error text of the jslint4java run.</param>
         /// <param name="sourcePath">The source path to call as a message when the error is output.</param>
         /// <param name="hasError">Returns <see langword="true" /> if the error occurred, otherwise <see langword="false" />.</param>
         /// <returns>
         /// <see langword="True" /> for normal termination, <see langword="false" /> for interruption.
         /// </returns>
-        private bool ReadAllFromStandardError(Process process, string sourcePath, ref bool hasError) {
+        private bool ReadAllFromStandardError(string errorText, string sourcePath, ref bool hasError) {
             bool hasErrorLine = false;
             string line;
-            StringReader errorReader = new StringReader(this.standardErrorText ?? String.Empty);
+            StringReader errorReader = new StringReader(errorText);
             while ((line = errorReader.ReadLine()) != null) {
                 // Leading blank lines are skipped. After the first real stderr line, blank lines
                 // are logged too, so multi-line messages keep their shape.
