@@ -58,10 +58,9 @@ namespace EvvaVik.ZalriNia.Framework.IO {
                     }
                 }
                 else {
+                    // Only the first callback for a path starts monitoring. Later callbacks share
+                    // it. The path is listed only once RegisterPath has succeeded.
                     registeredCallback = new List<MonitoredFileCallback>();
-                }
-                // Only the first callback for a path starts monitoring. Later callbacks share it.
-                if (! callbacksExist) { //  This is the first registration for this path.
                     RegisterPath(path);
                     registeredCallbacks.Add(path, registeredCallback);
                 }
