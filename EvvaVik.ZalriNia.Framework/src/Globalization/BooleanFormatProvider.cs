@@ -92,12 +92,9 @@ namespace EvvaVik.ZalriNia.Framework.Globalization
                         return Format(format, (bool) arg, provider);
                     }
 
-                    if (provider.baseFormatProvider != null || arg is IFormattable)
-                    {
-                        IFormattable formattableArg = arg as IFormattable;
-                        if (formattableArg != null)
-                            return formattableArg.ToString(format, provider.baseFormatProvider);
-                    }
+                    IFormattable formattableArg = arg as IFormattable;
+                    if (formattableArg != null)
+                        return formattableArg.ToString(format, provider.baseFormatProvider);
                 }
 
                 return arg.ToString();
