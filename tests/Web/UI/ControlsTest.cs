@@ -16,8 +16,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
             string html = page.Html;
             // Parameters of every source.
             Assert.That(page.Element("message"), Is.EqualTo("q=query s=session c=cookie p=page t=2147483647 v=held"));
-            // Lists over the ObjectDataSource.
-            Assert.That(Options(page.Element("Drop")), Is.EqualTo(new[] { "|(choose)", "1|it1", "2|it2", "3|it3" }));
+            // Lists over the ObjectDataSource; item text is encoded.
+            Assert.That(Options(page.Element("Drop")), Is.EqualTo(new[] { "|(choose &lt;one&gt;)", "1|it1", "2|it2", "3|it3" }));
             Assert.That(Options(page.Element("List")), Is.EqualTo(new[] { "1|it1", "2|it2", "3|it3" }));
             Assert.That(Regex.Matches(page.Element("Radios"), "type=\"radio\" name=\"Radios\" value=\"\\d\"").Count, Is.EqualTo(3));
             // The setters give the form its default button and focus.

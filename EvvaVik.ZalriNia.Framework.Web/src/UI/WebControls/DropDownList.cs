@@ -379,12 +379,12 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 		/// <value>
 		/// 	<c>true</c> if the rendered text in a drop-down list should be encoded; otherwise, <c>false</c>.
 		/// </value>
-		[DefaultValue(false), Themeable(false), WebDescription("Description_HtmlEncode"), WebCategory("Appearance")]
+		[DefaultValue(true), Themeable(false), WebDescription("Description_HtmlEncode"), WebCategory("Appearance")]
 		public virtual bool HtmlEncode
 		{
 			get
 			{
-				return (bool)(ViewState[HtmlEncodeKey] ?? false);
+				return (bool)(ViewState[HtmlEncodeKey] ?? true);
 			}
 
 			set
@@ -634,8 +634,8 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 						Page.ClientScript.RegisterForEventValidation(UniqueID, item.Value);
 					}
 
-					// Encoding and space handling follow HtmlEncode and KeepSpace; both are off by
-					// default, so text is written raw.
+					// Encoding and space handling follow HtmlEncode and KeepSpace; text is encoded
+					// by default, and spaces are kept only with KeepSpace.
 					WebUtility.HtmlEncode(item.Text, htmlEncode, keepSpace, false, writer);
 					writer.RenderEndTag();
 					writer.WriteLine();

@@ -30,7 +30,7 @@
 <zn:ObjectDataSource ID="Items" runat="server" TypeName="EvvaVik.ZalriNia.Framework.Tests.Web.UI.ItemStore" SelectMethod="GetItems" AutoDetectDataObjectTypeName="true">
   <SelectParameters><zn:StaticParameter Name="prefix" Value="it" /></SelectParameters>
 </zn:ObjectDataSource>
-<zn:DropDownList ID="Drop" runat="server" DataSourceID="Items" DataTextField="Name" DataValueField="Id" AppendFirstItem="true" FirstText="(choose)" FirstValue="" />
+<zn:DropDownList ID="Drop" runat="server" DataSourceID="Items" DataTextField="Name" DataValueField="Id" AppendFirstItem="true" FirstText="(choose <one>)" FirstValue="" />
 <zn:ListBox ID="List" runat="server" DataSourceID="Items" DataTextField="Name" DataValueField="Id" />
 <zn:RadioButtonList ID="Radios" runat="server" DataSourceID="Items" DataTextField="Name" DataValueField="Id" RepeatLayout="Flow" />
 <asp:TextBox ID="Name" runat="server" />
