@@ -18,6 +18,9 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             Assert.That(root.Child.Items[2].Count, Is.EqualTo(42));
             Assert.That(MemberBinder.GetValue(root, "secret", null, MemberAccessLevel.PublicAndNonPublic), Is.EqualTo("hidden"));
             Assert.Throws<ArgumentException>(() => MemberBinder.GetValue(root, "Missing"));
+            // A null collection reads as null, as any other null step does.
+            Assert.That(MemberBinder.GetValue(root, "Items[0].Name"), Is.Null);
+            Assert.That(MemberBinder.GetValue(root, "Items[0]"), Is.Null);
 
             MemberValueAccessor accessor = MemberValueAccessor.GetInstance(typeof(Node).GetField("Count"));
             accessor.SetValue(root, 7);

@@ -320,6 +320,9 @@ namespace EvvaVik.ZalriNia.Framework.Reflection
                 return memberAccessor.GetValue(target);
 
             object value = memberAccessor.GetValue(target);
+            // A null collection reads as null, like any other null step of the path.
+            if (value == null)
+                return null;
             // Integer indexes go to arrays and lists first; a value that is none of these falls
             // through to its Item indexer.
             if (index[0] is int)
