@@ -44,6 +44,13 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             ((ICollection)child).CopyTo(copy, 0);
             Assert.That(copy.Select(e => e.Key), Is.EquivalentTo(new[] { "a", "b", "c" }));
 
+            // A pair counts only with its value.
+            ICollection<KeyValuePair<string, int>> pairs = child;
+            Assert.That(pairs.Contains(new KeyValuePair<string, int>("a", 1)), Is.True);
+            Assert.That(pairs.Contains(new KeyValuePair<string, int>("b", 2)), Is.False);
+            Assert.That(pairs.Remove(new KeyValuePair<string, int>("c", 3)), Is.False);
+            Assert.That(pairs.Remove(new KeyValuePair<string, int>("c", 30)), Is.True);
+
             var ignoreCase = new CascadingDictionary<Dictionary<string, int>, string, int>(StringComparer.OrdinalIgnoreCase, parent) { { "A", 10 } };
             Assert.That(ignoreCase.Count, Is.EqualTo(2));
         }

@@ -450,7 +450,8 @@ namespace EvvaVik.ZalriNia.Framework.Collection {
 		/// <returns><c>true</c> if item was successfully removed from the <see cref="ICollection{TKey, TValue}"/>;
 		/// otherwise, <c>false</c>. This method also returns false if item is not found in the original <see cref="ICollection{TKey, TValue}"/>.</returns>
 		bool ICollection<KeyValuePair<TKey, TValue>>.Remove(KeyValuePair<TKey, TValue> item) {
-			return this.Remove(item.Key);
+			// Only a local entry with the same value is removed.
+			return ((ICollection<KeyValuePair<TKey, TValue>>)this.dictionary).Remove(item);
 		}
 
 		/// <summary>
@@ -460,7 +461,8 @@ namespace EvvaVik.ZalriNia.Framework.Collection {
 		/// <returns><c>true</c> if item is found in the <see cref="ICollection{TKey, TValue}"/>; otherwise, <c>false</c>.</returns>
 		[SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes", Justification = "OK, Exists same member.")]
 		bool ICollection<KeyValuePair<TKey, TValue>>.Contains(KeyValuePair<TKey, TValue> item) {
-			return ContainsKey(item.Key);
+			TValue value;
+			return TryGetValue(item.Key, out value) && EqualityComparer<TValue>.Default.Equals(value, item.Value);
 		}
 
 		/// <summary>
