@@ -1,5 +1,6 @@
 namespace EvvaVik.ZalriNia.Framework.Tests.Data
 {
+    using System.Collections;
     using System.Collections.Generic;
     using System.Data;
     using System.Data.SQLite;
@@ -37,6 +38,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Data
                 insert.Parameters["s"] = s;
                 Assert.That(insert.ExecuteNonQuery(), Is.EqualTo(1));
                 Assert.That(connection.CreateCommand(new SqlStatement(template, "Count")).ExecuteScalar(), Is.EqualTo(2L));
+                Assert.That(new List<ICommonDbParameter>(insert.Parameters), Is.EqualTo(insert.Parameters));
+                Assert.That(new ArrayList((ICollection)insert.Parameters), Is.EqualTo(insert.Parameters));
 
                 ICommonDbCommand select = connection.CreateCommand("Select", SqlStatementOption.Empty);
                 var sources = new List<string>();

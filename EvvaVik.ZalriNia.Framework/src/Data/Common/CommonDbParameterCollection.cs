@@ -868,7 +868,7 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
 
         void ICollection<ICommonDbParameter>.CopyTo(ICommonDbParameter[] array, Int32 arrayIndex)
         {
-            this.CopyTo(Utility.EnsureArgumentType<TParameter[]>(array, "array"), arrayIndex);
+            ((ICollection)this.list).CopyTo(array, arrayIndex);
         }
 
         Boolean ICollection<ICommonDbParameter>.Remove(ICommonDbParameter item)
@@ -929,9 +929,8 @@ namespace EvvaVik.ZalriNia.Framework.Data.Common
 
         void ICollection.CopyTo(Array array, Int32 index)
         {
-            // The array must be a TParameter array; other array types are rejected even if their
-            // element type could hold the items.
-            this.CopyTo(Utility.EnsureArgumentType<TParameter[]>(array, "array"), index);
+            // Any array whose element type can hold the parameters is filled.
+            ((ICollection)this.list).CopyTo(array, index);
         }
 
         #endregion
