@@ -8,6 +8,7 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
     using System.Text;
     using System.Xml;
     using System.Xml.Schema;
+    using System.Xml.XPath;
     using EvvaVik.ZalriNia.Framework.IO;
     using EvvaVik.ZalriNia.Framework.Xml;
     using NUnit.Framework;
@@ -52,14 +53,14 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
             File.WriteAllText(path,
                 "<?xml version='1.0'?>\n" +
                 "<book xmlns='urn:test' id='7'>\n" +
-                "  <title>T</title><published>2020-01-02T03:04:05</published>\n" +
+                "  <title>T &amp; U</title><published>2020-01-02T03:04:05</published>\n" +
                 "  <chapter pages='10'/>\n" +
                 "    <chapter pages='20'/>\n" +
                 "</book>");
 
             Book book = XmlBeanManager.Load<Book>(path, this.entries);
             Assert.That(book.Id, Is.EqualTo(7));
-            Assert.That(book.Title, Is.EqualTo("T"));
+            Assert.That(book.Title, Is.EqualTo("T & U"));
             Assert.That(book.Published, Is.EqualTo(new DateTime(2020, 1, 2, 3, 4, 5)));
             Assert.That(book.Chapters.Select(c => c.Pages), Is.EqualTo(new[] { 10, 20 }));
             Assert.That(book.Line, Is.EqualTo(2));
@@ -67,8 +68,15 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Core
 
             Book again = XmlBeanManager.Load<Book>(new MemoryStream(Save(book)), this.entries);
             Assert.That(again.Id, Is.EqualTo(7));
+            Assert.That(again.Title, Is.EqualTo(book.Title));
             Assert.That(again.Published, Is.EqualTo(book.Published));
             Assert.That(again.Chapters.Select(c => c.Pages), Is.EqualTo(new[] { 10, 20 }));
+
+            // A document without schema information is read as well.
+            XPathNavigator root = new XPathDocument(path).CreateNavigator();
+            root.MoveToChild(XPathNodeType.Element);
+            var plain = (Book)XmlBeanInfoManager.Get(typeof(Book)).Create(root, null);
+            Assert.That(plain.Title + plain.Id, Is.EqualTo("T & U7"));
         }
 
         [Test]

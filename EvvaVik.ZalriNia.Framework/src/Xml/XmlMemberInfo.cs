@@ -231,11 +231,11 @@ namespace EvvaVik.ZalriNia.Framework.Xml {
             }
 
             String value;
-            // Attributes and Text members read the node value, which for an element joins all
-            // descendant text; other elements read the inner markup, so child tags are kept.
+            // Attributes, Element and Text members read the node value, which for an element joins
+            // all descendant text; Xml members read the inner markup, so child tags are kept.
             if (navigator.NodeType == XPathNodeType.Attribute) {
                 value = navigator.Value;
-            } else if (this.MemberType == XmlMemberType.Text) {
+            } else if (this.MemberType != XmlMemberType.Xml) {
                 value = navigator.Value;
             } else {
                 value = navigator.InnerXml;
@@ -246,7 +246,7 @@ namespace EvvaVik.ZalriNia.Framework.Xml {
 
             if (this.instanceType.IsInstanceOfType(value)) {
                 return value;
-            } else if (navigator.SchemaInfo.SchemaType != null && navigator.SchemaInfo.SchemaType.TypeCode != XmlTypeCode.String) {
+            } else if (navigator.SchemaInfo != null && navigator.SchemaInfo.SchemaType != null && navigator.SchemaInfo.SchemaType.TypeCode != XmlTypeCode.String) {
                 // Parsing needs a name table for qualified names; a new one is used when the
                 // navigator has none.
                 Object parsedValue = navigator.SchemaInfo.SchemaType.Datatype.ParseValue(value, (navigator.NameTable ?? new NameTable()), namespaceResolver);
