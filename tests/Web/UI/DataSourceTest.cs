@@ -30,6 +30,8 @@ namespace EvvaVik.ZalriNia.Framework.Tests.Web.UI
         {
             SiteResponse page = UISite.Get("Data.aspx");
             Assert.That(Ids(page), Is.EqualTo(Enumerable.Range(20, 6)), "the value is trimmed");
+            // With nothing selected yet, no unknown value is appended to the bound items.
+            Assert.That(Regex.Matches(page.Element("Pick"), "value=\"(\\d*)\"").Cast<Match>().Select(m => m.Groups[1].Value), Is.EqualTo(new[] { "20", "21", "22", "23", "24", "25" }));
             Assert.That(Ids(UISite.PostBack(page, "Min", "5")), Is.EqualTo(Enumerable.Range(5, 10)));
             Assert.That(Ids(UISite.PostBack(page, "Min", "5", "freeze", "1")), Is.EqualTo(Enumerable.Range(20, 6)));
         }

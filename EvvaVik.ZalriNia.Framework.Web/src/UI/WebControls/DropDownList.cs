@@ -463,8 +463,8 @@ namespace EvvaVik.ZalriNia.Framework.Web.UI.WebControls
 		protected override void OnLoad(EventArgs e)
 		{
 			// By this point the posted selection has been applied, so the value is cached now and
-			// kept through a later rebind.
-			if (selectedValue == null)
+			// kept through a later rebind. A list not bound yet has no selection to keep.
+			if (selectedValue == null && SelectedItem != null)
 			{
 				// Postback data are imported only in the "LoadViewState" method, so it is useless to delay this call
 

@@ -33,6 +33,7 @@
                 break;
             default:
                 view.SelectStatementName = "Select";
+                Pick.Visible = true;
                 if (!IsPostBack)
                     view.SelectParameters.Add(new EvvaVik.ZalriNia.Framework.Web.UI.WebControls.ControlParameter("min", "Min", "Text") { TrimStart = true });
                 // Frozen, the parameter keeps the value of the last request.
@@ -46,5 +47,6 @@
 <asp:TextBox ID="Min" runat="server" Text=" 20" />
 <zn:CommonDbDataSource ID="DS" runat="server" />
 <asp:GridView ID="G" runat="server" DataSourceID="DS" AllowPaging="true" PageSize="10" />
+<zn:DropDownList ID="Pick" runat="server" DataSourceID="DS" DataTextField="Name" DataValueField="Id" AppendUnknownValue="true" Visible="false" />
 <p id="out"><asp:Literal ID="Out" runat="server" /></p>
 </form></body></html>
