@@ -232,10 +232,9 @@ namespace EvvaVik.ZalriNia.Framework.Xml {
 
             String value;
             // Attributes, Element and Text members read the node value, which for an element joins
-            // all descendant text; Xml members read the inner markup, so child tags are kept.
-            if (navigator.NodeType == XPathNodeType.Attribute) {
-                value = navigator.Value;
-            } else if (this.MemberType != XmlMemberType.Xml) {
+            // all descendant text; Xml members (always on an element) read the inner markup, so
+            // child tags are kept.
+            if (this.MemberType != XmlMemberType.Xml) {
                 value = navigator.Value;
             } else {
                 value = navigator.InnerXml;
